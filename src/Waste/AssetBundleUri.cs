@@ -1,0 +1,46 @@
+using UnityEngine;
+
+namespace Waste
+{
+    /// <summary>
+    /// The build's identity and the folders the app reads and writes.
+    /// </summary>
+    public static class AssetBundleUri
+    {
+        // The build sign selects the route section of the update config; "Noname" is the dev build.
+        public static string m_app_sign = "Noname";
+
+        public static string appVersion
+        {
+            get { return Application.version; }
+        }
+
+        // The resource version the updater last stored with m6aux.SetVersion.
+        public static string currentVersion
+        {
+            get { return PlayerPrefs.GetString(GameAppVers.mPrefsClientVer, appVersion); }
+        }
+
+        public static string m_app_platform
+        {
+            get { return Application.platform.ToString().ToLower(); }
+        }
+
+        public static string persistentDataPath
+        {
+            get { return Application.persistentDataPath; }
+        }
+
+        // Downloaded update files.
+        public static string m_dir_update
+        {
+            get { return persistentDataPath + "/update/"; }
+        }
+
+        // Version files.
+        public static string m_dir_vers
+        {
+            get { return persistentDataPath + "/vers/"; }
+        }
+    }
+}
