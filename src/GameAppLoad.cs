@@ -1,11 +1,119 @@
+using System;
+using System.Collections.Generic;
+using LuaInterface;
+using UnityEngine;
+
 /// <summary>
-/// Loads the game once the updater has finished.
+/// Loads the game once the updater has finished: the main Lua state, the bindings, the addons
+/// of the module list; then it watches the downloaded addon files and runs the loading requests
+/// that Lua posts (addons to load, one a frame) and Lua's load ticker.
 /// </summary>
-public static class GameAppLoad
+public class GameAppLoad : MonoBehaviour
 {
+    static GameAppLoad mInstance;
+    static readonly Queue<string> mRequests = new Queue<string>();
+    static LuaFunction mLoadTicker;
+
     public static void StartLoad()
     {
         FWDebugUtil.LogNote("[GameAppLoad]StartLoad");
         GameGlobal.IsAppStarted = true;
+        var go = new GameObject("GameAppLoad");
+        if (GameApp.mInstance != null)
+        {
+            go.transform.parent = GameApp.mInstance.transform;
+        }
+        mInstance = go.AddComponent<GameAppLoad>();
+        mRequests.Clear();
+        mLoadTicker = null;
+
+        LuaToAddonMgr.Init();
+        Register(LuaToAddonMgr.m_L);
+
+        var modules = LuaToAddon.LoadModules();
+        foreach (var modu in modules)
+        {
+            LuaToAddonMgr.mAddons[modu.m_Name] = new LuaToAddonMgr.AddonStruct
+            {
+                m_Name = modu.m_Name,
+                m_Files = modu.m_Files,
+            };
+        }
+        LuaToLoadAddon.Init();
+        foreach (var modu in modules)
+        {
+            LuaToAddonMgr.GetModule(LuaToAddonMgr.m_L, modu.m_Name);
+        }
+    }
+
+    // Every binding class registers itself here.
+    static void Register(IntPtr L)
+    {
+        using (LuaRgsHelper.RgsClass<Component, UnityEngine.Object>("UnityEngine.Component"))
+        {
+        }
+    }
+
+    void Update()
+    {
+        LuaToLoadAddon.Tick();
+        if (mRequests.Count > 0)
+        {
+            LuaToAddonMgr.GetModule(LuaToAddonMgr.m_L, mRequests.Dequeue());
+        }
+        if (mLoadTicker != null)
+        {
+            int top = mLoadTicker.BeginPCall();
+            mLoadTicker.PCall(top, 0);
+            mLoadTicker.EndPCall(top);
+        }
+    }
+
+    // AppLoad_PostRequest(addonName): load that addon in a later frame.
+    [MonoPInvokeCallback(typeof(LuaCSFunction))]
+    public static int ToLua_PostRequest(IntPtr L)
+    {
+        mRequests.Enqueue(LuaRgsHelper.Get<string>(1));
+        return 0;
+    }
+
+    // AppLoad_WaitRequest(): the number of posted requests not run yet.
+    [MonoPInvokeCallback(typeof(LuaCSFunction))]
+    public static int ToLua_WaitRequest(IntPtr L)
+    {
+        LuaRgsHelper.Put(mRequests.Count);
+        return 1;
+    }
+
+    // AppLoad_SetTicker(fn): fn is called every frame; nil removes it.
+    [MonoPInvokeCallback(typeof(LuaCSFunction))]
+    public static int ToLua_SetLoadTicker(IntPtr L)
+    {
+        if (mLoadTicker != null)
+        {
+            mLoadTicker.Dispose();
+        }
+        mLoadTicker = LuaRgsHelper.Get<LuaFunction>(1);
+        return 0;
+    }
+
+    [MonoPInvokeCallback(typeof(LuaCSFunction))]
+    public static int ToLua_SetStarted(IntPtr L)
+    {
+        GameGlobal.IsAppStarted = true;
+        return 0;
+    }
+
+    [MonoPInvokeCallback(typeof(LuaCSFunction))]
+    public static int ToLua_GetInstance(IntPtr L)
+    {
+        LuaRgsHelper.Put(mInstance);
+        return 1;
+    }
+
+    [MonoPInvokeCallback(typeof(LuaCSFunction))]
+    public static int PoolManager_LoadData(IntPtr L)
+    {
+        return 0;
     }
 }

@@ -49,13 +49,12 @@ class LuaToLoadAddon
                 //downloaded assets
                 if (AssetBundleUri.m_exists_res)
                 {
-                    // Only the downloaded copy is watched; files[j] stays null when none exists.
+                    // Only the downloaded copy is watched; files[j] is empty when none exists.
                     var local_res_uri = AssetBundleUri.m_dir_res + add.m_Files[j] + ".bytes";
                     tmp.Add(local_res_uri);
                 }
 
-                if (tmp.Count > 0)
-                    files[j] = tmp.ToArray();
+                files[j] = tmp.ToArray();
             }
 
             toc.files = files;

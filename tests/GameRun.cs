@@ -66,6 +66,8 @@ public sealed class GameRun : IDisposable
     public GameRun Start()
     {
         GameGlobal.IsAppStarted = false;
+        // The addon watcher is made once per process; each run here is a new start of the program.
+        Type.GetType("LuaToLoadAddon, Game").GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         EngineLoop.Setup(Content, Persistent);
         new GameObject("GameApp").AddComponent<GameApp>();
         return this;

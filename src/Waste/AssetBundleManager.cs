@@ -26,6 +26,13 @@ namespace Waste
             public int fileData;
         }
 
+        // The text of the asset uri (ext is its extension in a package), or null.
+        public static string ABLoadText(string uri, string ext)
+        {
+            var asset = UnityEngine.Resources.Load<UnityEngine.TextAsset>(uri);
+            return asset != null ? asset.text : null;
+        }
+
         public static PackageInfo OpenPkg(string filePath)
         {
             int offset;

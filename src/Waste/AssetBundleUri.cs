@@ -37,6 +37,17 @@ namespace Waste
             get { return persistentDataPath + "/update/"; }
         }
 
+        // Downloaded resources (addon scripts as <file>.bytes).
+        public static string m_dir_res
+        {
+            get { return persistentDataPath + "/res/"; }
+        }
+
+        public static bool m_exists_res
+        {
+            get { return System.IO.Directory.Exists(m_dir_res); }
+        }
+
         // Version files.
         public static string m_dir_vers
         {

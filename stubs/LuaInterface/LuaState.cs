@@ -16,6 +16,27 @@ namespace LuaInterface
                 throw new LuaException("luaL_newstate failed");
             }
             LuaDLL.luaL_openlibs(L);
+            LuaDLL.lua_pushstdcallcfunction(L, print);
+            LuaDLL.lua_setglobal(L, "print");
+        }
+
+        // print goes to the engine's log.
+        static int print(IntPtr L)
+        {
+            int n = LuaDLL.lua_gettop(L);
+            var sb = new System.Text.StringBuilder();
+            LuaDLL.lua_getglobal(L, "tostring");
+            for (int i = 1; i <= n; i++)
+            {
+                LuaDLL.lua_pushvalue(L, -1);
+                LuaDLL.lua_pushvalue(L, i);
+                LuaDLL.lua_call(L, 1, 1);
+                if (i > 1) sb.Append('\t');
+                sb.Append(LuaDLL.lua_tostring(L, -1));
+                LuaDLL.lua_pop(L, 1);
+            }
+            UnityEngine.Debug.Log(sb.ToString());
+            return 0;
         }
 
         public void Dispose()

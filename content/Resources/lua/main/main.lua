@@ -1,0 +1,2 @@
+-- The game: the first addon of the module list.
+print("game started")
