@@ -408,8 +408,8 @@ public class ILPerf
 			, percent.ToString("f4")
 			, this.perf_count
 			, this.perf_maxlevel
-			, this.perf_currenttime
-			, this.perf_totaltime
+			, currenttime
+			, totaltime
 			);
 		builder.Append(text);
 	}
