@@ -88,6 +88,7 @@ namespace UnityEngine
             ResumeCoroutines(null);
             foreach (var b in list)
                 if (!b.m_Destroyed && b.m_Started && b.isActiveAndEnabled) Call(b, "LateUpdate");
+            Canvas.SendWillRenderCanvases();
             ResumeCoroutines(typeof(WaitForEndOfFrame));
             for (int i = 0; i < s_DestroyQueue.Count; i++)
             {

@@ -1,10 +1,10 @@
-// Stand-in for Unity's uGUI (UnityEngine.UI): the widgets keep their values; nothing is drawn.
+// Stand-in for Unity's uGUI (UnityEngine.UI): the widgets keep their values; a Text draws no glyphs.
 using System;
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-    public class Text : MonoBehaviour
+    public class Text : Graphic
     {
         [SerializeField] string m_Text = "";
 
