@@ -99,7 +99,7 @@ public class GameUpdater : MonoBehaviour
         public static int print(IntPtr L)
         {
             string msg = "LUA: " + DbgStrFormat(L);
-            DbgLog(msg);
+            DbgNote(msg);
             return 0;
         }
 
@@ -169,6 +169,7 @@ public class GameUpdater : MonoBehaviour
                     if (null != request)
                         request.Abort();
                     DbgLogErr("download got exception: ({0}){1}", ex.GetType(), ex.Message);
+                    mInstance.asynTask = StreamCopyHelper.instance;
                     StreamCopyHelper.instance.fireError(ex.Message);
                 }
             }
@@ -463,9 +464,8 @@ public class GameUpdater : MonoBehaviour
                     {
                         using (var patcher = new Xpq3Updater(folder))
                         {
-                            patcher.applyPatch(xpq3);
+                            LuaDLL.lua_pushboolean(L, patcher.applyPatch(xpq3));
                         }
-                        LuaDLL.lua_pushboolean(L, true);
                     }
                     else
                     {
@@ -827,6 +827,12 @@ public class GameUpdater : MonoBehaviour
                         fireError(string.Format("http error:({0}){1}", res.StatusCode, res.StatusDescription));
                     }
                 }
+                catch (WebException ex) when ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.RequestedRangeNotSatisfiable)
+                {
+                    //416 Requested Range Not Satisfiable comes as a WebException; file already exist
+                    ex.Response.Close();
+                    finished();
+                }
                 catch (WebException ex)
                 {
                     fireError(ex.Message);
@@ -1055,7 +1061,7 @@ public class GameUpdater : MonoBehaviour
                         LuaDLL.lua_pushnil(L);
                     }
 
-                    if (LuaDLL.lua_pcall(L, 2, 1, -3) != 0)
+                    if (LuaDLL.lua_pcall(L, 2, 1, -4) != 0)
                     {
                         //download finished callback function api error
                         DbgError(LuaDLL.lua_tostring(L, -1));
@@ -1157,7 +1163,7 @@ public class GameUpdater : MonoBehaviour
 
     public void OnProgressChange()
     {
-        m_ProgressText.text = m_ProgressBar.value.ToString("P0");
+        m_ProgressText.text = m_ProgressBar.value.ToString("0%");
     }
 
     #region **CALL Back FROM Lua**
@@ -1166,11 +1172,13 @@ public class GameUpdater : MonoBehaviour
 	 */
     private static void DbgNote(string msg)
     {
+        FWDebugUtil.LogNote(msg);
     }
 
     private static void DbgError(string msg)
     {
         if (string.IsNullOrEmpty(msg)) return;
+        FWDebugUtil.LogError(msg);
     }
 
     public static void DbgLog(string msg, params object[] args)
