@@ -35,6 +35,7 @@ namespace UnityEngine
             Time.Reset();
             s_Clock.Restart();
             Application.Setup(dataPath, persistentDataPath);
+            Resources.Reset();
             PlayerPrefs.Load();
         }
 
