@@ -1163,7 +1163,7 @@ public class GameUpdater : MonoBehaviour
 
     public void OnProgressChange()
     {
-        m_ProgressText.text = m_ProgressBar.value.ToString("0%");
+        m_ProgressText.text = m_ProgressBar.value.ToString("P0");
     }
 
     #region **CALL Back FROM Lua**

@@ -218,7 +218,7 @@ print('ready')" + StartGame;
                 Assert.Equal("v1.0.0", u.m_VersionLabel.text);
                 Assert.Equal("Checking", u.m_PromptTitle.text);
                 Assert.Equal(0.5f, u.m_ProgressBar.value);
-                Assert.Equal("50%", u.m_ProgressText.text);
+                Assert.Equal(0.5f.ToString("P0"), u.m_ProgressText.text);
                 Assert.True(run.RunUntil(() => GameGlobal.IsAppStarted));
 
                 Application.systemLanguage = SystemLanguage.English;
