@@ -232,6 +232,7 @@ public class AssetPool
 		{
 			cache.asset = obj;
 			cache.state = CacheState.Done;
+			cache.tick = Environment.TickCount;
 			return true;
 		}
 

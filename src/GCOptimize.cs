@@ -10,4 +10,16 @@ public static class GCOptimize
         T r = c.GetComponent<T>();
         return r != null ? r : null;
     }
+
+    public static T X_GetComponent<T>(this GameObject go) where T : Component
+    {
+        T r = go.GetComponent<T>();
+        return r != null ? r : null;
+    }
+
+    public static Component X_GetComponent(this GameObject go, System.Type t)
+    {
+        Component r = t != null ? go.GetComponent(t) : null;
+        return r != null ? r : null;
+    }
 }

@@ -27,6 +27,9 @@ public class GameAppLoad : MonoBehaviour
         mRequests.Clear();
         mLoadTicker = null;
 
+        Waste.AssetBundleManager.Init();
+        AssetPoolManager.Init();
+        PrefabManager.Init();
         LuaToAddonMgr.Init();
         Register(LuaToAddonMgr.m_L);
 

@@ -48,6 +48,13 @@ public sealed class GameRun : IDisposable
         File.WriteAllText(full, text);
     }
 
+    public void Write(string path, byte[] bytes)
+    {
+        var full = Path.Combine(Content, path);
+        Directory.CreateDirectory(Path.GetDirectoryName(full));
+        File.WriteAllBytes(full, bytes);
+    }
+
     void OnLog(string msg, string stack, LogType type) { lock (Log) Log.Add(msg); }
 
     public bool Logged(string part) { lock (Log) return Log.Exists(l => l.Contains(part)); }

@@ -10,6 +10,9 @@ namespace Waste
         // The build sign selects the route section of the update config; "Noname" is the dev build.
         public static string m_app_sign = "Noname";
 
+        // Logs slow prefab instantiations.
+        public static bool m_abnote_enable = false;
+
         public static string appVersion
         {
             get { return Application.version; }

@@ -14,6 +14,7 @@ namespace UnityEngine
         public TextAsset() : this("") { }
         public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text); }
         internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
+        public TextAsset(ReadOnlySpan<byte> bytes) { m_Bytes = bytes.ToArray(); }
 
         public byte[] bytes { get { return m_Bytes; } }
 
@@ -31,12 +32,25 @@ namespace UnityEngine
 
     internal static class AssetFactory
     {
-        // Makes the asset of the wanted type from a file's bytes.
+        static bool IsImage(string name)
+        {
+            string ext = Path.GetExtension(name).ToLowerInvariant();
+            return ext == ".png" || ext == ".jpg" || ext == ".jpeg";
+        }
+
+        // Makes the asset of the wanted type from a file's bytes: a prefab, a texture from an image, else a TextAsset.
         public static Object Make(string name, byte[] bytes, Type type)
         {
             Object o;
-            if (type == typeof(GameObject) || (type == typeof(Object) && name.EndsWith(".prefab", StringComparison.OrdinalIgnoreCase)))
+            bool prefab = name.EndsWith(".prefab", StringComparison.OrdinalIgnoreCase);
+            if (type == typeof(GameObject) || (type == typeof(Object) && prefab))
                 o = Prefab.Build(Encoding.UTF8.GetString(bytes));
+            else if (IsImage(name) && (type == typeof(Object) || type.IsAssignableFrom(typeof(Texture2D))))
+            {
+                var tex = new Texture2D(2, 2);
+                if (!tex.LoadImage(bytes)) return null;
+                o = tex;
+            }
             else if (type.IsAssignableFrom(typeof(TextAsset)))
                 o = new TextAsset(bytes);
             else
@@ -49,6 +63,7 @@ namespace UnityEngine
         {
             bool prefab = file.EndsWith(".prefab", StringComparison.OrdinalIgnoreCase);
             if (type == typeof(GameObject)) return prefab;
+            if (typeof(Texture).IsAssignableFrom(type)) return IsImage(file);
             return !prefab;
         }
     }
@@ -114,12 +129,25 @@ namespace UnityEngine
             }
         }
 
-        ZipArchiveEntry Find(string name)
+        public static AssetBundle LoadFromMemory(byte[] binary)
+        {
+            try
+            {
+                return binary == null ? null : new AssetBundle { m_Zip = new ZipArchive(new MemoryStream(binary)) };
+            }
+            catch (InvalidDataException)
+            {
+                return null;
+            }
+        }
+
+        ZipArchiveEntry Find(string name, Type type)
         {
             foreach (var e in m_Zip.Entries)
-                if (string.Equals(e.FullName, name, StringComparison.OrdinalIgnoreCase)
+                if (e.Name.Length > 0 && AssetFactory.Fits(e.Name, type) && (string.Equals(e.FullName, name, StringComparison.OrdinalIgnoreCase)
                     || string.Equals(e.Name, name, StringComparison.OrdinalIgnoreCase)
-                    || string.Equals(Path.GetFileNameWithoutExtension(e.Name), name, StringComparison.OrdinalIgnoreCase))
+                    || string.Equals(Path.ChangeExtension(e.FullName, null), name, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(Path.GetFileNameWithoutExtension(e.Name), name, StringComparison.OrdinalIgnoreCase)))
                     return e;
             return null;
         }
@@ -131,7 +159,7 @@ namespace UnityEngine
             if (m_Zip == null) return null;
             string key = type.FullName + ":" + name;
             if (m_Loaded.TryGetValue(key, out var o)) return o;
-            var e = Find(name);
+            var e = Find(name, type);
             if (e == null) return null;
             using (var s = e.Open())
             using (var ms = new MemoryStream())

@@ -120,7 +120,7 @@ namespace UnityEngine
                 var go = Resolve(root, colon < 0 ? s : s.Substring(0, colon));
                 return go.GetComponent(colon < 0 ? t : FindType(s.Substring(colon + 1)));
             }
-            if (typeof(Object).IsAssignableFrom(t)) return Resources.Load(v.GetString(), t);
+            if (typeof(Object).IsAssignableFrom(t) && v.ValueKind == JsonValueKind.String) return Resources.Load(v.GetString(), t);
             if (typeof(UnityEventBase).IsAssignableFrom(t))
             {
                 var ev = (UnityEventBase)Activator.CreateInstance(t);

@@ -1,0 +1,37 @@
+// Stand-in for NGUI's UIAtlas with the project's lazy-unload members: the atlas texture is its material's.
+using UnityEngine;
+
+public class UIAtlas : MonoBehaviour
+{
+    public Material spriteMaterial;
+    // The atlas may be unloaded when no draw call uses it.
+    public bool mLazy;
+    // Quiet frames to wait before this atlas is unloaded.
+    public int mUnloadFrame = 450;
+
+    public Texture texture { get { return GetTexture(); } }
+
+    // The loaded texture, or null; never loads.
+    public Texture GetTexture()
+    {
+        return spriteMaterial != null ? spriteMaterial.mainTexture : null;
+    }
+
+    // Unloads unless a draw call still shows the texture; true when nothing is left loaded.
+    public bool Unload()
+    {
+        Texture tex = GetTexture();
+        if (tex == null) return true;
+        if (UIDrawCall.CheckActiveTexture(tex)) return false;
+        UnloadData();
+        return true;
+    }
+
+    public void UnloadData()
+    {
+        if (spriteMaterial == null) return;
+        Texture tex = spriteMaterial.mainTexture;
+        spriteMaterial.mainTexture = null;
+        if (tex != null) Resources.UnloadAsset(tex);
+    }
+}
