@@ -52,6 +52,7 @@ public class GameAppLoad : MonoBehaviour
     // Every binding class registers itself here.
     static void Register(IntPtr L)
     {
+        LuaToGameObject.Register(L);
         using (LuaRgsHelper.RgsClass<Component, UnityEngine.Object>("UnityEngine.Component"))
         {
         }

@@ -38,9 +38,7 @@ public class LuaToGameObject
             LuaRgsHelper.FunctionX("GO_TweenRotate2D", GO_TweenRotate2D);
 
             LuaRgsHelper.FunctionX("GO_SetScript", LuaToScriptObject.SetScript);
-            // GO_RemoveScript is bound to the same SetScript handler as GO_SetScript, so both
-            // names run identical code.
-            LuaRgsHelper.FunctionX("GO_RemoveScript", LuaToScriptObject.SetScript);
+            LuaRgsHelper.FunctionX("GO_RemoveScript", LuaToScriptObject.RemoveScript);
             LuaRgsHelper.FunctionX("GO_SetSortedBehavior", GO_SetSortedBehavior);
 
             LuaRgsHelper.FunctionX("GO_ShakePosition", GO_ShakePosition);

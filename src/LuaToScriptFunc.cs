@@ -264,8 +264,16 @@ public class LuaToScriptObject
         {
             switch (e_type)
             {
-                // OnTooltip and OnDragStart are not handled here, so their callbacks stay attached
-                // until the object is destroyed.
+                case NGUIScriptHandler.OnTooltip:
+                    lstner.SetScriptFunc(type_str, null);
+                    lstner.onTooltip = null;
+                    break;
+
+                case NGUIScriptHandler.OnDragStart:
+                    lstner.SetScriptFunc(type_str, null);
+                    lstner.onDragStart = null;
+                    break;
+
                 case NGUIScriptHandler.OnClick:
                     lstner.SetScriptFunc(type_str, null);
                     lstner.onClick = null;

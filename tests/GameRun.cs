@@ -85,6 +85,18 @@ public sealed class GameRun : IDisposable
         return EngineLoop.RunUntil(condition, maxFrames);
     }
 
+    // Calls fn of the addon's module table with args, as the game's own C# callers of Lua do.
+    public void CallAddon(string addon, string fn, params object[] args)
+    {
+        var L = LuaToAddonMgr.m_L;
+        LuaScriptMgr.PushTraceBack(L);
+        LuaInterface.LuaDLL.lua_rawgeti(L, LuaInterface.LuaIndexes.LUA_REGISTRYINDEX, LuaToAddonMgr.mAddons[addon].m_Ref_Module);
+        LuaInterface.LuaDLL.lua_getfield(L, -1, fn);
+        LuaInterface.LuaDLL.lua_remove(L, -2);
+        foreach (var a in args) LuaRgsHelper.PutVarObject(a);
+        LuaToAddonMgr.CallFunction(args.Length, 0);
+    }
+
     public void Dispose()
     {
         Application.logMessageReceived -= OnLog;

@@ -86,6 +86,12 @@ namespace DG.Tweening
         // Shakes the local position by up to strength, vibrato times a second, back to the start at the end.
         public static Tweener DOShakePosition(this Transform target, float duration, float strength, int vibrato, float randomness, bool snapping, bool fadeOut)
         {
+            return DOShakePosition(target, duration, new Vector3(strength, strength, 0), vibrato, randomness, snapping, fadeOut);
+        }
+
+        // The same with a strength per axis.
+        public static Tweener DOShakePosition(this Transform target, float duration, Vector3 strength, int vibrato, float randomness, bool snapping, bool fadeOut)
+        {
             Vector3 start = target.localPosition;
             var rnd = new System.Random(vibrato);
             return DOTween.Add(new Tweener
@@ -99,9 +105,9 @@ namespace DG.Tweening
                         target.localPosition = start;
                         return;
                     }
-                    float s = fadeOut ? strength * (1f - k) : strength;
-                    var d = new Vector3((float)(rnd.NextDouble() * 2 - 1) * s, (float)(rnd.NextDouble() * 2 - 1) * s, 0);
-                    if (snapping) d = new Vector3(Mathf.Round(d.x), Mathf.Round(d.y), 0);
+                    Vector3 s = fadeOut ? strength * (1f - k) : strength;
+                    var d = new Vector3((float)(rnd.NextDouble() * 2 - 1) * s.x, (float)(rnd.NextDouble() * 2 - 1) * s.y, (float)(rnd.NextDouble() * 2 - 1) * s.z);
+                    if (snapping) d = new Vector3(Mathf.Round(d.x), Mathf.Round(d.y), Mathf.Round(d.z));
                     target.localPosition = start + d;
                 }
             });

@@ -36,6 +36,7 @@ namespace UnityEngine
             s_Clock.Restart();
             Application.Setup(dataPath, persistentDataPath);
             Resources.Reset();
+            Input.Reset();
             PlayerPrefs.Load();
         }
 
@@ -76,6 +77,7 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.Advance(frameStep);
+            Input.Update(Time.frameCount);
             var list = s_Behaviours.ToArray();
             foreach (var b in list)
                 if (!b.m_Destroyed && !b.m_Started && b.isActiveAndEnabled)
