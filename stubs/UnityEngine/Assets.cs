@@ -63,6 +63,7 @@ namespace UnityEngine
         {
             bool prefab = file.EndsWith(".prefab", StringComparison.OrdinalIgnoreCase);
             if (type == typeof(GameObject)) return prefab;
+            if (type == typeof(Object)) return true;
             if (typeof(Texture).IsAssignableFrom(type)) return IsImage(file);
             return !prefab;
         }
