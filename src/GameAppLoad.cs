@@ -27,6 +27,9 @@ public class GameAppLoad : MonoBehaviour
         mRequests.Clear();
         mLoadTicker = null;
 
+        Waste.AssetBundleManager.Init();
+        AssetPoolManager.Init();
+        PrefabManager.Init();
         LuaToAddonMgr.Init();
         Register(LuaToAddonMgr.m_L);
 
@@ -49,6 +52,7 @@ public class GameAppLoad : MonoBehaviour
     // Every binding class registers itself here.
     static void Register(IntPtr L)
     {
+        LuaToGameObject.Register(L);
         using (LuaRgsHelper.RgsClass<Component, UnityEngine.Object>("UnityEngine.Component"))
         {
         }

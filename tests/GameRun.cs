@@ -48,6 +48,13 @@ public sealed class GameRun : IDisposable
         File.WriteAllText(full, text);
     }
 
+    public void Write(string path, byte[] bytes)
+    {
+        var full = Path.Combine(Content, path);
+        Directory.CreateDirectory(Path.GetDirectoryName(full));
+        File.WriteAllBytes(full, bytes);
+    }
+
     void OnLog(string msg, string stack, LogType type) { lock (Log) Log.Add(msg); }
 
     public bool Logged(string part) { lock (Log) return Log.Exists(l => l.Contains(part)); }
@@ -76,6 +83,18 @@ public sealed class GameRun : IDisposable
     public bool RunUntil(Func<bool> condition, int maxFrames = 2000)
     {
         return EngineLoop.RunUntil(condition, maxFrames);
+    }
+
+    // Calls fn of the addon's module table with args, as the game's own C# callers of Lua do.
+    public void CallAddon(string addon, string fn, params object[] args)
+    {
+        var L = LuaToAddonMgr.m_L;
+        LuaScriptMgr.PushTraceBack(L);
+        LuaInterface.LuaDLL.lua_rawgeti(L, LuaInterface.LuaIndexes.LUA_REGISTRYINDEX, LuaToAddonMgr.mAddons[addon].m_Ref_Module);
+        LuaInterface.LuaDLL.lua_getfield(L, -1, fn);
+        LuaInterface.LuaDLL.lua_remove(L, -2);
+        foreach (var a in args) LuaRgsHelper.PutVarObject(a);
+        LuaToAddonMgr.CallFunction(args.Length, 0);
     }
 
     public void Dispose()
