@@ -10,4 +10,10 @@ public static class GCOptimize
         T r = c.GetComponent<T>();
         return r != null ? r : null;
     }
+
+    public static T X_GetComponent<T>(this GameObject go) where T : Component
+    {
+        T r = go.GetComponent<T>();
+        return r != null ? r : null;
+    }
 }

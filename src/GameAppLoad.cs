@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using GameMod;
 using LuaInterface;
 using UnityEngine;
+using Waste;
 
 /// <summary>
 /// Loads the game once the updater has finished: the main Lua state, the bindings, the addons
@@ -24,11 +26,18 @@ public class GameAppLoad : MonoBehaviour
             go.transform.parent = GameApp.mInstance.transform;
         }
         mInstance = go.AddComponent<GameAppLoad>();
+        go.AddComponent<GlobalTimer>();
         mRequests.Clear();
         mLoadTicker = null;
 
         LuaToAddonMgr.Init();
+        LuaRgsEvent.m_luaHandlers.Clear();
         Register(LuaToAddonMgr.m_L);
+        MBLocalization.instance = new MBLocalization();
+        WWWWrapMgr.Create();
+        HTTPWrapMgr.Create();
+        iap.Init();
+        GM_TOOL.TcpClient.Load(GameApp.mInstance.gameObject);
 
         var modules = LuaToAddon.LoadModules();
         foreach (var modu in modules)
@@ -52,6 +61,16 @@ public class GameAppLoad : MonoBehaviour
         using (LuaRgsHelper.RgsClass<Component, UnityEngine.Object>("UnityEngine.Component"))
         {
         }
+        LuaToGameFunc.Register(L);
+        LuaToPrivedex.Register(L);
+        LuaToRandomFunc.Register(L);
+        LuaCSFrame.Register(L);
+    }
+
+    void OnDestroy()
+    {
+        WWWWrapMgr.Destroy();
+        HTTPWrapMgr.Destroy();
     }
 
     void Update()

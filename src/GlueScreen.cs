@@ -113,6 +113,12 @@ public class GlueScreen : MonoBehaviour
 		}
 	}
 
+	void Update()
+	{
+		// Frees a background frame left unused for more than 15 seconds.
+		M5UI2DParent.gc();
+	}
+
 	void OnDestroy()
 	{
 		// Only glue_conf is reset. glue_conf_s keeps its value for the next time this screen

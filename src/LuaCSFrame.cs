@@ -1,7 +1,25 @@
+using LuaInterface;
 using UnityEngine;
 
 public class LuaCSFrame : LuaToVariables
 {
+    // The frame's Lua class: self.component:RegisterEvent(name) binds the frame to an event, so that
+    // its OnEvent hears it.
+    public static void Register(System.IntPtr L)
+    {
+        using (LuaRgsHelper.RgsClass<LuaCSFrame, Component>("LuaCSFrame"))
+        {
+            LuaRgsHelper.FunctionX("RegisterEvent", RegisterEvent);
+        }
+    }
+
+    [MonoPInvokeCallback(typeof(LuaCSFunction))]
+    static int RegisterEvent(System.IntPtr L)
+    {
+        M5UI2DParent.BindEventAndFrame(LuaRgsHelper.Get<string>(2), LuaRgsHelper.Get<LuaCSFrame>(1));
+        return 0;
+    }
+
     private int mDepthInBackground = 0;
     private FrameStrataInt   mStrata = null;
     /// <summary>
@@ -83,7 +101,7 @@ public class LuaCSFrame : LuaToVariables
     /// <summary>
     /// 将界面放在最前
     /// </summary>
-    public void BringToFront(float val)
+    public void BringToFront(float val = 0)
     {
         BeDepthTweening(val);
         FadeOutTime = int.MaxValue;

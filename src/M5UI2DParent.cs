@@ -116,7 +116,7 @@ public static class M5UI2DParent
 	/// ignores prefab and sROOT. A prefab that has no LuaCSFrame still gets instantiated, but it is
 	/// not cached and the call returns null.
 	/// </summary>
-	public static LuaCSFrame GetOrCreateFrame(string name, GameObject prefab, GameObject sROOT)
+	public static LuaCSFrame GetOrCreateFrame(string name, GameObject prefab, GameObject sROOT = null)
 	{
 		LuaCSFrame s = null;
 		if (childsCSFrame.TryGetValue(name, out s))

@@ -1,11 +1,22 @@
+using System;
 using System.Collections.Generic;
+using LuaInterface;
 
 /// <summary>
 /// Localised texts. A text file holds one "id=text" entry per line; empty lines and lines
-/// starting with '#' are skipped.
+/// starting with '#' are skipped. The game's language files are Lua files under
+/// l10n/<language>/ that return the language's table of texts.
 /// </summary>
 public class MBLocalization
 {
+    // Made by the game's start.
+    public static MBLocalization instance;
+
+    // The language of the game's texts, as its folder under l10n/ is named ("zh_cn", "en_us").
+    public string langName = peltatro.GetCurLang();
+
+    static bool mReloading;
+
     public class TextInfo
     {
         public string id;
@@ -62,5 +73,45 @@ public class MBLocalization
             }
         }
         return null;
+    }
+
+    // The uri of a language file of the current language.
+    public static string MakeLangAssetUri(string file)
+    {
+        return "l10n/" + (instance != null ? instance.langName : peltatro.GetCurLang()) + "/" + file;
+    }
+
+    // Runs the language file and leaves what it returns (the language table) on the main Lua stack.
+    public static bool LoadLuaTextFile(string uri)
+    {
+        IntPtr L = LuaToAddonMgr.m_L;
+        int top = LuaDLL.lua_gettop(L);
+        if (!LuaToAddonMgr.LoadRawFile(uri))
+        {
+            return false;
+        }
+        LuaScriptMgr.PushTraceBack(L);
+        LuaDLL.lua_insert(L, -2);
+        LuaToAddonMgr.CallFunction(0, 1);
+        return LuaDLL.lua_gettop(L) > top;
+    }
+
+    // Switches the language and runs the loaded addons again, so that they load their texts in it.
+    public void RetryLoad(string name)
+    {
+        langName = name;
+        if (mReloading)
+        {
+            return;
+        }
+        mReloading = true;
+        foreach (var addon in new List<LuaToAddonMgr.AddonStruct>(LuaToAddonMgr.mAddons.Values))
+        {
+            if (addon.m_LoadState != E_ADDON.NONE)
+            {
+                LuaToAddonMgr.LoadModuleScript(addon);
+            }
+        }
+        mReloading = false;
     }
 }

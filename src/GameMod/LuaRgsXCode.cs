@@ -444,14 +444,13 @@ namespace GameMod {
 	    void AddName()
 	    {
 		    int pos = mTxtPos - 1;
-		    while (IsName(mStrData[mTxtPos] ))
+		    while (mTxtPos < mTxtEnd && IsName(mStrData[mTxtPos] ))
 		    {
 			    ++mTxtPos;
 		    }
 
-            // This matches any name that begins with "enum", so names like "enumValue" are also
-            // treated as the enum keyword.
-            if (mTxtEnd - pos > 4 &&
+            // Only the whole name "enum" is the keyword; "enumValue" is a name.
+            if (mTxtPos - pos == 4 &&
                     (mStrData[pos] == 'e' &&
                     (mStrData[pos + 1] == 'n') &&
                     (mStrData[pos + 2] == 'u') &&

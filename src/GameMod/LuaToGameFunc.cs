@@ -80,6 +80,8 @@ namespace GameMod
 								LuaRgsHelper.FunctionX("LoadAsset", LuaToLoadAsset.LoadAsset);
 								LuaRgsHelper.FunctionX("UnloadAsset", LuaToLoadAsset.UnloadAsset);
 								LuaRgsHelper.FunctionX("CacheAsset", LuaToLoadAsset.CacheAsset);
+								LuaRgsHelper.FunctionX("GetRequestCount", LuaToLoadAsset.GetRequestCount);
+								LuaRgsHelper.FunctionX("GetAssetLoadCount", LuaToLoadAsset.GetAssetLoadCount);
 
 								LuaRgsHelper.FunctionX("Log", LuaToLogger.Log);
 								LuaRgsHelper.FunctionX("LogNote", LuaToLogger.LogNote);
@@ -318,7 +320,7 @@ namespace GameMod
 				static int RetryLoadModule(IntPtr L)
 				{
 						string name = LuaDLL.lua_tostring(L, 1);
-						LuaToAddonMgr.AddonStruct mAddon = GCOptimize.X_TryGetValue(LuaToAddonMgr.mAddons, name);
+						LuaToAddonMgr.AddonStruct mAddon = LuaToAddonMgr.mAddons.TryGetValue(name);
 
 						if(mAddon != null)
 						{
@@ -475,7 +477,7 @@ namespace GameMod
 						}
 
 						FWDebugUtil.LogError("timer queue self pointer is bad type : {0} = {1}", raw.GetType(), raw);
-						return 1;
+						return 0;
 				}
 
 
@@ -853,13 +855,13 @@ namespace GameMod
 
 								if(tDataString.Length > 0)
 								{
-										if(tDataString.Length > GxDecryptStringByteBuf.Length)
+										if(tBytes.Length - 1 > GxDecryptStringByteBuf.Length)
 										{
-												GxDecryptStringByteBuf = new byte [tDataString.Length * 2];
+												GxDecryptStringByteBuf = new byte [tBytes.Length * 2];
 										}
 
-										Array.Copy(tBytes, 1, GxDecryptStringByteBuf, 0, tDataString.Length);
-										LuaDLL.lua_pushlstring(L, GxDecryptStringByteBuf, tDataString.Length);
+										Array.Copy(tBytes, 1, GxDecryptStringByteBuf, 0, tBytes.Length - 1);
+										LuaDLL.lua_pushlstring(L, GxDecryptStringByteBuf, tBytes.Length - 1);
 								}
 								else
 								{

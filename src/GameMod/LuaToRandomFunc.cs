@@ -8,6 +8,19 @@ namespace GameMod
     /// </summary>
     public class LuaToRandomFunc
     {
+        // Puts the functions into Privedex, under their own names.
+        public static void Register(System.IntPtr L)
+        {
+            using (LuaRgsHelper.RgsM(LuaToGameFunc.libName))
+            {
+                LuaRgsHelper.FunctionX("srand", srand);
+                LuaRgsHelper.FunctionX("rand_float_range", rand_float_range);
+                LuaRgsHelper.FunctionX("rand_float0", rand_float0);
+                LuaRgsHelper.FunctionX("rand_int", rand_int);
+                LuaRgsHelper.FunctionX("rand_float", rand_float);
+            }
+        }
+
         [MonoPInvokeCallback(typeof(LuaInterface.LuaCSFunction))]
         private static int srand(System.IntPtr L)
         {

@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 
 namespace Waste
@@ -52,6 +53,39 @@ namespace Waste
         public static string m_dir_vers
         {
             get { return persistentDataPath + "/vers/"; }
+        }
+
+        // Makes the folder when it is missing; false when it cannot be made.
+        public static bool VerifyDir(string dirPath)
+        {
+            try
+            {
+                Directory.CreateDirectory(dirPath);
+                return true;
+            }
+            catch (System.Exception e)
+            {
+                FWDebugUtil.Exception(e);
+                return false;
+            }
+        }
+
+        public static bool VerifyFileDir(string filePath)
+        {
+            return VerifyDir(Path.GetDirectoryName(filePath));
+        }
+
+        // The device's photo gallery: the Gallery folder under the persistent folder.
+        public static string m_dir_gallery
+        {
+            get { return persistentDataPath + "/Gallery/"; }
+        }
+
+        // Copies the image into the gallery.
+        public static void SaveImg2Gallery(string path)
+        {
+            VerifyDir(m_dir_gallery);
+            File.Copy(path, m_dir_gallery + Path.GetFileName(path), true);
         }
     }
 }

@@ -14,8 +14,9 @@ namespace Waste
                 return 0;
             }
             // The key is random per call and returned to the caller; only key % 4 + 1 (a rotate of
-            // 1 to 4 bits) matters, and DecryptString expects it as the first byte.
-            byte key = (byte)UnityEngine.Random.Range(0, 252);
+            // 1 to 4 bits) matters, and DecryptString expects it as the first byte. It is never 0,
+            // which the callers take for "nothing to write".
+            byte key = (byte)UnityEngine.Random.Range(1, 252);
             byte bitMoveCnt = (byte)(key % 4 + 1);
 
             int andKey = 0;
@@ -94,7 +95,7 @@ namespace Waste
             catch (Exception e)
             {
                 text = String.Empty;
-                FWDebugUtil.LogError("DecryptString Error %s.", e.ToString());
+                FWDebugUtil.LogError("DecryptString Error {0}.", e.ToString());
             }
         }
 

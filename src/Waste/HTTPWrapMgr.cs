@@ -43,7 +43,7 @@ namespace Waste
             LinkedListNode<HTTPBundle> node = this.mRequestHTTP.Last;
             while (node != null)
             {
-                if (node.Value.handle == handle)
+                if (node.Value.handle == handle && !node.Value.isCreate)
                 {
                     this.mRequestHTTP.Remove(node);
                     break;

@@ -161,11 +161,11 @@ public class WWWWrapMgr
 	protected void OnStopWWWRequest(int handle)
 	{
 		// Searches from the newest entry and removes only the first match; unknown handles are
-		// ignored.
+		// ignored, and so is the request in flight (the daemon removes it when it ends).
 		for (var iter = mRequestWWW.Last; iter != null; iter = iter.Previous)
 		{
 			var req = iter.Value;
-			if (req.handle == handle)
+			if (req.handle == handle && !req.isCreate)
 			{
 				mRequestWWW.Remove(iter);
 				break;

@@ -3,6 +3,7 @@ namespace GoogleMobileAds.Common.Mediation.UnityAds
 {
     public interface IUnityAdsClient
     {
+        void SetGDPRConsentMetaData(bool consent);
     }
 }
 
@@ -11,5 +12,8 @@ namespace GoogleMobileAds.Android.Mediation.UnityAds
     public class UnityAdsClient : GoogleMobileAds.Common.Mediation.UnityAds.IUnityAdsClient
     {
         public static UnityAdsClient Instance { get; } = new UnityAdsClient();
+
+        // There are no ad requests for the consent to go with.
+        public void SetGDPRConsentMetaData(bool consent) { }
     }
 }

@@ -57,6 +57,7 @@ namespace UnityEngine
         public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static string version = "1.0.0";
         public static bool isEditor { get { return false; } }
+        public static bool isPlaying { get { return true; } }
         public static int targetFrameRate = -1;
         public static event LogCallback logMessageReceived;
 

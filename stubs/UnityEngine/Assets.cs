@@ -39,8 +39,11 @@ namespace UnityEngine
                 o = Prefab.Build(Encoding.UTF8.GetString(bytes));
             else if (type.IsAssignableFrom(typeof(TextAsset)))
                 o = new TextAsset(bytes);
+            else if (type == typeof(AudioClip))
+                o = AudioClip.FromWav(bytes);
             else
                 return null;
+            if (o == null) return null;
             o.name = Path.GetFileNameWithoutExtension(name);
             return o;
         }
