@@ -31,6 +31,7 @@ public sealed class GameRun : IDisposable
         Content = Path.Combine(root, "content");
         Persistent = Path.Combine(root, "persistent");
         CopyDir(Path.Combine(Repo, "content", "Resources"), Path.Combine(Content, "Resources"));
+        CopyDir(Path.Combine(Repo, "content", "Scenes"), Path.Combine(Content, "Scenes"));
         var bundle = Path.Combine(root, "bundle");
         Directory.CreateDirectory(bundle);
         File.Copy(Path.Combine(Repo, "content", "bundles", "gameupdater", "GameUpdater.prefab"), Path.Combine(bundle, "GameUpdater.prefab"));
