@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using GameMod;
 using LuaInterface;
 using UnityEngine;
+using Waste;
 
 /// <summary>
 /// Loads the game once the updater has finished: the main Lua state, the bindings, the addons
@@ -24,6 +26,7 @@ public class GameAppLoad : MonoBehaviour
             go.transform.parent = GameApp.mInstance.transform;
         }
         mInstance = go.AddComponent<GameAppLoad>();
+        go.AddComponent<GlobalTimer>();
         mRequests.Clear();
         mLoadTicker = null;
 
@@ -31,7 +34,13 @@ public class GameAppLoad : MonoBehaviour
         AssetPoolManager.Init();
         PrefabManager.Init();
         LuaToAddonMgr.Init();
+        LuaRgsEvent.m_luaHandlers.Clear();
         Register(LuaToAddonMgr.m_L);
+        MBLocalization.instance = new MBLocalization();
+        WWWWrapMgr.Create();
+        HTTPWrapMgr.Create();
+        iap.Init();
+        GM_TOOL.TcpClient.Load(GameApp.mInstance.gameObject);
 
         var modules = LuaToAddon.LoadModules();
         foreach (var modu in modules)
@@ -56,6 +65,16 @@ public class GameAppLoad : MonoBehaviour
         using (LuaRgsHelper.RgsClass<Component, UnityEngine.Object>("UnityEngine.Component"))
         {
         }
+        LuaToGameFunc.Register(L);
+        LuaToPrivedex.Register(L);
+        LuaToRandomFunc.Register(L);
+        LuaCSFrame.Register(L);
+    }
+
+    void OnDestroy()
+    {
+        WWWWrapMgr.Destroy();
+        HTTPWrapMgr.Destroy();
     }
 
     void Update()

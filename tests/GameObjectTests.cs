@@ -101,7 +101,7 @@ end"))
     public void ScriptedTouchesCallTheLuaHandlers()
     {
         using (var run = Game(@"
-local function log(...) print(table.concat({...}, ' ')) end
+local function log(...) print('> ' .. table.concat({...}, ' ')) end
 function Build(app)
     local ui = app:GO_AddChild('menu/uiroot')
     a = ui:GO_AddChild('menu/button')
@@ -146,7 +146,7 @@ end"))
             run.RunUntil(() => false, 66);
             run.CallAddon("scene", "Off");
             run.RunUntil(() => false, 110);
-            var events = run.Log.FindAll(l => !l.StartsWith("["));
+            var events = run.Log.FindAll(l => l.StartsWith("> ")).ConvertAll(l => l.Substring(2));
             Assert.Equal(new[] { "press true", "press false", "click 1", "drag start 2", "drag 60 0", "drag 50 20", "drag stop",
                 "tooltip true", "tooltip false", "dd start 3", "dd release 1", "press true", "press false" }, events);
         }

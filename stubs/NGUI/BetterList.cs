@@ -1,40 +1,42 @@
-// Stand-in for NGUI's BetterList<T>: a list whose size field and indexer are read directly.
-using System.Collections.Generic;
+// Stand-in for NGUI: BetterList<T>, a list over a growing buffer whose first size items are in use
+// (size and the indexer are read directly). A unique list adds an item only once.
+using System;
 
 public class BetterList<T>
 {
-    public T[] buffer = new T[0];
-    public int size = 0;
+    public T[] buffer;
+    public int size;
+    readonly bool mUnique;
 
-    public T this[int i]
+    public BetterList() : this(false, 0) { }
+
+    public BetterList(bool unique, int capacity)
     {
-        get { return buffer[i]; }
-        set { buffer[i] = value; }
+        mUnique = unique;
+        buffer = new T[capacity];
+    }
+
+    public T this[int i] { get { return buffer[i]; } set { buffer[i] = value; } }
+
+    public bool Contains(T item)
+    {
+        return Array.IndexOf(buffer, item, 0, size) >= 0;
     }
 
     public void Add(T item)
     {
-        if (size == buffer.Length) System.Array.Resize(ref buffer, System.Math.Max(8, size * 2));
+        if (mUnique && Contains(item)) return;
+        if (size == buffer.Length) Array.Resize(ref buffer, Math.Max(8, size * 2));
         buffer[size++] = item;
-    }
-
-    public bool Contains(T item)
-    {
-        for (int i = 0; i < size; i++) if (EqualityComparer<T>.Default.Equals(buffer[i], item)) return true;
-        return false;
     }
 
     public bool Remove(T item)
     {
-        for (int i = 0; i < size; i++)
-            if (EqualityComparer<T>.Default.Equals(buffer[i], item))
-            {
-                --size;
-                System.Array.Copy(buffer, i + 1, buffer, i, size - i);
-                buffer[size] = default(T);
-                return true;
-            }
-        return false;
+        int i = Array.IndexOf(buffer, item, 0, size);
+        if (i < 0) return false;
+        Array.Copy(buffer, i + 1, buffer, i, --size - i);
+        buffer[size] = default(T);
+        return true;
     }
 
     public void Clear() { size = 0; }

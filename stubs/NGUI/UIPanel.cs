@@ -1,8 +1,13 @@
-// Stand-in for NGUI's UIPanel: clipping and the offset that keeps bounds inside the clip region.
+// Stand-in for NGUI's UIPanel: its depth orders the panel among the others; clipping and the offset
+// that keeps bounds inside the clip region (nothing is drawn).
 using UnityEngine;
 
 public class UIPanel : MonoBehaviour
 {
+    [SerializeField] int mDepth;
+
+    public int depth { get { return mDepth; } set { mDepth = value; } }
+
     public UIDrawCall.Clipping clipping = UIDrawCall.Clipping.None;
     // Clip region: centre x, y and size z, w, in the panel's local space.
     public Vector4 baseClipRegion;

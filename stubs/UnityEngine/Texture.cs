@@ -107,9 +107,4 @@ namespace UnityEngine
         public Material() { }
         public Material(Material source) { mainTexture = source.mainTexture; renderQueue = source.renderQueue; name = source.name; }
     }
-
-    public class AudioClip : Object
-    {
-        public float length;
-    }
 }
