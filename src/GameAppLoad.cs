@@ -56,6 +56,8 @@ public class GameAppLoad : MonoBehaviour
         using (LuaRgsHelper.RgsClass<Component, UnityEngine.Object>("UnityEngine.Component"))
         {
         }
+        NGUI.ToLua.LuaToDragDropItem.Register(L);
+        LuaToTangramScript.Register(L);
     }
 
     void Update()

@@ -37,8 +37,7 @@ public class LuaToTangramScript
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     static int get_GO_name(IntPtr L)
     {
-        // Argument 1 is read as a GameObject even though it is registered on TangramShape.
-        var one = LuaRgsHelper.Get<UnityEngine.GameObject>(1);
+        var one = LuaRgsHelper.GetGameObject(1);
         LuaRgsHelper.Put<string>(one.name);
         // The return value is the number of values pushed onto the Lua stack.
         return 1;
