@@ -69,6 +69,8 @@ public class GameAppLoad : MonoBehaviour
         LuaToPrivedex.Register(L);
         LuaToRandomFunc.Register(L);
         LuaCSFrame.Register(L);
+        NGUI.ToLua.LuaToDragDropItem.Register(L);
+        LuaToTangramScript.Register(L);
     }
 
     void OnDestroy()
