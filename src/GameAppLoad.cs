@@ -53,6 +53,7 @@ public class GameAppLoad : MonoBehaviour
     static void Register(IntPtr L)
     {
         LuaToGameObject.Register(L);
+        NGUI.ToLua.LuaToPaintingCanvas.Register(L);
         using (LuaRgsHelper.RgsClass<Component, UnityEngine.Object>("UnityEngine.Component"))
         {
         }

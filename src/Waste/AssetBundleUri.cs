@@ -56,5 +56,19 @@ namespace Waste
         {
             get { return persistentDataPath + "/vers/"; }
         }
+
+        // Makes sure the folder of the file exists; false when it cannot be made.
+        public static bool VerifyFileDir(string filePath)
+        {
+            try
+            {
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(filePath));
+                return true;
+            }
+            catch (System.Exception)
+            {
+                return false;
+            }
+        }
     }
 }

@@ -15,6 +15,14 @@ public static class NGUITools
         return null;
     }
 
+    // The camera that draws the layer: the first enabled one whose culling mask holds it.
+    public static Camera FindCameraForLayer(int layer)
+    {
+        foreach (var cam in Camera.allCameras)
+            if (cam.isActiveAndEnabled && (cam.cullingMask & (1 << layer)) != 0) return cam;
+        return null;
+    }
+
     // The widgets under go have a new parent: their draw calls are rebuilt.
     public static void MarkParentAsChanged(GameObject go)
     {

@@ -6,6 +6,7 @@ public class UIPanel : MonoBehaviour
     public UIDrawCall.Clipping clipping = UIDrawCall.Clipping.None;
     // Clip region: centre x, y and size z, w, in the panel's local space.
     public Vector4 baseClipRegion;
+    public int depth;
 
     // The move that brings the rect min..max (panel local) inside the clip region.
     public Vector3 CalculateConstrainOffset(Vector2 min, Vector2 max)

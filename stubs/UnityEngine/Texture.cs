@@ -79,7 +79,7 @@ namespace UnityEngine
             }
         }
 
-        byte[] Encode(bool png)
+        byte[] Encode(bool png, int quality = 75)
         {
             using (var img = new Image<Rgba32>(Math.Max(width, 1), Math.Max(height, 1)))
             using (var ms = new MemoryStream())
@@ -90,19 +90,30 @@ namespace UnityEngine
                         var c = m_Pixels[y * width + x];
                         img[x, height - 1 - y] = new Rgba32(c.r, c.g, c.b, c.a);
                     }
-                if (png) img.SaveAsPng(ms); else img.SaveAsJpeg(ms);
+                if (png) img.SaveAsPng(ms); else img.SaveAsJpeg(ms, new SixLabors.ImageSharp.Formats.Jpeg.JpegEncoder { Quality = quality });
                 return ms.ToArray();
             }
         }
 
         public byte[] EncodeToPNG() { return Encode(true); }
         public byte[] EncodeToJPG() { return Encode(false); }
+        public byte[] EncodeToJPG(int quality) { return Encode(false, quality); }
+    }
+
+    public static class ImageConversion
+    {
+        public static byte[] EncodeToPNG(Texture2D tex) { return tex.EncodeToPNG(); }
+        public static byte[] EncodeToJPG(Texture2D tex, int quality) { return tex.EncodeToJPG(quality); }
     }
 
     public class Material : Object
     {
         public Texture mainTexture;
         public int renderQueue = 3000;
+        readonly System.Collections.Generic.Dictionary<string, Texture> m_Textures = new System.Collections.Generic.Dictionary<string, Texture>();
+
+        public void SetTexture(string name, Texture tex) { m_Textures[name] = tex; }
+        public Texture GetTexture(string name) { return m_Textures.TryGetValue(name, out var tex) ? tex : null; }
 
         public Material() { }
         public Material(Material source) { mainTexture = source.mainTexture; renderQueue = source.renderQueue; name = source.name; }
