@@ -7,6 +7,12 @@ public class UIRoot : MonoBehaviour
 
     public int activeHeight { get { return manualHeight; } }
 
-    // Virtual units per screen pixel.
-    public float pixelSizeAdjustment { get { return (float)activeHeight / Screen.height; } }
+    // UI units a screen pixel stands for.
+    public float pixelSizeAdjustment { get { return Screen.height > 0 ? (float)activeHeight / Screen.height : 1f; } }
+
+    public static float GetPixelSizeAdjustment(GameObject go)
+    {
+        UIRoot root = NGUITools.FindInParents<UIRoot>(go);
+        return root != null ? root.pixelSizeAdjustment : 1f;
+    }
 }
