@@ -61,11 +61,11 @@ public class GameAppLoad : MonoBehaviour
     // Every binding class registers itself here.
     static void Register(IntPtr L)
     {
-        LuaToGameObject.Register(L);
-        NGUI.ToLua.LuaToPaintingCanvas.Register(L);
         using (LuaRgsHelper.RgsClass<Component, UnityEngine.Object>("UnityEngine.Component"))
         {
         }
+        LuaToGameObject.Register(L);
+        NGUI.ToLua.LuaToPaintingCanvas.Register(L);
         LuaToGameFunc.Register(L);
         LuaToPrivedex.Register(L);
         LuaToRandomFunc.Register(L);
