@@ -56,6 +56,15 @@ public class GameAppLoad : MonoBehaviour
         using (LuaRgsHelper.RgsClass<Component, UnityEngine.Object>("UnityEngine.Component"))
         {
         }
+        NGUI.ToLua.LuaToFontString.Register(L);
+        NGUI.ToLua.LuaToButton.Register(L);
+        NGUI.ToLua.LuaToInputField.Register(L);
+        NGUI.ToLua.LuaToSlider.Register(L);
+        NGUI.ToLua.LuaToTexture.Register(L);
+        NGUI.ToLua.LuaToScrollView.Register(L);
+        NGUI.ToLua.LuaToScrollEndless.Register(L);
+        NGUI.ToLua.LuaToScrollObjects.Register(L);
+        NGUI.ToLua.LuaToScrollSurface.Register(L);
     }
 
     void Update()

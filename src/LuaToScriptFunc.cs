@@ -54,6 +54,11 @@ public class NGUIScriptListener : UIEventListener
         }
     }
 
+    public LuaFunction GetScriptFunc(string k)
+    {
+        return callbackFunc.TryGetValue(k);
+    }
+
     private void ClearScriptFunc()
     {
         var it = callbackFunc.GetEnumerator();
@@ -216,7 +221,10 @@ public class LuaToScriptObject
     {
         LuaRgsHelper.luaL_argcheck(L, 2, "Usage: GetScript(\"type\")");
 
-        return 0;
+        GameObject gameObject = LuaRgsHelper.GetGameObject(1);
+        var lstner = gameObject != null ? GCOptimize.X_GetComponent<NGUIScriptListener>(gameObject) : null;
+        LuaRgsHelper.PutVarObject(lstner != null ? lstner.GetScriptFunc(LuaRgsHelper.Get<string>(2)) : null);
+        return 1;
     }
 
     [MonoPInvokeCallback(typeof(LuaCSFunction))]

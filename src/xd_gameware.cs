@@ -17,6 +17,12 @@ public static class xd_gameware
         get { return Application.dataPath; }
     }
 
+    // The device clock in whole seconds (Unix time).
+    public static int GetCurTime()
+    {
+        return (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+    }
+
     /// <summary>
     /// Sends a UDP probe to "ip:port" and waits up to timeoutMs for the reply; returns the
     /// round-trip time in ms (at least 1), or 0 when nothing came back.

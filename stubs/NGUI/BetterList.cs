@@ -6,6 +6,9 @@ public class BetterList<T>
     public T[] buffer = new T[0];
     public int size = 0;
 
+    public BetterList() { }
+    public BetterList(bool unused, int capacity) { buffer = new T[capacity]; }
+
     public T this[int i]
     {
         get { return buffer[i]; }

@@ -15,6 +15,37 @@ public static class NGUITools
         return null;
     }
 
+    // The camera that draws the layer: the first enabled one whose culling mask holds it.
+    public static Camera FindCameraForLayer(int layer)
+    {
+        foreach (var cam in Camera.allCameras)
+            if (cam.isActiveAndEnabled && (cam.cullingMask & (1 << layer)) != 0) return cam;
+        return null;
+    }
+
+    public static bool GetActive(GameObject go)
+    {
+        return go && go.activeInHierarchy;
+    }
+
+    public static void SetActive(GameObject go, bool state)
+    {
+        if (go) go.SetActive(state);
+    }
+
+    // A copy of prefab under parent, at the parent's origin and on its layer.
+    public static GameObject AddChild(GameObject parent, GameObject prefab)
+    {
+        GameObject go = Object.Instantiate(prefab);
+        Transform t = go.transform;
+        t.SetParent(parent.transform, false);
+        t.localPosition = Vector3.zero;
+        t.localRotation = Quaternion.identity;
+        t.localScale = Vector3.one;
+        go.layer = parent.layer;
+        return go;
+    }
+
     // The widgets under go have a new parent: their draw calls are rebuilt.
     public static void MarkParentAsChanged(GameObject go)
     {

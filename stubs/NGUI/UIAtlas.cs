@@ -8,6 +8,20 @@ public class UIAtlas : MonoBehaviour
     public bool mLazy;
     // Quiet frames to wait before this atlas is unloaded.
     public int mUnloadFrame = 450;
+    // The sprites: named rects of the texture.
+    public System.Collections.Generic.List<Sprite> spriteList = new System.Collections.Generic.List<Sprite>();
+
+    [System.Serializable]
+    public class Sprite
+    {
+        public string name;
+        public int x, y, width, height;
+    }
+
+    public Sprite GetSprite(string name)
+    {
+        return spriteList.Find(s => s.name == name);
+    }
 
     public Texture texture { get { return GetTexture(); } }
 

@@ -105,6 +105,8 @@ public class UICamera : MonoBehaviour
             currentTouchID = -1;
             currentTouch = mMouse;
             Process(Input.mousePosition, Input.GetMouseButtonDown(0), Input.GetMouseButtonUp(0), true);
+            float wheel = Input.GetAxis("Mouse ScrollWheel");
+            if (wheel != 0f) Notify(hoveredObject, "OnScroll", wheel);
         }
         currentTouch = null;
         currentTouchID = -100;

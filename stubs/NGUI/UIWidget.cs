@@ -9,6 +9,7 @@ public class UIWidget : MonoBehaviour
     public float aspectRatio = 1f;
     public Color color = Color.white;
     public Material material;
+    public bool autoResizeBoxCollider;
     [System.NonSerialized] public UIDrawCall drawCall;
 
     [SerializeField] protected int mWidth = 100;
@@ -46,6 +47,14 @@ public class UIWidget : MonoBehaviour
             mHeight = value;
             if (keepAspectRatio == AspectRatioSource.BasedOnHeight) mWidth = Mathf.RoundToInt(mHeight * aspectRatio);
         }
+    }
+
+    public Transform cachedTransform { get { return transform; } }
+
+    public void SetDimensions(int w, int h)
+    {
+        width = w;
+        height = h;
     }
 
     public virtual Texture mainTexture

@@ -22,12 +22,13 @@ namespace UnityEngine
     public static class Input
     {
         // A line of the script: at frame, pointer (finger id, or -1 for the mouse) goes down, moves or goes up at (x, y).
-        struct Step { public int frame, id; public string what; public Vector2 pos; }
+        struct Step { public int frame, id; public string what; public Vector2 pos; public float wheel; }
 
         static readonly List<Step> s_Steps = new List<Step>();
         static int s_Next;
         static readonly List<Touch> s_Touches = new List<Touch>();
         static bool s_Mouse, s_MouseDown, s_MouseUp;
+        static float s_Wheel;
 
         public static bool multiTouchEnabled = true;
         public static bool touchSupported { get { return true; } }
@@ -42,9 +43,10 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int b) { return b == 0 && s_MouseUp; }
         public static bool GetKeyDown(KeyCode k) { return false; }
         public static bool GetKey(KeyCode k) { return false; }
-        public static float GetAxis(string name) { return 0f; }
+        public static float GetAxis(string name) { return name == "Mouse ScrollWheel" ? s_Wheel : 0f; }
 
-        // Reads the script of lines "<frame> <down|move|up> <touch id|mouse> <x> <y>"; "#" starts a comment.
+        // Reads the script of lines "<frame> <down|move|up> <touch id|mouse> <x> <y>" and "<frame> wheel mouse <x> <y> <delta>";
+        // "#" starts a comment.
         public static void LoadScript(string path) { SetScript(File.ReadAllText(path)); }
 
         public static void SetScript(string text)
@@ -57,7 +59,7 @@ namespace UnityEngine
                 string line = raw.Split('#')[0].Trim();
                 if (line.Length == 0) continue;
                 var f = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                if (f.Length != 5 || (f[1] != "down" && f[1] != "move" && f[1] != "up"))
+                if (f.Length != (f[1] == "wheel" ? 6 : 5) || (f[1] != "down" && f[1] != "move" && f[1] != "up" && f[1] != "wheel"))
                     throw new FormatException("input script line " + n + ": " + raw);
                 s_Steps.Add(new Step
                 {
@@ -65,6 +67,7 @@ namespace UnityEngine
                     what = f[1],
                     id = f[2] == "mouse" ? -1 : int.Parse(f[2], CultureInfo.InvariantCulture),
                     pos = new Vector2(float.Parse(f[3], CultureInfo.InvariantCulture), float.Parse(f[4], CultureInfo.InvariantCulture)),
+                    wheel = f.Length > 5 ? float.Parse(f[5], CultureInfo.InvariantCulture) : 0f,
                 });
             }
             s_Steps.Sort((a, b) => a.frame.CompareTo(b.frame));
@@ -76,6 +79,7 @@ namespace UnityEngine
             s_Touches.Clear();
             s_Next = 0;
             s_Mouse = s_MouseDown = s_MouseUp = false;
+            s_Wheel = 0f;
             mousePosition = Vector3.zero;
         }
 
@@ -91,6 +95,7 @@ namespace UnityEngine
                 s_Touches[i] = t;
             }
             s_MouseDown = s_MouseUp = false;
+            s_Wheel = 0f;
             for (; s_Next < s_Steps.Count && s_Steps[s_Next].frame <= frame; s_Next++)
             {
                 var s = s_Steps[s_Next];
@@ -99,6 +104,7 @@ namespace UnityEngine
                     mousePosition = s.pos;
                     if (s.what == "down") s_Mouse = s_MouseDown = true;
                     else if (s.what == "up") { s_Mouse = false; s_MouseUp = true; }
+                    else if (s.what == "wheel") s_Wheel += s.wheel;
                     continue;
                 }
                 int i = s_Touches.FindIndex(t => t.fingerId == s.id);

@@ -20,6 +20,7 @@ namespace NGUI.ToLua
 		{
 			using (LuaRgsHelper.RgsClass<UIButton, Component>(LuaToButton.TypeOfButton))
 			{
+				LuaRgsHelper.ClassType<UIButton>();
 				LuaRgsHelper.FunctionX("SetNormalTexture", new LuaCSFunction(LuaToButton.SetNormalTexture));
 				LuaRgsHelper.FunctionX("SetHighlightTexture", new LuaCSFunction(LuaToButton.SetHighlightTexture));
 				LuaRgsHelper.FunctionX("SetPressedTexture", new LuaCSFunction(LuaToButton.SetPressedTexture));

@@ -22,6 +22,7 @@ namespace NGUI.ToLua
             // must stay inside this block.
             using (var rgs = LuaRgsHelper.RgsClass<UIInput, Component>(TypeOfInputField))
             {
+                LuaRgsHelper.ClassType<UIInput>();
                 LuaRgsHelper.FunctionX("GetTextField", GetTextField);
                 LuaRgsHelper.FunctionX("Enable", Enable);
                 LuaRgsHelper.FunctionX("Disable", Disable);

@@ -238,7 +238,7 @@ namespace NGUI.ToLua
             }
             else
             {
-                LuaDLL.luaL_error(L, "invalid arguments to method: RgsScroll");
+                LuaDLL.luaL_error(L, "invalid arguments to method: RgsHorizontal");
             }
             return 0;
         }
@@ -271,7 +271,7 @@ namespace NGUI.ToLua
             }
             else
             {
-                LuaDLL.luaL_error(L, "invalid arguments to method: RgsScroll");
+                LuaDLL.luaL_error(L, "invalid arguments to method: RgsVertical");
             }
             return 0;
         }
@@ -289,7 +289,7 @@ namespace NGUI.ToLua
                     int key = LuaRgsHelper.Get<int>(2);
                     // An unknown key yields null, and the call then does nothing; the error branch
                     // runs only when the argument types are wrong.
-                    M3SVSettings.VerticalDisplay display = GCOptimize.X_TryGetValue<int, M3SVSettings.VerticalDisplay>(M3SVSettings.cache, key);
+                    M3SVSettings.VerticalDisplay display = ShortcutExtensionsDict10.TryGetValue<int, M3SVSettings.VerticalDisplay>(M3SVSettings.cache, key);
                     if (display != null)
                     {
                         component.InitHorizontal(display);
@@ -316,7 +316,7 @@ namespace NGUI.ToLua
                     int key = LuaRgsHelper.Get<int>(2);
                     // If no layout was registered under this key, the call does nothing, so a
                     // layout must be registered before it is applied.
-                    M3SVSettings.VerticalDisplay display = GCOptimize.X_TryGetValue<int, M3SVSettings.VerticalDisplay>(M3SVSettings.cache, key);
+                    M3SVSettings.VerticalDisplay display = ShortcutExtensionsDict10.TryGetValue<int, M3SVSettings.VerticalDisplay>(M3SVSettings.cache, key);
                     if (display != null)
                     {
                         component.InitVertical(display);
@@ -325,7 +325,7 @@ namespace NGUI.ToLua
             }
             else
             {
-                LuaDLL.luaL_error(L, "invalid arguments to method: SetVerticalDisplay");
+                LuaDLL.luaL_error(L, "invalid arguments to method: SetVDisplay");
             }
             return 0;
         }
@@ -511,6 +511,7 @@ namespace NGUI.ToLua
             LuaRgsHelper.RgsObject rgsObject = LuaRgsHelper.RgsClass<UISlider, UnityEngine.Component>("Slider");
             try
             {
+                LuaRgsHelper.ClassType<UISlider>();
                 LuaRgsHelper.FunctionX("SetVisible", new LuaCSFunction(LuaToScriptObject.SetVisible));
                 LuaRgsHelper.FunctionX("GetFontString", new LuaCSFunction(LuaToFontString.GetFontString));
                 LuaRgsHelper.FunctionX("GetTexture", new LuaCSFunction(LuaToTexture.GetTexture));

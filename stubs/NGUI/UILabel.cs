@@ -1,0 +1,13 @@
+// Stand-in for NGUI's UILabel: a widget that shows a text (kept, not drawn).
+using UnityEngine;
+
+public class UILabel : UIWidget
+{
+    [SerializeField] string mText = "";
+
+    public string text
+    {
+        get { return mText; }
+        set { mText = value ?? ""; }
+    }
+}
