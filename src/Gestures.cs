@@ -131,7 +131,6 @@ public class Gestures : MonoBehaviour {
     public static void CorrectBounds()
     {
         Vector3 rootvector;
-        rootvector = GestScale.localScale;
 
         //触控版本
         if (GestTouch != null)
@@ -142,6 +141,7 @@ public class Gestures : MonoBehaviour {
         }
         else
         {
+            rootvector = GestScale.localScale;
             CorrectBounds(GestCamera, rootvector);
         }
     }

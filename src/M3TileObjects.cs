@@ -395,8 +395,8 @@ public class M3TileObjects : MonoBehaviour
 
 
 	/// <summary>
-	/// Moves every child page directly and adds the delta for the next MoveDrag. Page positions are
-	/// read as mBasedOnPos plus local position.
+	/// Moves every child page directly, adds the delta and lets MoveDrag recycle pages against the
+	/// scroll view's clip region. Page positions are read as mBasedOnPos plus local position.
 	/// </summary>
 	public void OnDragScroll(Vector3 delta)
 	{
@@ -405,6 +405,7 @@ public class M3TileObjects : MonoBehaviour
 		{
 			t.localPosition += delta;
 		}
+		MoveDrag(mScroll.panel.finalClipRegion);
 	}
 
 

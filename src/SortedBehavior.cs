@@ -53,7 +53,7 @@ public class SortedBehavior : MonoBehaviour
             for (int i = 0; i < ct; i++)
             {
                 Renderer render = mChildRenders[i];
-                if (render == null || render.materials == null)
+                if (render == null || render.sharedMaterials == null)
                     continue;
                 for (int j = 0; j < render.sharedMaterials.Length; j++)
                 {

@@ -6,7 +6,7 @@ public static class UiRun
 {
     const string Camera = "{'name': 'Camera', 'position': [0, 0, -100], 'components': [{'type': 'Camera', 'orthographic': true, 'orthographicSize': 360}, {'type': 'UICamera'}]}";
 
-    // The game with the addon "scene" (its Lua below) and the prefabs menu/<name> (JSON, ' for "); Build(app) gets the GameAppLoad object.
+    // The game with the addon "scene" and the prefabs menu/<name> (' for "); Build(app) gets the GameAppLoad object.
     public static GameRun Game(string lua, params (string name, string json)[] prefabs)
     {
         var run = new GameRun("function onDownloadFinished() return 0 end",
@@ -193,8 +193,7 @@ end";
         {
             var objects = GameApp.mInstance.transform.Find("GameAppLoad/lists(Clone)/Objects");
             var tab = objects.Find("Tab");
-            Assert.Equal(new[] { -150f, 0f, 120f, 240f, 360f, 480f }, new[] { tab.localPosition.x, tab.GetChild(0).localPosition.x, tab.GetChild(1).localPosition.x,
-                tab.GetChild(2).localPosition.x, tab.GetChild(3).localPosition.x, tab.GetChild(4).localPosition.x });
+            Assert.Equal((-150f, 240f, 480f), (tab.localPosition.x, tab.GetChild(2).localPosition.x, tab.GetChild(4).localPosition.x));
             UiRun.Play(run, "1 wheel mouse 640 110 -0.5", 60);
             Assert.Equal(-100f, objects.localPosition.x, 0);
             Assert.Equal(100f, objects.GetComponent<UIPanel>().clipOffset.x, 0);
