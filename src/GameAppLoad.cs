@@ -72,6 +72,15 @@ public class GameAppLoad : MonoBehaviour
         LuaCSFrame.Register(L);
         NGUI.ToLua.LuaToDragDropItem.Register(L);
         LuaToTangramScript.Register(L);
+        NGUI.ToLua.LuaToFontString.Register(L);
+        NGUI.ToLua.LuaToButton.Register(L);
+        NGUI.ToLua.LuaToInputField.Register(L);
+        NGUI.ToLua.LuaToSlider.Register(L);
+        NGUI.ToLua.LuaToTexture.Register(L);
+        NGUI.ToLua.LuaToScrollView.Register(L);
+        NGUI.ToLua.LuaToScrollEndless.Register(L);
+        NGUI.ToLua.LuaToScrollObjects.Register(L);
+        NGUI.ToLua.LuaToScrollSurface.Register(L);
     }
 
     void OnDestroy()
