@@ -122,6 +122,8 @@ public static class LuaToAddonMgr
             addon.m_Ref_Module = LuaDLL.luaL_ref(m_L, LuaIndexes.LUA_REGISTRYINDEX);
             addon.m_Index = ++mLoadIndex;
         }
+        // Marked before the files run, so that the addon's own code asking for it does not load it again.
+        addon.m_LoadState = E_ADDON.LOADED;
         bool ok = true;
         foreach (string file in addon.m_Files)
         {
