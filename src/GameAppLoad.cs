@@ -7,13 +7,14 @@ using Waste;
 
 /// <summary>
 /// Loads the game once the updater has finished: the main Lua state, the bindings, the addons
-/// of the module list; then it watches the downloaded addon files and runs the loading requests
-/// that Lua posts (addons to load, one a frame) and Lua's load ticker.
+/// of the module list; then it watches the downloaded addon files, and keeps the asset loads
+/// that Lua posts while it loads (AppLoad_PostRequest, AppLoad_WaitRequest) and calls Lua's
+/// load ticker every frame.
 /// </summary>
 public class GameAppLoad : MonoBehaviour
 {
     static GameAppLoad mInstance;
-    static readonly Queue<string> mRequests = new Queue<string>();
+    static readonly List<Request> mRequests = new List<Request>();
     static LuaFunction mLoadTicker;
 
     public static void StartLoad()
@@ -92,10 +93,6 @@ public class GameAppLoad : MonoBehaviour
     void Update()
     {
         LuaToLoadAddon.Tick();
-        if (mRequests.Count > 0)
-        {
-            LuaToAddonMgr.GetModule(LuaToAddonMgr.m_L, mRequests.Dequeue());
-        }
         if (mLoadTicker != null)
         {
             int top = mLoadTicker.BeginPCall();
@@ -104,18 +101,19 @@ public class GameAppLoad : MonoBehaviour
         }
     }
 
-    // AppLoad_PostRequest(addonName): load that addon in a later frame.
+    // AppLoad_PostRequest(uri): starts loading the asset.
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     public static int ToLua_PostRequest(IntPtr L)
     {
-        mRequests.Enqueue(LuaRgsHelper.Get<string>(1));
+        mRequests.Add(AssetBundleManager.LoadAsync<UnityEngine.Object>(LuaRgsHelper.Get<string>(1)));
         return 0;
     }
 
-    // AppLoad_WaitRequest(): the number of posted requests not run yet.
+    // AppLoad_WaitRequest(): the number of posted loads not done yet.
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     public static int ToLua_WaitRequest(IntPtr L)
     {
+        mRequests.RemoveAll(r => r.isDone);
         LuaRgsHelper.Put(mRequests.Count);
         return 1;
     }
@@ -139,16 +137,20 @@ public class GameAppLoad : MonoBehaviour
         return 0;
     }
 
+    // AppLoad_GetInstance(): the loader's GameObject.
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     public static int ToLua_GetInstance(IntPtr L)
     {
-        LuaRgsHelper.Put(mInstance);
+        LuaRgsHelper.Put(mInstance.gameObject);
         return 1;
     }
 
+    // PoolManager_LoadData(): starts the asset pools and the prefab instance pool (once).
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     public static int PoolManager_LoadData(IntPtr L)
     {
+        AssetPoolManager.Init();
+        PrefabManager.Init();
         return 0;
     }
 }

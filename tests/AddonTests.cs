@@ -63,4 +63,32 @@ public class AddonTests
             Assert.InRange(waited, 1.5, 4);
         }
     }
+
+    [Fact]
+    public void LoadingPostsAssetLoadsAndTicksUntilTheyAreDone()
+    {
+        using (var run = Game(
+            ("Resources/lua/src/module.json", "{\"load\": {\"files\": [\"lua/load\"]}}"),
+            ("Resources/menu/a.txt", "asset"),
+            ("Resources/lua/load.lua", @"
+local P = Privedex
+local app = P.AppLoad_GetInstance()
+P.PoolManager_LoadData()
+P.AppLoad_PostRequest('menu/a')
+P.AppLoad_PostRequest('menu/missing')
+local posted, ticks = P.AppLoad_WaitRequest(), 0
+P.AppLoad_SetTicker(function()
+    ticks = ticks + 1
+    if P.AppLoad_WaitRequest() == 0 then
+        P.AppLoad_SetTicker(nil)
+        P.AppLoad_SetStarted()
+        print('loaded ' .. posted .. ' in ' .. ticks .. ' ticks, loader ' .. (app.GO_parent and 'is a GameObject' or '?'))
+    end
+end)")).Start())
+        {
+            Assert.True(run.RunUntil(() => run.Logged("loaded 2 in 1 ticks, loader is a GameObject")), string.Join("\n", run.Log));
+            run.RunUntil(() => false, 5);
+            Assert.Single(run.Log.FindAll(l => l.StartsWith("loaded")));
+        }
+    }
 }
