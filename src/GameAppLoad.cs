@@ -32,8 +32,7 @@ public class GameAppLoad : MonoBehaviour
         mLoadTicker = null;
 
         Waste.AssetBundleManager.Init();
-        AssetPoolManager.Init();
-        PrefabManager.Init();
+        StartPools();
         LuaToAddonMgr.Init();
         LuaRgsEvent.m_luaHandlers.Clear();
         Register(LuaToAddonMgr.m_L);
@@ -149,8 +148,16 @@ public class GameAppLoad : MonoBehaviour
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     public static int PoolManager_LoadData(IntPtr L)
     {
+        StartPools();
+        return 0;
+    }
+
+    // The pools live for the whole game, through scene changes.
+    static void StartPools()
+    {
         AssetPoolManager.Init();
         PrefabManager.Init();
-        return 0;
+        DontDestroyOnLoad(AssetPool.ownerMgr.gameObject);
+        DontDestroyOnLoad(PrefabPool.ownerMgr.gameObject);
     }
 }

@@ -49,6 +49,8 @@ public class GameServiceTests
             Assert.NotNull(GameObject.Find("Level/Ground"));
             Assert.NotNull(GameObject.Find("Extra"));
             Assert.NotNull(GameObject.Find("GameAppLoad"));
+            Assert.NotNull(GameObject.Find("PrefabManager"));
+            Assert.NotNull(GameObject.Find("AssetPoolManager"));
             Assert.True(run.Logged("preloaded userdata"));
             Assert.False(run.Logged("cleared but called"));
             Assert.True(run.Logged("Scene 'Nope' couldn't be loaded"));

@@ -1,2 +1,3 @@
--- The game: the first addon of the module list.
+-- The game: the first addon of the module list. It opens the glue screen.
 print("game started")
+Privedex.LoadScene("GlueScene", true)
