@@ -102,5 +102,6 @@ public sealed class GameRun : IDisposable
     {
         Application.logMessageReceived -= OnLog;
         EngineLoop.Setup(Content, Persistent);
+        try { Directory.Delete(Path.GetDirectoryName(Content), true); } catch (IOException) { }
     }
 }
