@@ -169,7 +169,7 @@ end
 function onDownloadFinished(hasError, errstr)
     print('finished', hasError, errstr)
     n = n + 1
-    if n == 1 then return function() m6aux.CreateCommonAsyncTask() end end
+    if n == 1 then return function() m6aux.ShowDialog('Again?', { text = 'Later', func = 'later' }) m6aux.CreateCommonAsyncTask() end end
     if n == 2 then return function() m6aux.CreateCommonAsyncTask() m6aux.SetAsyncTaskFinished() end end
     return 0
 end
@@ -182,11 +182,11 @@ m6aux.ShowDialog('Update now?', { text = 'Later', func = 'later' }, { text = 'No
             Assert.Equal("Update now?", u.m_DialogText.text);
             var buttons = u.m_DialogButtons.GetComponentsInChildren<Button>();
             Assert.Equal(new[] { "Later", "Now" }, buttons.Select(b => b.transform.Find("Text").GetComponent<Text>().text));
-            buttons[1].onClick.Invoke();
+            // Laid out side by side: Later at (550, 300), Now at (730, 300). A press on Later released on Now clicks neither.
+            UiRun.Play(run, "1 down 0 550 300\n 2 up 0 730 300\n 3 down mouse 730 300\n 4 up mouse 730 300", 5);
             Assert.True(run.RunUntil(() => run.Logged("LUA: finished")));
-            Assert.False(u.m_Dialog.activeSelf);
             run.RunUntil(() => false, 100);
-            buttons[0].onClick.Invoke();
+            UiRun.Play(run, "1 down 0 550 300\n 2 up 0 550 300", 3);
             Assert.True(run.RunUntil(() => GameGlobal.IsAppStarted));
             Assert.Equal(new[] { "LUA: dialog open", "LUA: click\tnow", "LUA: finished\tfalse\tnil", "LUA: click\tlater",
                 "LUA: finished\ttrue\tlater", "LUA: finished\tfalse\tnil" }, Lua(run, ""));

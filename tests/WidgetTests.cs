@@ -81,7 +81,8 @@ end
 function On()
     btn:Enable() input:Enable() slider:Enable() tex:Enable()
     tex:SetVisible(true)
-end", ("widgets", Widgets)))
+end
+function Typed() print('typed ' .. input.text) end", ("widgets", Widgets)))
         {
             var scene = GameApp.mInstance.transform.Find("GameAppLoad/widgets(Clone)");
             var sprite = scene.Find("Button").GetComponent<UISprite>();
@@ -105,6 +106,10 @@ end", ("widgets", Widgets)))
             run.CallAddon("scene", "On");
             Assert.All(scene.GetComponentsInChildren<BoxCollider>(true), c => Assert.True(c.enabled));
             Assert.True(tex.gameObject.activeSelf);
+            // Typed into the input once pressed; a press elsewhere deselects it.
+            UiRun.Play(run, "1 down 0 640 560\n 2 up 0 640 560\n 3 text  player one\n 4 down 0 640 100\n 5 up 0 640 100\n 6 text !", 8);
+            run.CallAddon("scene", "Typed");
+            Assert.True(run.Logged("typed hello player one"), string.Join("\n", run.Log));
         }
     }
 }

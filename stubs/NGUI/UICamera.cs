@@ -35,6 +35,7 @@ public class UICamera : MonoBehaviour
 
     static readonly Dictionary<int, MouseOrTouch> mTouches = new Dictionary<int, MouseOrTouch>();
     static MouseOrTouch mMouse = new MouseOrTouch();
+    static GameObject mSelected;
 
     public Camera cachedCamera { get { return GetComponent<Camera>(); } }
 
@@ -44,6 +45,7 @@ public class UICamera : MonoBehaviour
         {
             mTouches.Clear();
             mMouse = new MouseOrTouch();
+            mSelected = null;
         }
         list.Add(this);
     }
@@ -135,6 +137,13 @@ public class UICamera : MonoBehaviour
             t.totalDelta = Vector2.zero;
             t.clickNotification = ClickNotification.Always;
             Notify(t.pressed, "OnPress", true);
+            // A press selects the pressed object (none when it hit nothing): OnSelect(false) to the old, OnSelect(true) to the new.
+            if (t.pressed != mSelected)
+            {
+                Notify(mSelected, "OnSelect", false);
+                mSelected = t.pressed;
+                Notify(mSelected, "OnSelect", true);
+            }
             SetTooltip(t, t.pressed);
         }
         else if (t.pressed != null && t.delta != Vector2.zero)

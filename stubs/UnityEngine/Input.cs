@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
@@ -22,7 +23,7 @@ namespace UnityEngine
     public static class Input
     {
         // A line of the script: at frame, pointer (finger id, or -1 for the mouse) goes down, moves or goes up at (x, y).
-        struct Step { public int frame, id; public string what; public Vector2 pos; public float wheel; }
+        struct Step { public int frame, id; public string what, text; public Vector2 pos; public float wheel; }
 
         static readonly List<Step> s_Steps = new List<Step>();
         static int s_Next;
@@ -34,6 +35,8 @@ namespace UnityEngine
         public static bool touchSupported { get { return true; } }
         public static bool mousePresent { get { return true; } }
         public static Vector3 mousePosition { get; private set; }
+        // The characters typed in this frame.
+        public static string inputString { get; private set; } = "";
         public static Touch[] touches { get { return s_Touches.ToArray(); } }
         public static int touchCount { get { return s_Touches.Count; } }
         public static Touch GetTouch(int i) { return s_Touches[i]; }
@@ -46,7 +49,7 @@ namespace UnityEngine
         public static float GetAxis(string name) { return name == "Mouse ScrollWheel" ? s_Wheel : 0f; }
 
         // Reads the script of lines "<frame> <down|move|up> <touch id|mouse> <x> <y>" and "<frame> wheel mouse <x> <y> <delta>";
-        // "#" starts a comment.
+        // "#" starts a comment; and "<frame> text <characters>", the rest of the line typed in that frame.
         public static void LoadScript(string path) { SetScript(File.ReadAllText(path)); }
 
         public static void SetScript(string text)
@@ -56,6 +59,12 @@ namespace UnityEngine
             foreach (var raw in text.Split('\n'))
             {
                 n++;
+                var typed = Regex.Match(raw.TrimEnd('\r'), @"^\s*(\d+) text (.+)$");
+                if (typed.Success)
+                {
+                    s_Steps.Add(new Step { frame = int.Parse(typed.Groups[1].Value, CultureInfo.InvariantCulture), what = "text", text = typed.Groups[2].Value });
+                    continue;
+                }
                 string line = raw.Split('#')[0].Trim();
                 if (line.Length == 0) continue;
                 var f = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
@@ -80,6 +89,7 @@ namespace UnityEngine
             s_Next = 0;
             s_Mouse = s_MouseDown = s_MouseUp = false;
             s_Wheel = 0f;
+            inputString = "";
             mousePosition = Vector3.zero;
         }
 
@@ -96,9 +106,15 @@ namespace UnityEngine
             }
             s_MouseDown = s_MouseUp = false;
             s_Wheel = 0f;
+            inputString = "";
             for (; s_Next < s_Steps.Count && s_Steps[s_Next].frame <= frame; s_Next++)
             {
                 var s = s_Steps[s_Next];
+                if (s.what == "text")
+                {
+                    inputString += s.text;
+                    continue;
+                }
                 if (s.id < 0)
                 {
                     mousePosition = s.pos;

@@ -112,6 +112,8 @@ namespace UnityEngine.UI
         // The rect of the graphic's RectTransform (the stand-in has no RectTransform).
         [SerializeField] Rect m_Rect = new Rect(-50, -50, 100, 100);
 
+        internal Rect rect { get { return m_Rect; } }
+
         static Graphic() { Canvas.willRenderCanvases += Rebuild; }
 
         public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>(); } }
