@@ -346,7 +346,7 @@ public class DragDropItem : MonoBehaviour
         }
 
         // With StayWhenRelease set, the item stays under the drag root where it was dropped.
-        if (!StayWhenRelease && mParent != null)
+        if (!StayWhenRelease)
         {
             mTrans.parent = mParent;//维护正确的hirechy
 			Vector3 mb = mBasedStation;
@@ -366,7 +366,7 @@ public class DragDropItem : MonoBehaviour
 	public void RecycleStation()
 	{
 		StayWhenRelease = false;
-		if (!StayWhenRelease && mParent != null)
+		if (!StayWhenRelease)
 		{
 			mTrans.parent = mParent;
 			Vector3 mb = mBasedStation;

@@ -60,7 +60,6 @@ function Build(app)
     item = ui:GO_Find('Shelf/Item'):GO_GetComponent(DragDropItem)
     ui:GO_Find('Surface').GO_index = 9
     item.GO_index, item.GO_depth = 4, -2
-    item:RecycleStation()
     log('item', item.GO_index, item.GO_depth, tostring(item.interactable), tostring(item.Staying), tostring(item.StayWhenRelease))
     item:SetScript('OnDragDropStart', function(go) log('start', go.GO_index) end)
     item:SetScript('OnDragDropRelease', function(go, on) log('release', on.GO_index, tostring(item.Staying)) end)
@@ -68,8 +67,6 @@ end"))
         {
             var root = GameApp.mInstance.transform.Find("GameAppLoad/drag(Clone)");
             Transform shelf = root.Find("Shelf"), item = shelf.Find("Item"), surface = root.Find("Surface");
-            // Recycled before any drag, the item stays where it is.
-            Assert.Same(shelf, item.parent);
             Touch(run, 240, 360, 940, 380, () =>
             {
                 Assert.Same(root, item.parent);

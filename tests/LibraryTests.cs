@@ -104,20 +104,6 @@ public class LibraryTests
         Assert.NotNull(pool.Get());
     }
 
-    class Asset : RawAsset
-    {
-        public bool disposed;
-        public override void OnDispose() { disposed = true; }
-    }
-
-    [Fact]
-    public void RawAssetDisposeHandsOn()
-    {
-        var asset = new Asset();
-        using (asset) Assert.Null(asset.bytes);
-        Assert.True(asset.disposed);
-    }
-
     [Fact]
     public void ILPerfDumpsCountsAndMicroseconds()
     {

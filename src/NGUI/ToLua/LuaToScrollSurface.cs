@@ -40,7 +40,7 @@ namespace NGUI.ToLua
             // index.
             if (obj == null)
             {
-                LuaDLL.luaL_error(L, "invalid arguments to method: ScrollSurface.GO_index");
+                LuaDLL.luaL_error(L, "invalid arguments to method: ScrollSurface.gid");
                 return 0;
             }
 

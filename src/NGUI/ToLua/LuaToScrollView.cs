@@ -238,7 +238,7 @@ namespace NGUI.ToLua
             }
             else
             {
-                LuaDLL.luaL_error(L, "invalid arguments to method: RgsHorizontal");
+                LuaDLL.luaL_error(L, "invalid arguments to method: RgsScroll");
             }
             return 0;
         }
@@ -271,7 +271,7 @@ namespace NGUI.ToLua
             }
             else
             {
-                LuaDLL.luaL_error(L, "invalid arguments to method: RgsVertical");
+                LuaDLL.luaL_error(L, "invalid arguments to method: RgsScroll");
             }
             return 0;
         }
@@ -325,7 +325,7 @@ namespace NGUI.ToLua
             }
             else
             {
-                LuaDLL.luaL_error(L, "invalid arguments to method: SetVDisplay");
+                LuaDLL.luaL_error(L, "invalid arguments to method: SetVerticalDisplay");
             }
             return 0;
         }
