@@ -11,7 +11,7 @@ namespace BestHTTP
 {
     public enum HTTPMethods { Get, Post }
 
-    public enum HTTPRequestStates { Initial, Queued, Processing, Finished, Error, Aborted, ConnectionTimedOut, TimedOut }
+    public enum HTTPRequestStates { Processing = 2, Finished, Error, Aborted, TimedOut = 7 }
 
     public delegate void OnRequestFinishedDelegate(HTTPRequest originalRequest, HTTPResponse response);
 

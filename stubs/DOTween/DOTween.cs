@@ -83,13 +83,7 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
-        // Shakes the local position by up to strength, vibrato times a second, back to the start at the end.
-        public static Tweener DOShakePosition(this Transform target, float duration, float strength, int vibrato, float randomness, bool snapping, bool fadeOut)
-        {
-            return DOShakePosition(target, duration, new Vector3(strength, strength, 0), vibrato, randomness, snapping, fadeOut);
-        }
-
-        // The same with a strength per axis.
+        // Shakes the local position by up to strength on each axis, vibrato times a second, back to the start at the end.
         public static Tweener DOShakePosition(this Transform target, float duration, Vector3 strength, int vibrato, float randomness, bool snapping, bool fadeOut)
         {
             Vector3 start = target.localPosition;

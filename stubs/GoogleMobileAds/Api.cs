@@ -13,7 +13,6 @@ namespace GoogleMobileAds.Api
     public class Reward : EventArgs
     {
         public string Type { get; set; }
-        public double Amount { get; set; }
     }
 
     public class AdRequest

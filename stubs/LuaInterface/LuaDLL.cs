@@ -42,7 +42,6 @@ namespace LuaInterface
         [LibraryImport(LUADLL)] public static partial void lua_insert(IntPtr L, int idx);
         [LibraryImport(LUADLL)] public static partial void lua_replace(IntPtr L, int idx);
         [LibraryImport(LUADLL)] public static partial void lua_remove(IntPtr L, int idx);
-        [LibraryImport(LUADLL)] private static partial int lua_checkstack(IntPtr L, int sz);
 
         public static void lua_pop(IntPtr L, int n)
         {
@@ -56,9 +55,7 @@ namespace LuaInterface
         [LibraryImport(LUADLL, EntryPoint = "lua_toboolean")] private static partial int lua_toboolean_native(IntPtr L, int idx);
         [LibraryImport(LUADLL)] public static partial IntPtr lua_touserdata(IntPtr L, int idx);
         [LibraryImport(LUADLL, EntryPoint = "lua_isstring")] private static partial int lua_isstring_native(IntPtr L, int idx);
-        [LibraryImport(LUADLL, EntryPoint = "lua_isnumber")] private static partial int lua_isnumber_native(IntPtr L, int idx);
         [LibraryImport(LUADLL, EntryPoint = "lua_rawequal")] private static partial int lua_rawequal_native(IntPtr L, int a, int b);
-        [LibraryImport(LUADLL, EntryPoint = "lua_objlen")] private static partial nuint lua_objlen_native(IntPtr L, int idx);
 
         public static LuaTypes lua_type(IntPtr L, int idx)
         {
@@ -91,29 +88,14 @@ namespace LuaInterface
             return lua_isstring_native(L, idx) != 0;
         }
 
-        public static bool lua_isnumber(IntPtr L, int idx)
-        {
-            return lua_isnumber_native(L, idx) != 0;
-        }
-
         public static int lua_istable(IntPtr L, int idx)
         {
             return lua_type_native(L, idx) == (int)LuaTypes.LUA_TTABLE ? 1 : 0;
         }
 
-        public static bool lua_isfunction(IntPtr L, int idx)
-        {
-            return lua_type_native(L, idx) == (int)LuaTypes.LUA_TFUNCTION;
-        }
-
         public static bool lua_rawequal(IntPtr L, int a, int b)
         {
             return lua_rawequal_native(L, a, b) != 0;
-        }
-
-        public static int lua_objlen(IntPtr L, int idx)
-        {
-            return (int)lua_objlen_native(L, idx);
         }
 
         // ---- push ----
@@ -122,7 +104,6 @@ namespace LuaInterface
         [LibraryImport(LUADLL)] public static partial void lua_pushinteger(IntPtr L, long n);
         [LibraryImport(LUADLL, EntryPoint = "lua_pushlstring")] private static partial void lua_pushlstring_native(IntPtr L, byte* s, nuint len);
         [LibraryImport(LUADLL, EntryPoint = "lua_pushboolean")] private static partial void lua_pushboolean_native(IntPtr L, int b);
-        [LibraryImport(LUADLL)] public static partial void lua_pushlightuserdata(IntPtr L, IntPtr p);
         [LibraryImport(LUADLL, EntryPoint = "lua_pushcclosure")] private static partial void lua_pushcclosure_native(IntPtr L, IntPtr fn, int n);
 
         public static void lua_pushboolean(IntPtr L, bool b)
@@ -174,7 +155,6 @@ namespace LuaInterface
 
         // ---- tables, metatables, environments ----
         [LibraryImport(LUADLL)] public static partial void lua_createtable(IntPtr L, int narr, int nrec);
-        [LibraryImport(LUADLL)] public static partial void lua_gettable(IntPtr L, int idx);
         [LibraryImport(LUADLL)] public static partial void lua_settable(IntPtr L, int idx);
         [LibraryImport(LUADLL)] public static partial void lua_rawget(IntPtr L, int idx);
         [LibraryImport(LUADLL)] public static partial void lua_rawset(IntPtr L, int idx);
@@ -185,8 +165,6 @@ namespace LuaInterface
         [LibraryImport(LUADLL)] public static partial int lua_getmetatable(IntPtr L, int idx);
         [LibraryImport(LUADLL)] public static partial int lua_setmetatable(IntPtr L, int idx);
         [LibraryImport(LUADLL)] public static partial int lua_setfenv(IntPtr L, int idx);
-        [LibraryImport(LUADLL)] public static partial void lua_getfenv(IntPtr L, int idx);
-        [LibraryImport(LUADLL)] public static partial int lua_next(IntPtr L, int idx);
         [LibraryImport(LUADLL, EntryPoint = "lua_newuserdata")] private static partial IntPtr lua_newuserdata_native(IntPtr L, nuint size);
         [LibraryImport(LUADLL)] public static partial int lua_gc(IntPtr L, LuaGCOptions what, int data);
 
@@ -238,11 +216,6 @@ namespace LuaInterface
         {
             byte[] bytes = Encoding.UTF8.GetBytes(s);
             return luaL_loadbuffer(L, bytes, bytes.Length, s);
-        }
-
-        public static void luaL_getmetatable(IntPtr L, string name)
-        {
-            lua_getfield(L, LuaIndexes.LUA_REGISTRYINDEX, name);
         }
 
         // Native lua_call would longjmp across managed frames on error; this one throws instead.
@@ -414,11 +387,6 @@ namespace LuaInterface
             PushWrapFactory(L);
             lua_insert(L, -2);
             lua_call(L, 1, 1);
-        }
-
-        public static void lua_pushcclosure(IntPtr L, LuaCSFunction fn, int n)
-        {
-            lua_pushstdcallcfunction(L, fn, n);
         }
     }
 

@@ -15,25 +15,17 @@ namespace LuaInterface
         LUA_TTABLE = 5,
         LUA_TFUNCTION = 6,
         LUA_TUSERDATA = 7,
-        LUA_TTHREAD = 8,
     }
 
     public enum LuaGCOptions
     {
-        LUA_GCSTOP = 0,
-        LUA_GCRESTART = 1,
-        LUA_GCCOLLECT = 2,
         LUA_GCCOUNT = 3,
-        LUA_GCCOUNTB = 4,
         LUA_GCSTEP = 5,
-        LUA_GCSETPAUSE = 6,
-        LUA_GCSETSTEPMUL = 7,
     }
 
     public class LuaIndexes
     {
         public static int LUA_REGISTRYINDEX = -10000;
-        public static int LUA_ENVIRONINDEX = -10001;
         public static int LUA_GLOBALSINDEX = -10002;
     }
 

@@ -38,6 +38,4 @@ public class BetterList<T>
         buffer[size] = default(T);
         return true;
     }
-
-    public void Clear() { size = 0; }
 }

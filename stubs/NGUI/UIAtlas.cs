@@ -15,15 +15,13 @@ public class UIAtlas : MonoBehaviour
     public class Sprite
     {
         public string name;
-        public int x, y, width, height;
+        public int width, height;
     }
 
     public Sprite GetSprite(string name)
     {
         return spriteList.Find(s => s.name == name);
     }
-
-    public Texture texture { get { return GetTexture(); } }
 
     // The loaded texture, or null; never loads.
     public Texture GetTexture()

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class UIDrawCall : MonoBehaviour
 {
-    public enum Clipping { None = 0, TextureMask = 1, SoftClip = 3, ConstrainButDontClip = 4 }
+    public enum Clipping { None = 0, SoftClip = 3 }
 
     public static BetterList<UIDrawCall> activeList = new BetterList<UIDrawCall>();
     // Changes whenever draw calls are made, dropped or rebuilt.
@@ -13,7 +13,6 @@ public class UIDrawCall : MonoBehaviour
     internal UIWidget widget;
     Texture mTexture;
 
-    public Texture mainTexture { get { return mTexture; } }
     public Texture drawTexture { get { return mTexture; } }
 
     // True while an active draw call renders tex.

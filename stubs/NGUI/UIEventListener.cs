@@ -10,8 +10,6 @@ public class UIEventListener : MonoBehaviour
     public delegate void ObjectDelegate(GameObject go, GameObject obj);
     public delegate void KeyCodeDelegate(GameObject go, KeyCode key);
 
-    public object parameter;
-    public VoidDelegate onSubmit;
     public VoidDelegate onClick;
     public VoidDelegate onDoubleClick;
     public BoolDelegate onHover;
@@ -27,7 +25,6 @@ public class UIEventListener : MonoBehaviour
     public KeyCodeDelegate onKey;
     public BoolDelegate onTooltip;
 
-    void OnSubmit() { if (onSubmit != null) onSubmit(gameObject); }
     void OnClick() { if (onClick != null) onClick(gameObject); }
     void OnDoubleClick() { if (onDoubleClick != null) onDoubleClick(gameObject); }
     void OnHover(bool isOver) { if (onHover != null) onHover(gameObject, isOver); }
@@ -40,13 +37,5 @@ public class UIEventListener : MonoBehaviour
     void OnDragOut() { if (onDragOut != null) onDragOut(gameObject); }
     void OnDragEnd() { if (onDragEnd != null) onDragEnd(gameObject); }
     void OnDrop(GameObject go) { if (onDrop != null) onDrop(gameObject, go); }
-    void OnKey(KeyCode key) { if (onKey != null) onKey(gameObject, key); }
     void OnTooltip(bool show) { if (onTooltip != null) onTooltip(gameObject, show); }
-
-    public static UIEventListener Get(GameObject go)
-    {
-        UIEventListener listener = go.GetComponent<UIEventListener>();
-        if (listener == null) listener = go.AddComponent<UIEventListener>();
-        return listener;
-    }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static int frameCount { get; private set; }
         public static float timeScale = 1f;
-        public static float realtimeSinceStartup { get { return EngineLoop.realtime; } }
 
         internal static void Reset()
         {
@@ -33,9 +32,9 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+    public enum NetworkReachability { ReachableViaLocalAreaNetwork = 2 }
+    public enum LogType { Error, Warning = 2, Log, Exception }
     public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
     public enum SystemLanguage
@@ -74,8 +73,6 @@ namespace UnityEngine
         {
             logMessageReceived?.Invoke(msg, stack, type);
         }
-
-        public static void Quit() { EngineLoop.s_Quit = true; }
 
         // There is no browser here: the address is logged.
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
@@ -118,30 +115,18 @@ namespace UnityEngine
 
         public static void SetString(string key, string value) { Set(key, "s:" + value); }
         public static void SetInt(string key, int value) { Set(key, "i:" + value); }
-        public static void SetFloat(string key, float value) { Set(key, "f:" + value.ToString("R", System.Globalization.CultureInfo.InvariantCulture)); }
 
         static string Raw(string key, char type)
         {
             return s_Values.TryGetValue(key, out var v) && v[0] == type ? v.Substring(2) : null;
         }
 
-        public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Raw(key, 's') ?? defaultValue; }
-        public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { var r = Raw(key, 'i'); return r != null ? int.Parse(r) : defaultValue; }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) { var r = Raw(key, 'f'); return r != null ? float.Parse(r, System.Globalization.CultureInfo.InvariantCulture) : defaultValue; }
-        public static bool HasKey(string key) { return s_Values.ContainsKey(key); }
 
         public static void DeleteKey(string key)
         {
             if (s_Values.Remove(key)) Save();
-        }
-
-        public static void DeleteAll()
-        {
-            s_Values.Clear();
-            Save();
         }
     }
 
@@ -157,8 +142,6 @@ namespace UnityEngine
         public static void Log(object message) { Write(LogType.Log, message?.ToString() ?? "Null", ""); }
         public static void LogWarning(object message) { Write(LogType.Warning, message?.ToString() ?? "Null", ""); }
         public static void LogError(object message) { Write(LogType.Error, message?.ToString() ?? "Null", ""); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception e) { Write(LogType.Exception, e.GetType().Name + ": " + e.Message, e.StackTrace ?? ""); }
     }

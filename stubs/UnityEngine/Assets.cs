@@ -11,8 +11,6 @@ namespace UnityEngine
     {
         readonly byte[] m_Bytes;
 
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text); }
         internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
         public TextAsset(ReadOnlySpan<byte> bytes) { m_Bytes = bytes.ToArray(); }
 
@@ -79,7 +77,6 @@ namespace UnityEngine
         internal static void Reset() { s_Cache.Clear(); }
 
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
 
         public static Object Load(string path, Type type)
         {

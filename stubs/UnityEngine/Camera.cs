@@ -17,15 +17,6 @@ namespace UnityEngine
         // The viewport, in parts of the screen.
         public Rect rect = new Rect(0, 0, 1, 1);
 
-        public static Camera main
-        {
-            get
-            {
-                foreach (var c in allCameras) if (c.tag == "MainCamera") return c;
-                return null;
-            }
-        }
-
         public static Camera[] allCameras
         {
             get
@@ -38,8 +29,6 @@ namespace UnityEngine
         public Camera() { s_Cameras.Add(this); }
 
         public Rect pixelRect { get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); } }
-        public int pixelWidth { get { return (int)pixelRect.width; } }
-        public int pixelHeight { get { return (int)pixelRect.height; } }
         public float aspect { get { var r = pixelRect; return r.height > 0 ? r.width / r.height : 1f; } }
 
         // The view looks along the camera's forward (+z); the transform's scale does not count.
@@ -68,12 +57,6 @@ namespace UnityEngine
             Rect r = pixelRect;
             Vector2 half = HalfExtent(c.z);
             return new Vector3(r.x + (c.x / half.x + 1f) * 0.5f * r.width, r.y + (c.y / half.y + 1f) * 0.5f * r.height, c.z);
-        }
-
-        public Vector3 ScreenToViewportPoint(Vector3 p)
-        {
-            Rect r = pixelRect;
-            return new Vector3((p.x - r.x) / r.width, (p.y - r.y) / r.height, p.z);
         }
 
         // The ray from the near plane through the screen point.

@@ -16,11 +16,9 @@ namespace UnityEngine
         static readonly List<KeyValuePair<Object, float>> s_DestroyQueue = new List<KeyValuePair<Object, float>>();
         static readonly HashSet<GameObject> s_Persistent = new HashSet<GameObject>();
         static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();
-        static readonly Stopwatch s_Clock = Stopwatch.StartNew();
 
         // The fixed time step of one frame, so that runs repeat.
         public static float frameStep = 1f / 60f;
-        internal static bool s_Quit;
 
         // Resets the engine: an empty scene, frame 0, and the paths the program runs with.
         public static void Setup(string dataPath, string persistentDataPath)
@@ -31,24 +29,20 @@ namespace UnityEngine
             s_Coroutines.Clear();
             s_DestroyQueue.Clear();
             s_Persistent.Clear();
-            s_Quit = false;
             Time.Reset();
-            s_Clock.Restart();
             Application.Setup(dataPath, persistentDataPath);
             Resources.Reset();
             Input.Reset();
             PlayerPrefs.Load();
         }
 
-        internal static float realtime { get { return (float)s_Clock.Elapsed.TotalSeconds; } }
-
-        // Runs frames until Application.Quit(), or until maxFrames frames or maxSeconds seconds have passed.
+        // Runs frames until maxFrames frames or maxSeconds seconds have passed (without end when neither is given).
         // Paced runs do not let the frame clock run ahead of the wall clock.
         public static int Run(int maxFrames, double maxSeconds, bool paced)
         {
             var sw = Stopwatch.StartNew();
             int n = 0;
-            while (!s_Quit && (maxFrames <= 0 || n < maxFrames) && (maxSeconds <= 0 || sw.Elapsed.TotalSeconds < maxSeconds))
+            while ((maxFrames <= 0 || n < maxFrames) && (maxSeconds <= 0 || sw.Elapsed.TotalSeconds < maxSeconds))
             {
                 Frame();
                 n++;
@@ -64,15 +58,13 @@ namespace UnityEngine
         // Runs frames until the condition holds; false when the frame limit came first.
         public static bool RunUntil(Func<bool> condition, int maxFrames)
         {
-            for (int i = 0; i < maxFrames && !s_Quit; i++)
+            for (int i = 0; i < maxFrames; i++)
             {
                 if (condition()) return true;
                 Frame();
             }
             return condition();
         }
-
-        public static bool quitRequested { get { return s_Quit; } }
 
         public static void Frame()
         {
@@ -166,7 +158,6 @@ namespace UnityEngine
             }
         }
 
-        internal static int RootIndex(GameObject go) { return s_Roots.IndexOf(go); }
 
         internal static void RootChanged(GameObject go)
         {

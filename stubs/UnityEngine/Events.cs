@@ -1,11 +1,10 @@
-// Stand-in for the Unity engine: UnityEvent with persistent calls (set in prefabs) and runtime listeners.
+// Stand-in for the Unity engine: UnityEvent with persistent calls (set in prefabs).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
     [Serializable]
@@ -41,32 +40,12 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        [NonSerialized] List<UnityAction> m_Listeners = new List<UnityAction>();
-
-        public void AddListener(UnityAction a) { m_Listeners.Add(a); }
-        public void RemoveListener(UnityAction a) { m_Listeners.Remove(a); }
-        public void RemoveAllListeners() { m_Listeners.Clear(); }
-
-        public void Invoke()
-        {
-            InvokePersistent(new object[0]);
-            foreach (var a in m_Listeners.ToArray()) a();
-        }
+        public void Invoke() { InvokePersistent(new object[0]); }
     }
 
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        [NonSerialized] List<UnityAction<T0>> m_Listeners = new List<UnityAction<T0>>();
-
-        public void AddListener(UnityAction<T0> a) { m_Listeners.Add(a); }
-        public void RemoveListener(UnityAction<T0> a) { m_Listeners.Remove(a); }
-        public void RemoveAllListeners() { m_Listeners.Clear(); }
-
-        public void Invoke(T0 arg0)
-        {
-            InvokePersistent(new object[] { arg0 });
-            foreach (var a in m_Listeners.ToArray()) a(arg0);
-        }
+        public void Invoke(T0 arg0) { InvokePersistent(new object[] { arg0 }); }
     }
 }

@@ -15,10 +15,9 @@ namespace UnityEngine
         public Vector2 position { get; internal set; }
         public Vector2 deltaPosition { get; internal set; }
         public TouchPhase phase { get; internal set; }
-        public int tapCount { get { return 1; } }
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Mouse0 = 323, Mouse1 = 324, Mouse2 = 325 }
+    public enum KeyCode { None = 0 }
 
     public static class Input
     {
@@ -28,12 +27,9 @@ namespace UnityEngine
         static readonly List<Step> s_Steps = new List<Step>();
         static int s_Next;
         static readonly List<Touch> s_Touches = new List<Touch>();
-        static bool s_Mouse, s_MouseDown, s_MouseUp;
+        static bool s_MouseDown, s_MouseUp;
         static float s_Wheel;
 
-        public static bool multiTouchEnabled = true;
-        public static bool touchSupported { get { return true; } }
-        public static bool mousePresent { get { return true; } }
         public static Vector3 mousePosition { get; private set; }
         // The characters typed in this frame.
         public static string inputString { get; private set; } = "";
@@ -41,11 +37,8 @@ namespace UnityEngine
         public static int touchCount { get { return s_Touches.Count; } }
         public static Touch GetTouch(int i) { return s_Touches[i]; }
 
-        public static bool GetMouseButton(int b) { return b == 0 && s_Mouse; }
         public static bool GetMouseButtonDown(int b) { return b == 0 && s_MouseDown; }
         public static bool GetMouseButtonUp(int b) { return b == 0 && s_MouseUp; }
-        public static bool GetKeyDown(KeyCode k) { return false; }
-        public static bool GetKey(KeyCode k) { return false; }
         public static float GetAxis(string name) { return name == "Mouse ScrollWheel" ? s_Wheel : 0f; }
 
         // Reads the script of lines "<frame> <down|move|up> <touch id|mouse> <x> <y>" and "<frame> wheel mouse <x> <y> <delta>";
@@ -87,7 +80,7 @@ namespace UnityEngine
             s_Steps.Clear();
             s_Touches.Clear();
             s_Next = 0;
-            s_Mouse = s_MouseDown = s_MouseUp = false;
+            s_MouseDown = s_MouseUp = false;
             s_Wheel = 0f;
             inputString = "";
             mousePosition = Vector3.zero;
@@ -118,8 +111,8 @@ namespace UnityEngine
                 if (s.id < 0)
                 {
                     mousePosition = s.pos;
-                    if (s.what == "down") s_Mouse = s_MouseDown = true;
-                    else if (s.what == "up") { s_Mouse = false; s_MouseUp = true; }
+                    if (s.what == "down") s_MouseDown = true;
+                    else if (s.what == "up") s_MouseUp = true;
                     else if (s.what == "wheel") s_Wheel += s.wheel;
                     continue;
                 }

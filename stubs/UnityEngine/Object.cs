@@ -41,9 +41,6 @@ namespace UnityEngine
         internal virtual void OnDestroyInternal() { m_Destroyed = true; }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original, null, false); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent, false); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldStays) where T : Object { return (T)Instantiate((Object)original, parent, worldStays); }
-        public static Object Instantiate(Object original) { return Instantiate(original, null, false); }
 
         public static Object Instantiate(Object original, Transform parent, bool worldStays)
         {

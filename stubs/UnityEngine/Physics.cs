@@ -44,7 +44,6 @@ namespace UnityEngine
         public Vector3 center;
         public Vector3 extents;
         public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-        public Vector3 size { get { return extents * 2f; } set { extents = value * 0.5f; } }
         public Vector3 min { get { return center - extents; } }
         public Vector3 max { get { return center + extents; } }
 
@@ -54,11 +53,6 @@ namespace UnityEngine
             center = (lo + hi) * 0.5f;
             extents = (hi - lo) * 0.5f;
         }
-
-        public bool Contains(Vector3 p)
-        {
-            return p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
-        }
     }
 
     public struct RaycastHit
@@ -66,7 +60,6 @@ namespace UnityEngine
         public Vector3 point;
         public float distance;
         public Collider collider { get; internal set; }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
     }
 
     public class Collider : Component
@@ -117,20 +110,9 @@ namespace UnityEngine
     public class Collider2D : Component
     {
         public bool enabled = true;
-        public virtual bool OverlapPoint(Vector2 point) { return false; }
     }
 
-    public class BoxCollider2D : Collider2D
-    {
-        public Vector2 offset;
-        public Vector2 size = Vector2.one;
-
-        public override bool OverlapPoint(Vector2 point)
-        {
-            Vector3 p = transform.InverseTransformPoint(point);
-            return Mathf.Abs(p.x - offset.x) <= size.x * 0.5f && Mathf.Abs(p.y - offset.y) <= size.y * 0.5f;
-        }
-    }
+    public class BoxCollider2D : Collider2D { }
 
     public static class Physics
     {
@@ -149,13 +131,6 @@ namespace UnityEngine
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits.ToArray();
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            var hits = RaycastAll(ray, maxDistance, layerMask);
-            hit = hits.Length > 0 ? hits[0] : default(RaycastHit);
-            return hits.Length > 0;
         }
     }
 }

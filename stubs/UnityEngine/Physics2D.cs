@@ -7,7 +7,7 @@ namespace UnityEngine
         public Vector2[] points = new Vector2[0];
 
         // The world point lies inside the polygon or on its edges (even-odd rule, in local space).
-        public override bool OverlapPoint(Vector2 point)
+        public bool OverlapPoint(Vector2 point)
         {
             Vector3 p3 = transform.InverseTransformPoint(point);
             Vector2 p = new Vector2(p3.x, p3.y);

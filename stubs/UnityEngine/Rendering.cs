@@ -22,42 +22,21 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public Material[] sharedMaterials = new Material[0];
-        public bool enabled = true;
 
         public Material sharedMaterial
         {
             get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; }
             set { sharedMaterials = new[] { value }; }
         }
-
-        // The renderer's own copies of its materials, made on first use.
-        public Material[] materials
-        {
-            get
-            {
-                for (int i = 0; i < sharedMaterials.Length; i++)
-                    if (sharedMaterials[i] != null && !m_Own.Contains(sharedMaterials[i]))
-                    {
-                        sharedMaterials[i] = new Material(sharedMaterials[i]);
-                        m_Own.Add(sharedMaterials[i]);
-                    }
-                return sharedMaterials;
-            }
-        }
-
-        readonly List<Material> m_Own = new List<Material>();
     }
 
-    public class MeshRenderer : Renderer { }
 
     public class ParticleSystem : Component { }
 
     public struct AnimatorStateInfo
     {
-        internal int m_Hash;
         public float length { get; internal set; }
         public float normalizedTime { get; internal set; }
-        public bool IsName(string name) { return m_Hash == Animator.StringToHash(name); }
     }
 
     // Plays named states of the lengths given in the prefab; time runs with Time.time and speed.
@@ -76,7 +55,6 @@ namespace UnityEngine
         float m_Start, m_StartNormalized;
         readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
 
-        public static int StringToHash(string name) { return name == null ? 0 : name.GetHashCode(); }
 
         public void Rebind()
         {
@@ -95,7 +73,6 @@ namespace UnityEngine
         }
 
         public void SetFloat(string param, float value) { m_Floats[param] = value; }
-        public float GetFloat(string param) { return m_Floats.TryGetValue(param, out var v) ? v : 0f; }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer)
         {
@@ -103,7 +80,6 @@ namespace UnityEngine
             float t = enabled ? (Time.time - m_Start) * speed : 0f;
             return new AnimatorStateInfo
             {
-                m_Hash = StringToHash(m_State.name),
                 length = m_State.length,
                 normalizedTime = m_StartNormalized + (m_State.length > 0 ? t / m_State.length : 1f),
             };

@@ -6,11 +6,11 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
+    public enum DeviceType { Desktop = 3 }
 
     namespace Rendering
     {
-        public enum GraphicsDeviceType { OpenGL2 = 0, Direct3D9 = 1, Direct3D11 = 2, Null = 4, OpenGLES2 = 8, OpenGLES3 = 11, OpenGLCore = 17, Vulkan = 21 }
+        public enum GraphicsDeviceType { Null = 4 }
     }
 
     public static class SystemInfo

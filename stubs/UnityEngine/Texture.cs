@@ -6,7 +6,7 @@ using SixLabors.ImageSharp.PixelFormats;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGBA32 = 4 }
 
     public class Texture : Object
     {
@@ -53,7 +53,6 @@ namespace UnityEngine
             if (x >= 0 && y >= 0 && x < width && y < height) m_Pixels[y * width + x] = c;
         }
 
-        public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
         // Replaces size and pixels with the decoded PNG or JPG; false when the data is no image.
@@ -96,7 +95,6 @@ namespace UnityEngine
         }
 
         public byte[] EncodeToPNG() { return Encode(true); }
-        public byte[] EncodeToJPG() { return Encode(false); }
         public byte[] EncodeToJPG(int quality) { return Encode(false, quality); }
     }
 
@@ -116,6 +114,5 @@ namespace UnityEngine
         public Texture GetTexture(string name) { return m_Textures.TryGetValue(name, out var tex) ? tex : null; }
 
         public Material() { }
-        public Material(Material source) { mainTexture = source.mainTexture; renderQueue = source.renderQueue; name = source.name; }
     }
 }
