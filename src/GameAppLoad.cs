@@ -20,7 +20,6 @@ public class GameAppLoad : MonoBehaviour
     public static void StartLoad()
     {
         FWDebugUtil.LogNote("[GameAppLoad]StartLoad");
-        GameGlobal.IsAppStarted = true;
         var go = new GameObject("GameAppLoad");
         if (GameApp.mInstance != null)
         {
@@ -64,6 +63,15 @@ public class GameAppLoad : MonoBehaviour
         using (LuaRgsHelper.RgsClass<Component, UnityEngine.Object>("UnityEngine.Component"))
         {
         }
+        // Lua type tokens of the engine components that the GameObject API takes.
+        using (LuaRgsHelper.RgsClass<Animator, Component>("Animator"))
+        {
+            LuaRgsHelper.ClassType<Animator>();
+        }
+        using (LuaRgsHelper.RgsClass<BoxCollider, Component>("BoxCollider"))
+        {
+            LuaRgsHelper.ClassType<BoxCollider>();
+        }
         LuaToGameObject.Register(L);
         NGUI.ToLua.LuaToPaintingCanvas.Register(L);
         LuaToGameFunc.Register(L);
@@ -94,9 +102,11 @@ public class GameAppLoad : MonoBehaviour
         LuaToLoadAddon.Tick();
         if (mLoadTicker != null)
         {
-            int top = mLoadTicker.BeginPCall();
-            mLoadTicker.PCall(top, 0);
-            mLoadTicker.EndPCall(top);
+            // The ticker may remove itself (AppLoad_SetTicker(nil)) while it runs.
+            var ticker = mLoadTicker;
+            int top = ticker.BeginPCall();
+            ticker.PCall(top, 0);
+            ticker.EndPCall(top);
         }
     }
 

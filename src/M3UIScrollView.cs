@@ -151,7 +151,12 @@ public class M3UIScrollView : MonoBehaviour
 
     void LateUpdate()
     {
-        if (mPressed) return;
+        if (mPressed)
+        {
+            // Held: the momentum dies down as it would after a release, without moving the content.
+            mMomentum *= Mathf.Exp(-9f * Time.deltaTime);
+            return;
+        }
         if (mMomentum.sqrMagnitude > 0.01f)
         {
             Vector3 step = mMomentum * (1f - Mathf.Exp(-9f * Time.deltaTime));

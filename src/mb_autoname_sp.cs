@@ -42,9 +42,9 @@ public static class mb_autoname_sp
         // The bytes are pinned only while the table parses them, then released through Dispose.
         RawData data = AssetBundleManager.ABLoadRaw(uri,".txt");
         int cnt = data.byteCount;
-        if (cnt > 0 && data.data != null)
+        if (cnt > 0 && data.bytes != null)
         {
-            fixed (byte* rp = data.data)
+            fixed (byte* rp = data.bytes)
             {
                 na = new Waste.Excel.Table();
                 na.LoadBytes(rp, cnt);

@@ -86,9 +86,15 @@ P.AppLoad_SetTicker(function()
     end
 end)")).Start())
         {
+            Assert.True(run.RunUntil(() => run.Logged("[GameAppLoad]StartLoad")));
+            Assert.False(GameGlobal.IsAppStarted);
             Assert.True(run.RunUntil(() => run.Logged("loaded 2 in 1 ticks, loader is a GameObject")), string.Join("\n", run.Log));
+            Assert.True(GameGlobal.IsAppStarted);
             run.RunUntil(() => false, 5);
             Assert.Single(run.Log.FindAll(l => l.StartsWith("loaded")));
+            // The ticker stopped itself: no error, and the Lua stack is back where it was.
+            Assert.False(run.Logged("Exception"), string.Join("\n", run.Log));
+            Assert.Equal(0, LuaInterface.LuaDLL.lua_gettop(LuaToAddonMgr.m_L));
         }
     }
 }

@@ -17,9 +17,6 @@ public class GameObjectTests
             ("Resources/lua/scene.lua", lua), ("Resources/menu/uiroot.prefab", Root), ("Resources/menu/button.prefab", Button)).Start();
         Assert.True(run.RunUntil(() => GameApp.mInstance.transform.Find("GameAppLoad") != null
             && LuaToAddonMgr.mAddons.TryGetValue("scene", out var a) && a.m_LoadState == E_ADDON.LOADED));
-        // Lua type tokens for components, as the NGUI bindings register theirs.
-        using (LuaRgsHelper.RgsClass<BoxCollider, Component>("BoxCollider")) LuaRgsHelper.ClassType<BoxCollider>();
-        using (LuaRgsHelper.RgsClass<Animator, Component>("Animator")) LuaRgsHelper.ClassType<Animator>();
         return run;
     }
 

@@ -110,9 +110,12 @@ public class PrivedexTests
         }
     }
 
-    [Fact]
-    public void IdentityAndNames()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void IdentityAndNames(bool packaged)
     {
+        mb_autoname_sp.m_na = null;
         using (var run = Run("""
             local P = Privedex
             assert(P.GetPwdMD5("abc") == "900150983cd24fb0d6963f7d28e17f72")
@@ -124,6 +127,13 @@ public class PrivedexTests
             print("done")
             """))
         {
+            if (packaged)
+            {
+                // The name table from the package res.xpq3 instead of Resources.
+                var table = Path.Combine(run.Content, "Resources", "en", "player_name.txt");
+                run.Write("StreamingAssets/res.xpq3", AssetTests.Tar(("en/player_name.txt", File.ReadAllBytes(table))));
+                File.Delete(table);
+            }
             Done(run);
         }
     }
@@ -254,7 +264,12 @@ public class PrivedexTests
                     string line;
                     while ((line = reader.ReadLine()) != null && !line.EndsWith("hello gm")) { }
                     Assert.Equal("Log\thello gm", line);
-                    client.GetStream().Write(Encoding.UTF8.GetBytes("3 reload all\n"));
+                    // While the server is silent the frames go on.
+                    var late = System.Threading.Tasks.Task.Delay(1000).ContinueWith(_ => client.GetStream().Write(Encoding.UTF8.GetBytes("3 reload all\n")));
+                    var clock = System.Diagnostics.Stopwatch.StartNew();
+                    run.RunUntil(() => false, 30);
+                    Assert.True(clock.ElapsedMilliseconds < 500, "frames waited " + clock.ElapsedMilliseconds + " ms for the GM server");
+                    late.Wait();
                     Done(run);
                     string rest = reader.ReadToEnd();
                     Assert.Contains("Log\tgm says reload all", rest);

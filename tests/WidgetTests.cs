@@ -166,6 +166,13 @@ end";
         }
     }
 
+    // How far the list has moved up: an item's place less its place in the list.
+    static float ScrollOffset(Transform tab)
+    {
+        var item = tab.GetComponentInChildren<ScrollSurface>();
+        return item.transform.localPosition.y + 100f * item.gid;
+    }
+
     [Fact]
     public void DragScrollsTheEndlessListAndLuaRefillsRecycledItems()
     {
@@ -183,6 +190,11 @@ end";
             foreach (var s in tab.GetComponentsInChildren<ScrollSurface>()) first = System.Math.Min(first, s.gid);
             Assert.InRange(first, 3, 6);
             AssertLabelsFollowItems(tab, first);
+            // A drag held still for a dozen frames before its release does not run on.
+            UiRun.Play(run, "1 down 0 640 300\n 2 move 0 640 350\n 3 move 0 640 400\n 4 move 0 640 450\n 17 up 0 640 450", 17);
+            float held = ScrollOffset(tab);
+            run.RunUntil(() => false, 60);
+            Assert.InRange(ScrollOffset(tab) - held, 0f, 10f);
         }
     }
 

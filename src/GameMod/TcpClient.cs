@@ -43,6 +43,10 @@ namespace GM_TOOL
                         DisconnectServer();
                         return;
                     }
+                    if (mSocket.Available == 0)
+                    {
+                        return;
+                    }
                     var buf = new byte[mSocket.Available];
                     int n = mSocket.GetStream().Read(buf, 0, buf.Length);
                     foreach (char c in Encoding.UTF8.GetString(buf, 0, n))
