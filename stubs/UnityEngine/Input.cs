@@ -21,7 +21,8 @@ namespace UnityEngine
 
     public static class Input
     {
-        // A line of the script: at frame, pointer (finger id, or -1 for the mouse) goes down, moves or goes up at (x, y).
+        // A line of the script: at frame, pointer (finger id, or -1 for the mouse) goes down, moves or goes up at (x, y),
+        // turns the wheel there, or text is typed.
         struct Step { public int frame, id; public string what, text; public Vector2 pos; public float wheel; }
 
         static readonly List<Step> s_Steps = new List<Step>();
