@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -194,7 +195,7 @@ public class GameServiceTests
     }
 
     [Fact]
-    public void HttpQueueRetriesAndKeepsGoingWhenTheRequestInFlightIsStopped()
+    public void HttpQueueRetriesAndKeepsGoingWhenTheRequestInFlightIsStoppedOrTheQueueDestroyed()
     {
         using (var http = Serve(out string url))
         using (var run = Run("print('done')"))
@@ -219,6 +220,24 @@ public class GameServiceTests
             Waste.HTTPWrapMgr.CreateHTTPRequest(url + "echo", null, "last", null, done);
             Assert.True(run.RunUntil(() => { Thread.Sleep(5); return finished.Count == 4; }));
             Assert.Equal("last Finished", finished[3]);
+            // Destroyed with a request in flight, then created again: the new queue is served once.
+            Waste.WWWWrapMgr.OnWWWFunc wwwDone = (req, data) => finished.Add("www " + data + " " + req.State);
+            Waste.HTTPWrapMgr.CreateHTTPRequest(url + "slow", null, "destroyed", null, done);
+            Waste.WWWWrapMgr.CreateHTTPRequest(url + "slow", null, "destroyed", null, wwwDone);
+            run.RunUntil(() => false, 2);
+            Waste.HTTPWrapMgr.Destroy();
+            Waste.WWWWrapMgr.Destroy();
+            Waste.HTTPWrapMgr.Create();
+            Waste.WWWWrapMgr.Create();
+            foreach (var name in new[] { "again", "twice" })
+            {
+                Waste.HTTPWrapMgr.CreateHTTPRequest(url + "echo", null, name, null, done);
+                Waste.WWWWrapMgr.CreateHTTPRequest(url + "echo", null, name, null, wwwDone);
+            }
+            Assert.True(run.RunUntil(() => { Thread.Sleep(5); return finished.Count == 8; }, 200), string.Join("\n", finished));
+            run.RunUntil(() => { Thread.Sleep(5); return false; }, 60);
+            Assert.Equal(new[] { "again Finished", "twice Finished", "www again Finished", "www twice Finished" }, finished.Skip(4).OrderBy(f => f));
+            Assert.False(run.Logged("Exception"));
         }
     }
 

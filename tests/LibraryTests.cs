@@ -70,7 +70,7 @@ public class LibraryTests
     }
 
     [Fact]
-    public void RandIsDeterministicWithRangesAsWritten()
+    public void RandIsDeterministicAndStaysInItsRange()
     {
         xd_rand.g_srand(1);
         Assert.Equal(16838, xd_rand.g_rand(0, 32768));
@@ -81,7 +81,7 @@ public class LibraryTests
         Assert.Equal(a, Enumerable.Range(0, 2000).Select(_ => xd_rand.g_rand(5, 10)));
         Assert.Equal(seed, xd_rand.g_seed);
         Assert.Equal(5, a.Min());
-        Assert.Equal(14, a.Max());
+        Assert.Equal(9, a.Max());
         var b = Enumerable.Range(0, 2000).Select(_ => xd_rand.g_rand2(5, 10)).ToArray();
         Assert.Equal(5, b.Min());
         Assert.Equal(9, b.Max());

@@ -68,13 +68,14 @@ namespace Waste
 
         /// <summary>
         /// Runs one request at a time in queue order, then checks the queue again on the next
-        /// frame. The loop ends once no instance exists.
+        /// frame. The loop ends once the manager that started it is destroyed.
         /// </summary>
         public static IEnumerator HTTPRoutine()
         {
+            HTTPWrapMgr self = instance;
             while (true)
             {
-                if (instance == null)
+                if (instance != self)
                     break;
                 LinkedList<HTTPBundle> request = instance.mRequestHTTP;
                 if (request != null && request.Count > 0)
@@ -89,6 +90,8 @@ namespace Waste
                     // The coroutine waits on the request until it finishes, which also covers
                     // retries started from the finished callback.
                     yield return http;
+                    if (instance != self)
+                        break;
                     if (http == null)
                         httpRequest.OnFailed();
                     request.RemoveFirst();
@@ -289,6 +292,7 @@ namespace Waste
             FWDebugUtil.LogNote("[HTTPWrapMgr] destroy...");
             HTTPWrapMgr httpMgr = Get();
             httpMgr.OnDestroy();
+            instance = null;
         }
 
         /// <summary>

@@ -190,14 +190,15 @@ public class WWWWrapMgr
 	}
 
 	/// <summary>
-	/// The loop ends once instance is null. Each pass handles at most the head request, then waits
-	/// a frame.
+	/// The loop ends once the manager that started it is destroyed. Each pass handles at most the
+	/// head request, then waits a frame.
 	/// </summary>
 	public static IEnumerator WWWRoutine()
 	{
+		WWWWrapMgr self = instance;
 		while (true)
 		{
-			if (instance == null)
+			if (instance != self)
 				break;
 
 			var request = instance.mRequestWWW;
@@ -213,6 +214,9 @@ public class WWWWrapMgr
 				// The head stays queued while it waits, so later requests cannot start before it
 				// finishes.
 				yield return www;
+
+				if (instance != self)
+					break;
 
 				if (www == null)
 					wwwRequest.OnFailed();
@@ -264,6 +268,7 @@ public class WWWWrapMgr
 
 		WWWWrapMgr self = Get();
 		self.OnDestroy();
+		instance = null;
 	}
 
 	public static int CreateHTTPRequest(string url, byte[] post = null, object weak = null, OnWWWFunc funcBegin = null, OnWWWFunc funcFinish = null)

@@ -239,7 +239,7 @@ public class xd_rand
     {
         g_next = g_next * 1103515245 + 12345;
 		int ret = (int)(g_next / 65536) % 32768;
-		ret = min + ret % max;
+		ret = min + ret % Mathf.Max(max - min, 1);
 		return ret;
     }
 
