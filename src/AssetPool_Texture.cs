@@ -75,8 +75,8 @@ public class AssetPool_Texture : AssetPoolX<Texture>
 			loadCount = Waste.AssetBundleManager.loadCount;
 			return;
 		}
-		// With auto unload off, TickLazyAtlas always returns true, so the queues below only run
-		// when it is on and the draw index has not changed.
+		// TickLazyAtlas returns true only after a lazy atlas pass, so the queues below run when auto
+		// unload is off, or when the draw index has not changed.
 		if (this.TickLazyAtlas()) return;
 		if (allAtlas.Count > 0)
 		{
@@ -220,7 +220,7 @@ public class AssetPool_Texture : AssetPoolX<Texture>
 			{
 				allWeakAtlas.Clear();
 			}
-			return true;
+			return false;
 		}
 		// Runs at most once for each change of UIDrawCall.drawIndex, meaning only after the UI
 		// draw calls have changed.

@@ -55,6 +55,7 @@ public class PrefabManager : MonoBehaviour
 		while (true)
 		{
 			yield return null;
+			int i = 0;
 			try
 			{
 				int maxCount = requests.Count;
@@ -85,7 +86,7 @@ public class PrefabManager : MonoBehaviour
 				{
 					maxCount = 5;
 				}
-				for (int i = 0; i < requests.Count; )
+				for (; i < requests.Count; )
 				{
 					CacheRequest crq = requests[i];
 					Request rq = crq.request;
@@ -111,7 +112,9 @@ public class PrefabManager : MonoBehaviour
 					{
 						maxCount = leftCount;
 						RemoveRequest(i);
-						cache.state = PrefabPool.CacheState.Done;
+						// A cache that CheckCommit marked Fail for a missing prefab stays Fail.
+						if (!cache.IsFail)
+							cache.state = PrefabPool.CacheState.Done;
 						cache.tick = System.Environment.TickCount;
 						continue;
 					}
@@ -123,6 +126,10 @@ public class PrefabManager : MonoBehaviour
 			}
 			catch
 			{
+				// The request that threw is dropped and its cache marked Fail, so it does not block
+				// the requests after it.
+				requests[i].cache.state = PrefabPool.CacheState.Fail;
+				RemoveRequest(i);
 			}
 		}
 	}

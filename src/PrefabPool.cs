@@ -597,10 +597,9 @@ public class PrefabPool
 		// 生成接口
 		protected override void PrefabPool_OnSpawnItem(PrefabItem newItem)
 		{
-			// Keyed by the instance, so GreenRecycle(GameObject) can find its item. Add throws if
-			// the key is already there, for example an item respawned without going through
-			// GreenRecycle.
-			objectToPrefabDict.Add(newItem.mGo, newItem);
+			// Keyed by the instance, so GreenRecycle(GameObject) can find its item. An item respawned
+			// without going through GreenRecycle(GameObject) is still listed and is set again.
+			objectToPrefabDict[newItem.mGo] = newItem;
 		}
 
 		// 重建缺页池

@@ -54,6 +54,22 @@ public class PoolTests
             Assert.NotNull(shownAtlas.GetTexture());
             Assert.True(other.isDone);
             Assert.True(UIDrawCall.CheckActiveTexture(Waste.AssetBundleManager.GetAsset<Texture>("pics/red")));
+
+            // With atlas auto unload off, queued atlases and textures are unloaded as well.
+            GameGlobal.IsEnableAtlasAutoUnload = false;
+            try
+            {
+                var queuedAtlas = Atlas(Tex("queued atlas"));
+                var queued = Tex("queued");
+                pool.Add(queuedAtlas);
+                pool.Add(queued);
+                Assert.True(run.RunUntil(() => !queued, 3000));
+                Assert.Null(queuedAtlas.GetTexture());
+            }
+            finally
+            {
+                GameGlobal.IsEnableAtlasAutoUnload = true;
+            }
         }
     }
 
@@ -76,6 +92,13 @@ public class PoolTests
             Assert.NotSame(ball, box.gameObject);
             Assert.Equal(new Vector3(1, 2, 0), box.transform.localPosition);
             Assert.Null(parent.SpawnGameObject("menu/items/none"));
+            // Recycled through the item itself, then spawned again.
+            var item = PrefabManager.objectsPool.Spawn("menu/items/ball");
+            item.GreenRecycle();
+            Assert.Same(item, PrefabManager.objectsPool.Spawn("menu/items/ball"));
+            item.mGo.GreenRecycle();
+            Assert.Same(item, PrefabManager.objectsPool.Spawn("menu/items/ball"));
+            item.GreenRecycle();
 
             ball.GreenRecycle();
             box.gameObject.GreenRecycle();
