@@ -810,7 +810,8 @@ public class GameUpdater : MonoBehaviour
                     if ((int)res.StatusCode >= 200 && (int)res.StatusCode < 300)
                     {
                         var instream = res.GetResponseStream();
-                        var outFileStream = new FileStream(task.mFilepath, FileMode.Append, FileAccess.Write);
+                        //a 200 answer to a resumed download is the whole file, not the rest of it
+                        var outFileStream = new FileStream(task.mFilepath, res.StatusCode == HttpStatusCode.PartialContent ? FileMode.Append : FileMode.Create, FileAccess.Write);
                         var curCount = (int)outFileStream.Length;
                         StreamCopyHelper.instance.StartCopy(instream, outFileStream, curCount);
                         mInstance.asynTask = StreamCopyHelper.instance;
@@ -1017,6 +1018,7 @@ public class GameUpdater : MonoBehaviour
                             {
                                 //update progress function api error
                                 DbgError(LuaDLL.lua_tostring(L, -1));
+                                LuaDLL.lua_pop(L, 1);
                             }
                         }
                         else
@@ -1033,6 +1035,7 @@ public class GameUpdater : MonoBehaviour
                             {
                                 //update progress function api error
                                 DbgError(LuaDLL.lua_tostring(L, -1));
+                                LuaDLL.lua_pop(L, 1);
                             }
                         }
                         else

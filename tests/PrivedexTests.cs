@@ -186,10 +186,12 @@ public class PrivedexTests
             local t = {}
             assert(P.LoadXCode(t, "xc/codes"))
             assert(t.A == 3 and t.B == 5 and t.C == 0 and t.D == 10 and t.E == 11 and t.enumCount == 7 and t.LAST == 5)
+            assert(t.F1 == 4 and t.F2 == 6 and t.F3 == 16 and t.SIZE == 16 and t.MASK == 16)
             assert(P.LoadXCode(t, "xc/none") == false and P.LoadXCode(nil, "xc/codes") == false)
             print("done")
             """,
-            ("Resources/xc/codes.txt", "// codes\n#define A 3\n#define B A + 2 /* sum */\nenum Tag { C, D = 10, E };\n#define enumCount 7\n#define LAST B")))
+            ("Resources/xc/codes.txt", "// codes\n#define A 3\n#define B A + 2 /* sum */\nenum Tag { C, D = 10, E };\n#define enumCount 7\n#define LAST B\n"
+                + "enum { F1 = 1 << 2, F2 = F1 | 1 << 1, F3 = 64 >> 2 };\n#define SIZE 16UL\n#define MASK 0x10u")))
         {
             Done(run);
         }

@@ -29,6 +29,9 @@ namespace GameMod {
             Comma,   // ,
             LCurly,  // {
             RCurly,  // }
+            Shl,   // <<
+            Shr,   // >>
+            Or,    // |
         }
 
         private class TokenData
@@ -278,8 +281,9 @@ namespace GameMod {
 
 	    /// <summary>
 	    /// Reads a value written as a sum of terms: digits, earlier names, and unary +/- terms. For
-	    /// example, with A=3, "A - 1 + 0x10" gives 3 - 1 + 16 = 18. In enum mode it stops at ',' or
-	    /// '}'. In define mode it stops at the first token that is not + or -, so "#define X 2 * 3"
+	    /// example, with A=3, "A - 1 + 0x10" gives 3 - 1 + 16 = 18. Sums may be joined by <<, >> and
+	    /// |, which bind as in C: "1 << 2 | 1" gives 5. In enum mode it stops at ',' or '}'. In
+	    /// define mode it stops at the first token that is not +, -, <<, >> or |, so "#define X 2 * 3"
 	    /// stores 2 and then fails on '*' in Parse.
 	    /// </summary>
 	    void Token_InsertValue(TokenData name, bool isEnum = true)
@@ -292,6 +296,9 @@ namespace GameMod {
 		    }
 		    
 		    double v = 0;
+		    // The sum v is the right side of the pending shift, whose result is or-ed into bits.
+		    double shifted = 0, bits = 0;
+		    TokenType shift = TokenType.None;
 		    do
 		    {
 			    double v_sub = 0;
@@ -342,6 +349,19 @@ namespace GameMod {
 			    case TokenType.Digit:
 				    v_sub = t.mValue;
 				    break;
+			    case TokenType.Shl:
+			    case TokenType.Shr:
+			    case TokenType.Or:
+				    shifted = Token_Shift(shift, shifted, v);
+				    v = 0;
+				    shift = t.mType;
+				    if ( shift == TokenType.Or )
+				    {
+					    bits = (long)bits | (long)shifted;
+					    shift = TokenType.None;
+				    }
+				    ++m_TokenPos;
+				    continue;
 			    default:
 				    DbgReport(t.mTxtLine, "bad value token.");
 				    end = true;
@@ -366,13 +386,14 @@ namespace GameMod {
 			    }
 			    else
 			    {
-                    if (!(t.mType == TokenType.Add || t.mType == TokenType.Sub))
+                    if (!(t.mType == TokenType.Add || t.mType == TokenType.Sub || t.mType == TokenType.Shl || t.mType == TokenType.Shr || t.mType == TokenType.Or))
 				    {
 					    break;
 				    }
 			    }
 			    continue;
 		    }while(true);
+		    v = (long)bits | (long)Token_Shift(shift, shifted, v);
 
             // Consumes an optional trailing comma. A '}' is left in place so the enum loop can see
             // it and close the enum.
@@ -382,6 +403,22 @@ namespace GameMod {
 		    // Members that follow without '=' continue from here. For example, "B = 5, C" gives C
 		    // = 6.
 		    m_EnumValue = v + 1;
+	    }
+
+	    /// <summary>
+	    /// Shifts left by right as op says; with no shift op the value is right alone.
+	    /// </summary>
+	    double Token_Shift(TokenType op, double left, double right)
+	    {
+		    if ( op == TokenType.Shl )
+		    {
+			    return (long)left << (int)right;
+		    }
+		    if ( op == TokenType.Shr )
+		    {
+			    return (long)left >> (int)right;
+		    }
+		    return right;
 	    }
 
 	    void Token_AppendValue(TokenData name)
@@ -465,12 +502,12 @@ namespace GameMod {
 	    }
 
 	    /// <summary>
-	    /// Reads decimal digits with int arithmetic, so a literal above int.MaxValue silently wraps
-	    /// before it is stored as a double. A decimal point ends the number, so "1.5" stops at "1".
+	    /// Reads decimal digits with long arithmetic, so a literal above int.MaxValue keeps its value.
+	    /// A decimal point ends the number, so "1.5" stops at "1".
 	    /// </summary>
 	    int ParseValue(int sPos, out double v)
 	    {
-		    int value = 0;
+		    long value = 0;
 		    int pos = (int)sPos;
 
 		    for(; pos < mTxtEnd; ++pos)
@@ -491,11 +528,11 @@ namespace GameMod {
 	    }
 
 	    /// <summary>
-	    /// Reads hex digits after "0x". The int wraps the same way, so "0xFFFFFFFF" becomes -1.
+	    /// Reads hex digits after "0x", with long arithmetic too, so "0xFFFFFFFF" is 4294967295.
 	    /// </summary>
 	    int ParseXValue(int sPos, out double v)
 	    {
-		    int value = 0;
+		    long value = 0;
 		    int pos = (int)sPos;
 
 		    for(; pos < mTxtEnd; ++pos)
@@ -532,9 +569,8 @@ namespace GameMod {
 		    var t = AddToken(TokenType.Digit, pos);
 		    t.mValue = value;
 
-		    // Skips at most one suffix character, so "10UL" leaves 'L' behind as a name token,
-		    // which then fails the parse as a bad token.
-		    if ( mTxtPos < mTxtEnd && (mStrData[mTxtPos] == 'f' || mStrData[mTxtPos] == 'U' || mStrData[mTxtPos] == 'L') )
+		    // Skips the suffix characters, such as "f", "u" or "UL".
+		    while ( mTxtPos < mTxtEnd && (mStrData[mTxtPos] == 'f' || mStrData[mTxtPos] == 'U' || mStrData[mTxtPos] == 'u' || mStrData[mTxtPos] == 'L' || mStrData[mTxtPos] == 'l') )
 		    {
 			    ++mTxtPos;
 		    }
@@ -553,6 +589,12 @@ namespace GameMod {
 
 		    var t = AddToken(TokenType.Digit, pos);
 		    t.mValue = value;
+
+		    // Skips the integer suffix characters, such as "u" or "UL".
+		    while ( mTxtPos < mTxtEnd && (mStrData[mTxtPos] == 'U' || mStrData[mTxtPos] == 'u' || mStrData[mTxtPos] == 'L' || mStrData[mTxtPos] == 'l') )
+		    {
+			    ++mTxtPos;
+		    }
 	    }
         /// <summary>
         /// Two passes. First it lexes the whole text into tokens and ends the list with a None
@@ -633,6 +675,22 @@ namespace GameMod {
                         AddToken(TokenType.Mul);
                     }
                     break;
+                case '<':
+                case '>':
+                    {
+                        // Only a doubled '<' or '>' is an operator (a shift); a single one is dropped.
+                        if (mTxtPos < mTxtEnd && mStrData[mTxtPos] == ch)
+                        {
+                            ++mTxtPos;
+                            AddToken(ch == '<' ? TokenType.Shl : TokenType.Shr);
+                        }
+                    }
+                    break;
+                case '|':
+                    {
+                        AddToken(TokenType.Or);
+                    }
+                    break;
                 case ';':
                     {
                         AddToken(TokenType.Semi);
@@ -661,7 +719,7 @@ namespace GameMod {
                     break;
                 case '0':
                     {
-                        if (mStrData[mTxtPos] == 'x')
+                        if (mTxtPos < mTxtEnd && mStrData[mTxtPos] == 'x')
                         {
                             AddXValue();
                         }
