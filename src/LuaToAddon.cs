@@ -26,7 +26,7 @@ public class LuaToAddon
     {
         //执行文件列表
         List<AddonMetaData> modules = new List<AddonMetaData>(100);
-        LoadModule(modules, null, "lua/src/module");
+        LoadModule(modules, new Dictionary<string, AddonMetaData>(), "lua/src/module");
 
         return modules;
     }

@@ -96,10 +96,12 @@ public class LuaToGameObject
             string path = LuaRgsHelper.Get<string>(topstack);
             if (path != null && path.Length > 0)
             {
-                // Find returns null for a missing path, and reading gameObject from it then throws
-                // instead of returning null; an empty or null path only logs and falls back to
-                // this object.
-                targetGO = targetGO.transform.Find(path).gameObject;    //获取组件相对于本身的路径(比如n层子物体)
+                // A missing path gives no component; an empty or null path only logs and falls
+                // back to this object.
+                Transform child = targetGO.transform.Find(path);    //获取组件相对于本身的路径(比如n层子物体)
+                if (child == null)
+                    return default(T);
+                targetGO = child.gameObject;
             }
             else
             {
@@ -588,6 +590,11 @@ public class LuaToGameObject
         // reads it from slot 2.
         Animator animator = GetSelfComponent<Animator>(3);
         string aniName = LuaRgsHelper.Get<string>(2);
+        if (animator == null)
+        {
+            FWDebugUtil.LogError("Animator_Play err.not find Animator");
+            return 0;
+        }
 
         // The animator is enabled again here because Animator_Stop works by disabling it.
         animator.enabled = true;
@@ -600,6 +607,11 @@ public class LuaToGameObject
     static int Animator_Stop(IntPtr L)
     {
         Animator animator = GetSelfComponent<Animator>(2);
+        if (animator == null)
+        {
+            FWDebugUtil.LogError("Animator_Stop err.not find Animator");
+            return 0;
+        }
         animator.enabled = false;
         return 0;
     }

@@ -129,14 +129,14 @@ public class LuaToScriptObject
             return 0;
         }
 
-        // The function is taken from the stack before the name is parsed. The default branch must
-        // dispose it, because otherwise no listener owns it.
-        LuaFunction func = LuaRgsHelper.Get<LuaFunction>(3);
-
         string type_str = LuaRgsHelper.Get<string>(2);
         // Enum.Parse throws if the string does not match a handler name, and the match is
         // case-sensitive.
         var e_type = (NGUIScriptHandler)Enum.Parse(typeof(NGUIScriptHandler), type_str);
+
+        // The function is taken from the stack only after the name is parsed. The default branch
+        // must dispose it, because otherwise no listener owns it.
+        LuaFunction func = LuaRgsHelper.Get<LuaFunction>(3);
 
         switch (e_type)
         {

@@ -52,6 +52,8 @@ function Build(app)
     anim = b:GO_GetComponent(Animator)
     b:GO_EnableComponent(Animator, false)
     b:Animator_Play('Pop')
+    b:Animator_Play('Pop', 'None')
+    b:Animator_Stop('None')
     b:GO_PlayAnimation('Pop', 2)
     local GO = UnityEngine.GameObject
     GO.Animator_PlayByParam(anim, 'speed', 1, 'Pop', 0.5)

@@ -477,7 +477,7 @@ namespace GameMod
 						}
 
 						FWDebugUtil.LogError("timer queue self pointer is bad type : {0} = {1}", raw.GetType(), raw);
-						return 1;
+						return 0;
 				}
 
 

@@ -21,8 +21,10 @@ namespace GameMod
         {
             int eventId = LuaRgsHelper.Get<int>(1);
             LuaDLL.lua_pushvalue(L, 2);
-            // A second insert for the same id overwrites the stored reference without releasing
-            // the old one.
+            // A second insert for the same id releases the old reference before storing the new one.
+            int oldRef;
+            if (LuaRgsEvent.m_luaHandlers.TryGetValue(eventId, out oldRef))
+                LuaDLL.luaL_unref(L, LuaIndexes.LUA_REGISTRYINDEX, oldRef);
             LuaRgsEvent.m_luaHandlers[eventId] = LuaDLL.luaL_ref(L, LuaIndexes.LUA_REGISTRYINDEX);
             return 0;
         }

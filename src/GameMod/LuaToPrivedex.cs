@@ -118,7 +118,7 @@ namespace GameMod
 			{
 				LuaDLL.lua_rawgeti(L, -1, 1);
 				LuaDLL.lua_pushvalue(L, 1);
-				LuaDLL.lua_call(L, 1, -1);
+				LuaDLL.lua_call(L, 1, 1);
 				return 1;
 			}
 			LuaDLL.lua_pushnil(L);
