@@ -241,8 +241,9 @@ public class DragDropItem : MonoBehaviour
 
 				if (offset.x != 0f || offset.y != 0f)
 				{
-					// Convert the world offset into the root's local space.
-					Transform root = DragDropRoot.root;
+					// Convert the world offset into the parent's local space (the root's, once
+					// reparented to it; the original parent's when no root is set).
+					Transform root = mTrans.parent;
 					// Converting both the offset and the origin as points and then subtracting
 					// cancels the root's translation but keeps its rotation and scale. With a root
 					// world scale of 0.5, a world offset of (1,0,0) becomes a local offset of

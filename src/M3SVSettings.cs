@@ -31,7 +31,7 @@ public class M3SVSettings:MonoBehaviour
         }
         // The clip region is centered on the panel origin and sized to cr; the drag collider is
         // given the same size so drags register across the whole visible area.
-        UIPanel panel = tabGo.GetComponentInParent<UIPanel>();
+        UIPanel panel = (tabGo != null ? tabGo : transform).GetComponentInParent<UIPanel>();
         if (panel != null)
         {
             Vector4 cr = new Vector4(0, 0, de.cr.x, de.cr.y);
@@ -42,7 +42,7 @@ public class M3SVSettings:MonoBehaviour
                 dragInst.size = new Vector3(de.cr.x, de.cr.y, 0);
             }
         }
-        M3UIScrollView sv = tabGo.GetComponentInParent<M3UIScrollView>();
+        M3UIScrollView sv = (tabGo != null ? tabGo : transform).GetComponentInParent<M3UIScrollView>();
         if (sv != null)
         {
             // Fixed momentum, whatever the display settings say.
@@ -70,7 +70,7 @@ public class M3SVSettings:MonoBehaviour
         {
             TopSticker.borderPadding = new Vector2(de.padLeft, de.padTop);
         }
-        UIPanel panel = tabGo.GetComponentInParent<UIPanel>();
+        UIPanel panel = (tabGo != null ? tabGo : transform).GetComponentInParent<UIPanel>();
         if (panel != null)
         {
             Vector4 cr = new Vector4(0, 0, de.cr.x, de.cr.y);
@@ -81,7 +81,7 @@ public class M3SVSettings:MonoBehaviour
                 dragInst.size = new Vector3(de.cr.x, de.cr.y, 0);
             }
         }
-        M3UIScrollView sv = tabGo.GetComponentInParent<M3UIScrollView>();
+        M3UIScrollView sv = (tabGo != null ? tabGo : transform).GetComponentInParent<M3UIScrollView>();
         if (sv != null)
         {
             float scrollVal = 45f;

@@ -243,13 +243,16 @@ public static class M5UI2DParent
             return;
         }
 
-        // Only the count taken before the loop is used. If a handler removes an entry mid-loop,
-        // this can skip a frame or read past the live entries.
+        // The frames bound before the loop hear the event; one that a handler unbinds or destroys
+        // meanwhile is skipped.
         int t = list.list.size;
+        var targets = new LuaCSFrame[t];
+        System.Array.Copy(list.list.buffer, targets, t);
         for (int ix = 0; ix < t; ++ix)
         {
-            var target = list.list[ix];
-            target.CallOnEvent(eventName, args);
+            var target = targets[ix];
+            if (list.list.Contains(target))
+                target.CallOnEvent(eventName, args);
         }
     }
 

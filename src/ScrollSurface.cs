@@ -24,9 +24,8 @@ public class ScrollSurface : LuaToVariables
 
         set
         {
-            // Assigning the same value clears a pending change, so a gid set and then set back
-            // before LateUpdate sends no notification.
-            changed = index != value;
+            // Assigning the same value keeps a pending change, which LateUpdate notifies once.
+            changed = changed || index != value;
             index = value;
         }
     }

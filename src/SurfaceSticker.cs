@@ -54,10 +54,8 @@ public class SurfaceSticker : MonoBehaviour
             mSticker = GCOptimize.X_GetComponent<StretchedSticker>(widgetContainer);
             if(mSticker != null)
             {
-                var oneShot = mSticker.runOnlyOnce;
-                // The listener uses the same oneShot as the sticker, so a run-once sticker calls
-                // it a single time.
-                mSticker.AddOnStretched(this.DoSticker, oneShot);
+                // Kept for every stretch: a run-once sticker stretches again on a screen resize.
+                mSticker.AddOnStretched(this.DoSticker, false);
             }
         }
     }

@@ -64,16 +64,15 @@ public class TangramScript : MonoBehaviour
     /// <returns>True if the shape is contained</returns>
     public bool IsContained(TangramShape shape)
     {
-        // Requires the shape to lie inside every section, not just one. With no sections it
-        // returns true.
+        // The shape must lie inside one of the sections. With no sections it returns false.
         foreach (PolygonCollider2D shape2 in puzzleSections)
         {
-            if (!this.IsContained(shape.Polygon, shape2))
+            if (this.IsContained(shape.Polygon, shape2))
             {
-                return false;
+                return true;
             }
         }
-        return true;
+        return false;
     }
     
     public GameObject GetShapeSection(PolygonCollider2D shape)

@@ -96,8 +96,14 @@ end"))
             run.CallAddon("scene", "Do", "item.interactable = false log('interactable', tostring(item.interactable))");
             Touch(run, 240, 310, 940, 380);
             At(new Vector3(0, -50, 0), item.localPosition);
+
+            // With no drag root the item moves under its own parent.
+            run.CallAddon("scene", "Do", "item.interactable = true item:SnapToStation({x = -400, y = 0, z = 0}) item:RecycleStation()");
+            root.GetComponent<DragDropRoot>().enabled = false;
+            Touch(run, 240, 360, 940, 380, () => { Assert.Same(shelf, item.parent); At(new Vector3(300, 20, 0), item.position); });
+            At(Vector3.zero, item.localPosition);
             Assert.Equal(new[] { "item 4 -2 true false false", "start 4", "release 9 true", "start 4", "release 9 true", "staying true false",
-                "start 4", "interactable false" }, Events(run));
+                "start 4", "interactable false", "start 4", "release 9 false" }, Events(run));
         }
     }
 
@@ -125,6 +131,8 @@ end"))
             Touch(run, 260, 380, 1010, 330);
             Touch(run, 920, 330, 770, 380);
             Assert.Equal(new[] { "drop Tri 5 none", "drop Tri 5 1" }, Events(run));
+            var ui = GameApp.mInstance.transform.Find("GameAppLoad/tangram(Clone)");
+            Assert.True(ui.Find("Board").GetComponent<TangramScript>().IsContained(ui.Find("Tri").GetComponent<TangramShape>()));
         }
     }
 }

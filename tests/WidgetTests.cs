@@ -40,7 +40,8 @@ public class WidgetTests
             'children': [{'name': 'Label', 'components': [{'type': 'UILabel'}]}]},
         {'name': 'Slider', 'position': [300, 200, 0], 'components': [{'type': 'BoxCollider', 'size': [200, 40, 1]}, {'type': 'UISlider', 'mValue': 0.5}],
             'children': [{'name': 'Thumb', 'components': [{'type': 'UISprite'}]}]},
-        {'name': 'Sprite', 'position': [0, -100, 0], 'components': [{'type': 'BoxCollider', 'size': [100, 100, 1]}, {'type': 'UISprite', 'atlas': 'Atlas'}]}]}";
+        {'name': 'Sprite', 'position': [0, -100, 0], 'components': [{'type': 'BoxCollider', 'size': [100, 100, 1]}, {'type': 'UISprite', 'atlas': 'Atlas'}]},
+        {'name': 'Hidden', 'active': false, 'components': [{'type': 'BoxCollider'}, {'type': 'UISprite'}]}]}";
 
     [Fact]
     public void LuaDrivesButtonInputSliderAndTextureGraphic()
@@ -72,14 +73,15 @@ function Build(app)
     local x, y = tex:GetPosition()
     assert(tex:GetWidth() == 40 and x == 10 and y == -120)
     tex.GO_index = 9
+    hidden = s:GO_GetComponent(TextureGraphic, 'Hidden')
     print('built')
 end
 function Off()
-    btn:Disable() input:Disable() slider:Disable() tex:Disable()
+    btn:Disable() input:Disable() slider:Disable() tex:Disable() hidden:Disable()
     tex:SetVisible(false)
 end
 function On()
-    btn:Enable() input:Enable() slider:Enable() tex:Enable()
+    btn:Enable() input:Enable() slider:Enable() tex:Enable() hidden:Enable()
     tex:SetVisible(true)
 end
 function Typed() print('typed ' .. input.text) end", ("widgets", Widgets)))
@@ -130,7 +132,8 @@ public class ScrollViewTests
             {'type': 'M3SVSettings', 'tabGo': 'Objects/Tab', 'dragInst': 'Objects/Drag', 'TopSticker': 'Sticker'},
             {'type': 'SurfaceSticker', 'kConstraint': 'Horizontal', 'widgetContainer': 'Screen'}],
             'children': [{'name': 'Drag', 'components': [{'type': 'BoxCollider'}, {'type': 'M3UIDragScrollView'}]},
-            {'name': 'Tab', 'components': [{'type': 'M3UIScrollObjects', 'spacing': 120}], 'children': [" + string.Join(", ", System.Linq.Enumerable.Repeat(Box, 5)) + "]}]}]}";
+            {'name': 'Tab', 'components': [{'type': 'M3UIScrollObjects', 'spacing': 120}], 'children': [" + string.Join(", ", System.Linq.Enumerable.Repeat(Box, 5)) + @"]}]},
+        {'name': 'Bare', 'components': [{'type': 'UIPanel', 'clipping': 'SoftClip'}, {'type': 'M3UIScrollView'}, {'type': 'M3SVSettings'}]}]}";
 
     const string Lua = @"
 function OnScrollChanged(self)
@@ -143,11 +146,13 @@ function Build(app)
     ScrollView.RgsHorizontal(2, 400, 200, 100, 10, 20, 0)
     ScrollView.SetVDisplay(list, 1)
     ScrollView.SetHDisplay(objects, 2)
+    ScrollView.SetVDisplay(s:GO_Find('Bare'), 1)
     ScrollView.SetCardSpacing(list, 100)
     ScrollView.SetScrollWheelFactor(objects, 2)
     assert(ScrollView.GetScrollObjects(list) == nil and ScrollView.GetScrollEndless(objects) == nil)
     endless = ScrollView.GetScrollEndless(list)
     endless:Init()
+    endless:ResetPosition()
     endless:SetCapacity(20)
     assert(endless.GO_capa == 20 and #endless:GetTab() == 6 and endless:GetTab()[2].GO_index == 1)
     objs = ScrollView.GetScrollObjects(objects)
@@ -187,6 +192,7 @@ end";
             run.RunUntil(() => false, 2);
             Assert.Equal(150f, tab.localPosition.y);
             AssertLabelsFollowItems(tab, 0);
+            Assert.Equal(new Vector4(0, 0, 300, 400), tab.parent.parent.Find("Bare").GetComponent<UIPanel>().baseClipRegion);
             // A drag down at the top of the list springs back; a drag up by 350 (and its momentum) recycles the top items to the bottom.
             UiRun.Play(run, "1 down 0 640 400\n 2 move 0 640 350\n 3 move 0 640 300\n 4 up 0 640 300", 60);
             Assert.Equal(0f, tab.GetChild(0).localPosition.y, 1);

@@ -22,8 +22,8 @@ namespace NGUI.ToLua
 
 		private void Awake()
 		{
-			// Colliders are cached once in Awake, so a collider added or replaced later is not
-			// seen.
+			// Colliders are cached in Awake (and when CheckArg adds the component), so a collider
+			// added or replaced later is not seen.
 			this.mGo = base.gameObject;
 			this.mCollider = GCOptimize.X_GetComponent<Collider>(base.gameObject);
 			this.mCollider2D = GCOptimize.X_GetComponent<Collider2D>(base.gameObject);
@@ -63,6 +63,8 @@ namespace NGUI.ToLua
 			if (interactableComponent == null)
 			{
 				interactableComponent = GO_self.AddComponent<InteractableComponent>();
+				// On an inactive object AddComponent runs no Awake; the colliders are needed now.
+				interactableComponent.Awake();
 			}
 			return interactableComponent;
 		}

@@ -97,7 +97,7 @@ namespace NGUI.ToLua
         private static int GO_SetFullscreen(IntPtr L)
         {
             M3SVSettings component = GCOptimize.X_GetComponent<M3SVSettings>(LuaRgsHelper.GetGameObject(1));
-            if (component == null)
+            if (component == null || component.tabGo == null)
             {
                 return 0;
             }
@@ -163,7 +163,7 @@ namespace NGUI.ToLua
             // The wheel factor is applied to the nearest M3UIScrollView at or above the tab
             // object.
             M3SVSettings component = GCOptimize.X_GetComponent<M3SVSettings>(LuaRgsHelper.GetGameObject(1));
-            if (component != null)
+            if ((component != null) && (component.tabGo != null))
             {
                 M3UIScrollView view = component.tabGo.GetComponentInParent<M3UIScrollView>();
                 if (view != null)
