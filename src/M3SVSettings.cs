@@ -31,7 +31,9 @@ public class M3SVSettings:MonoBehaviour
         }
         // The clip region is centered on the panel origin and sized to cr; the drag collider is
         // given the same size so drags register across the whole visible area.
-        UIPanel panel = (tabGo != null ? tabGo : transform).GetComponentInParent<UIPanel>();
+        // Without a tab, the panel and the scroll view are looked for from this object.
+        Transform tab = tabGo != null ? tabGo : transform;
+        UIPanel panel = tab.GetComponentInParent<UIPanel>();
         if (panel != null)
         {
             Vector4 cr = new Vector4(0, 0, de.cr.x, de.cr.y);
@@ -42,7 +44,7 @@ public class M3SVSettings:MonoBehaviour
                 dragInst.size = new Vector3(de.cr.x, de.cr.y, 0);
             }
         }
-        M3UIScrollView sv = (tabGo != null ? tabGo : transform).GetComponentInParent<M3UIScrollView>();
+        M3UIScrollView sv = tab.GetComponentInParent<M3UIScrollView>();
         if (sv != null)
         {
             // Fixed momentum, whatever the display settings say.
@@ -70,7 +72,9 @@ public class M3SVSettings:MonoBehaviour
         {
             TopSticker.borderPadding = new Vector2(de.padLeft, de.padTop);
         }
-        UIPanel panel = (tabGo != null ? tabGo : transform).GetComponentInParent<UIPanel>();
+        // Without a tab, the panel and the scroll view are looked for from this object.
+        Transform tab = tabGo != null ? tabGo : transform;
+        UIPanel panel = tab.GetComponentInParent<UIPanel>();
         if (panel != null)
         {
             Vector4 cr = new Vector4(0, 0, de.cr.x, de.cr.y);
@@ -81,7 +85,7 @@ public class M3SVSettings:MonoBehaviour
                 dragInst.size = new Vector3(de.cr.x, de.cr.y, 0);
             }
         }
-        M3UIScrollView sv = (tabGo != null ? tabGo : transform).GetComponentInParent<M3UIScrollView>();
+        M3UIScrollView sv = tab.GetComponentInParent<M3UIScrollView>();
         if (sv != null)
         {
             float scrollVal = 45f;
