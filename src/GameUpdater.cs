@@ -816,7 +816,7 @@ public class GameUpdater : MonoBehaviour
                         StreamCopyHelper.instance.StartCopy(instream, outFileStream, curCount);
                         mInstance.asynTask = StreamCopyHelper.instance;
                     }
-                    else if ((int)res.StatusCode == 416)
+                    else if (res.StatusCode == HttpStatusCode.RequestedRangeNotSatisfiable)
                     {
                         //416 Requested Range Not Satisfiable; file already exist
                         res.Close();
