@@ -284,7 +284,7 @@ internal static class GameAppVers
         }
 
         IntPtr data = System.IntPtr.Zero;
-        Waste.AssetBundleManager.PackageInfo packageInfo = packageInfos[(int)assetInfo.sourceData];
+        Waste.AssetBundleManager.PackageInfo packageInfo = packageInfos[assetInfo.sourceData];
         int dataLength = Waste.PkgTools.PkgFunctions.getFileContent(packageInfo.handle, assetInfo.fileData, out data);
         if (dataLength < 0)
         {

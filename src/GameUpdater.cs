@@ -910,7 +910,7 @@ public class GameUpdater : MonoBehaviour
         }
 
         //克隆一个gameupdate脚本
-        var updater = (GameObject)GameObject.Instantiate(updateGo);
+        var updater = GameObject.Instantiate(updateGo);
         updater.name = "GameUpdater";
 
         return true;
