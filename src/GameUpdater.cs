@@ -925,24 +925,24 @@ public class GameUpdater : MonoBehaviour
         var bi = updateBundleInfo;
         updateBundleInfo = null;
 
-        var ybundle = bi.bundle; //获取ab包
-        if (ybundle == null) return;
+        var bundle = bi.bundle; //获取ab包
+        if (bundle == null) return;
 
-        updateGo = ybundle.LoadAsset<GameObject>("GameUpdater.prefab");
+        updateGo = bundle.LoadAsset<GameObject>("GameUpdater.prefab");
 
-        TextAsset lua = ybundle.LoadAsset<TextAsset>("updateScript");
+        TextAsset lua = bundle.LoadAsset<TextAsset>("updateScript");
         if (lua != null)
         {
             scriptFile = lua.bytes;
         }
 
-        lua = ybundle.LoadAsset<TextAsset>("extraScriptName");
+        lua = bundle.LoadAsset<TextAsset>("extraScriptName");
         if (lua != null)
         {
             extraScript = lua.bytes;
         }
 
-        mBundleUpdater = ybundle;
+        mBundleUpdater = bundle;
     }
 
     //加载更新ab包
@@ -962,13 +962,13 @@ public class GameUpdater : MonoBehaviour
         }
         updateBundleInfo.uri = uri;
 
-        AssetBundle ybundle = AssetBundle.LoadFromFile(uri);
-        if (null == ybundle)
+        AssetBundle bundle = AssetBundle.LoadFromFile(uri);
+        if (null == bundle)
         {
             FWDebugUtil.LogError("[GameUpdater]load update bundle failed. {0}",uri);
             return;
         }
-        updateBundleInfo.bundle = ybundle;
+        updateBundleInfo.bundle = bundle;
     }
 
     /**
@@ -978,11 +978,11 @@ public class GameUpdater : MonoBehaviour
     {
         LoadUpdateBundle();
 
-        var ybundle = updateBundleInfo.bundle;
-        if (null == ybundle) return;
+        var bundle = updateBundleInfo.bundle;
+        if (null == bundle) return;
 
         //异步请求ab包中资源(直至请求成功)
-        updateBundleInfo.request = ybundle.LoadAllAssetsAsync();
+        updateBundleInfo.request = bundle.LoadAllAssetsAsync();
     }
 
     IEnumerator doUpdate()
