@@ -307,14 +307,14 @@ internal static class GameAppVers
         if (UnityEngine.PlayerPrefs.GetString(mPrefsBaseRes, String.Empty) == string.Empty)
         {
             FWDebugUtil.LogNote("[GameUpdater]CheckNeedDownloadBase");
-            var bluHttp = UnityEngine.Resources.Load<UnityEngine.TextAsset>("xpq3_idx");
-            if (bluHttp == null)
+            var indexAsset = UnityEngine.Resources.Load<UnityEngine.TextAsset>("xpq3_idx");
+            if (indexAsset == null)
             {
                 return false;
             }
             // An index with 3 or fewer lines means the base resources are not bundled, so they
             // must be downloaded.
-            if (bluHttp.text.Split(new char[] { '\n' }).Length <= 3)
+            if (indexAsset.text.Split(new char[] { '\n' }).Length <= 3)
             {
                 return true;
             }
