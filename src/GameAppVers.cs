@@ -196,14 +196,14 @@ internal static class GameAppVers
         Dictionary<string, Waste.AssetBundleManager.Xpq3AssetInfo> assetInfos = new Dictionary<string, Waste.AssetBundleManager.Xpq3AssetInfo>(10, cpr);
         Waste.PkgTools.PkgFunctions.initPkgSystem(peltatro.dataPath);
 
-        string uploadPath = Waste.AssetBundleUri.m_dir_update + strVerLibPackage;
+        string updatePath = Waste.AssetBundleUri.m_dir_update + strVerLibPackage;
         // update configs
-        if (System.IO.File.Exists(uploadPath))
+        if (System.IO.File.Exists(updatePath))
         {
-            Waste.AssetBundleManager.PackageInfo uploadPackageInfo = Waste.AssetBundleManager.OpenPkg(uploadPath);
-            if (uploadPackageInfo != null)
+            Waste.AssetBundleManager.PackageInfo updatePackageInfo = Waste.AssetBundleManager.OpenPkg(updatePath);
+            if (updatePackageInfo != null)
             {
-                packageInfos.Add(uploadPackageInfo);
+                packageInfos.Add(updatePackageInfo);
             }
         }
 
