@@ -10,7 +10,7 @@ public class GlueScreen : MonoBehaviour
 	/// </summary>
 	public static int glue_conf_s = 2;
 	public static int glue_conf = 1;
-	public const int k_0 = 0;
+	public const int k_none = 0;
 	/// <summary>
 	/// Opens the same account screen as k_acct_change, and also raises SCENE_ACCOUNT_LOGIN.
 	/// </summary>
@@ -85,7 +85,7 @@ public class GlueScreen : MonoBehaviour
 		switch (glue_conf)
 		{
 		// These values, and unknown values, open no screen.
-		case k_0:
+		case k_none:
 			break;
 		case k_l10n_change:
 			break;
