@@ -8,7 +8,7 @@ public class GlueScreen : MonoBehaviour
 	/// Set from Lua before this screen loads. Awake copies it into glue_conf, which picks what Init
 	/// opens.
 	/// </summary>
-	public static int glue_conf_s = 2;
+	public static int glue_conf_s = k_acct_change;
 	public static int glue_conf = 1;
 	public const int k_none = 0;
 	/// <summary>
@@ -123,7 +123,7 @@ public class GlueScreen : MonoBehaviour
 	{
 		// Only glue_conf is reset. glue_conf_s keeps its value for the next time this screen
 		// loads.
-		glue_conf = 0;
+		glue_conf = k_none;
 		STrans = null;
 		// The static references are dropped so they do not outlive this screen.
 		M5UI2DParent.NGUICamera = null;
