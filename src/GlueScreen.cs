@@ -34,8 +34,7 @@ public class GlueScreen : MonoBehaviour
 	[MonoPInvokeCallback(typeof(LuaCSFunction))]
 	public static int ToLua_SetGlueScreen(System.IntPtr L)
 	{
-		int _first = LuaRgsHelper.Get<int>(1);
-		glue_conf_s = _first;
+		glue_conf_s = LuaRgsHelper.Get<int>(1);
 		// Lua callbacks return the number of values pushed. This one pushes none.
 		return 0;
 	}
@@ -48,9 +47,7 @@ public class GlueScreen : MonoBehaviour
 	[MonoPInvokeCallback(typeof(LuaCSFunction))]
 	public static int ToLua_GetGlueScreen(System.IntPtr L)
 	{
-		int _first = glue_conf_s;
-
-		LuaRgsHelper.Put(_first);
+		LuaRgsHelper.Put(glue_conf_s);
 		return 1;
 	}
 
