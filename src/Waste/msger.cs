@@ -26,7 +26,7 @@ public class msger
     //write value to byte[offset, offset + 4]
     private static void WriteInt(int offset, uint value, byte[] bytes)
     {
-        bytes[offset + 3] = (byte)((value >> _pos_seq) & 0xFF);
+        bytes[offset + 3] = (byte)((value >> 24) & 0xFF);
         bytes[offset + 2] = (byte)((value >> 16) & 0xFF);
         bytes[offset + 1] = (byte)((value >> 8) & 0xFF);
         bytes[offset + 0] = (byte)(value & 0xFF);
