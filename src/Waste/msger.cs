@@ -463,9 +463,9 @@ public class ILPerf
 		{
 			if ((--this.perf_level) < 1)
 			{
-				long num5 = TinyPerf.GetTick() - this.perf_timenow;
-				this.perf_currenttime = num5;
-				this.perf_totaltime += num5;
+				long elapsed = TinyPerf.GetTick() - this.perf_timenow;
+				this.perf_currenttime = elapsed;
+				this.perf_totaltime += elapsed;
 			}
 		}
 	}
