@@ -162,8 +162,8 @@ namespace Waste
                 }
                 // Connecting may take up to 4 seconds, and the whole request is limited to 8
                 // seconds.
-                this.http.ConnectTimeout = TimeSpan.FromSeconds((double)4f);
-                this.http.Timeout = TimeSpan.FromSeconds((double)8f);
+                this.http.ConnectTimeout = TimeSpan.FromSeconds(4f);
+                this.http.Timeout = TimeSpan.FromSeconds(8f);
                 this.http.Send();
                 return this.http;
             }
