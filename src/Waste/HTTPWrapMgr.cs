@@ -307,8 +307,7 @@ namespace Waste
         public static int CreateHTTPRequest(string url, byte[] post = null, object weak = null, OnHTTPFunc funcBegin = null, OnHTTPFunc funcFinish = null)
         {
             HTTPWrapMgr httpMgr = Get();
-            int handle = httpMgr.OnCreateHTTPRequest(url, post, weak, funcBegin, funcFinish);
-            return handle;
+            return httpMgr.OnCreateHTTPRequest(url, post, weak, funcBegin, funcFinish);
         }
 
         /// <summary>

@@ -274,8 +274,7 @@ public class WWWWrapMgr
 	public static int CreateHTTPRequest(string url, byte[] post = null, object weak = null, OnWWWFunc funcBegin = null, OnWWWFunc funcFinish = null)
 	{
 		WWWWrapMgr self = Get();
-		int handle = self.OnCreateWWWRequest(url, post, weak, funcBegin, funcFinish);
-		return handle;
+		return self.OnCreateWWWRequest(url, post, weak, funcBegin, funcFinish);
 	}
 
 	public static void StopHTTPRequest(int handle)
