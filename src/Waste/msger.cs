@@ -26,7 +26,7 @@ public class msger
     //write value to byte[offset, offset + 4]
     private static void WriteInt(int offset, uint value, byte[] bytes)
     {
-        bytes[offset + 3] = (byte)((value >> _pos_seq) & 0xFF);
+        bytes[offset + 3] = (byte)((value >> 24) & 0xFF);
         bytes[offset + 2] = (byte)((value >> 16) & 0xFF);
         bytes[offset + 1] = (byte)((value >> 8) & 0xFF);
         bytes[offset + 0] = (byte)(value & 0xFF);
@@ -463,9 +463,9 @@ public class ILPerf
 		{
 			if ((--this.perf_level) < 1)
 			{
-				long num5 = TinyPerf.GetTick() - this.perf_timenow;
-				this.perf_currenttime = num5;
-				this.perf_totaltime += num5;
+				long elapsed = TinyPerf.GetTick() - this.perf_timenow;
+				this.perf_currenttime = elapsed;
+				this.perf_totaltime += elapsed;
 			}
 		}
 	}
