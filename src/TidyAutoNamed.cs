@@ -5,7 +5,7 @@
 public static class TidyAutoNamed
 {
     // A random name of the column; "" when there is none.
-    public static string Get1(bool isGirl)
+    public static string GetRandomName(bool isGirl)
     {
         if (mb_autoname_sp.m_na == null)
         {

@@ -292,7 +292,7 @@ namespace GameMod
 				public static int GetRandomName(IntPtr L)
 				{
 						bool isBoy = LuaDLL.lua_toboolean(L, 1);
-						string str = TidyAutoNamed.Get1(!isBoy);
+						string str = TidyAutoNamed.GetRandomName(!isBoy);
 						LuaDLL.lua_pushstring(L, str);
 						return 1;
 				}
