@@ -292,8 +292,8 @@ namespace GameMod
 				public static int GetRandomName(IntPtr L)
 				{
 						bool isBoy = LuaDLL.lua_toboolean(L, 1);
-						string str = TidyAutoNamed.GetRandomName(!isBoy);
-						LuaDLL.lua_pushstring(L, str);
+						string name = TidyAutoNamed.GetRandomName(!isBoy);
+						LuaDLL.lua_pushstring(L, name);
 						return 1;
 				}
 
@@ -431,9 +431,9 @@ namespace GameMod
 						}
 
 						string tObjName = LuaRgsHelper.Get<string>(2);
-						int ms1 = LuaRgsHelper.Get<int>(3);
+						int ms = LuaRgsHelper.Get<int>(3);
 
-						GlobalTimer.instance.CreateTimer(tLuaFunction, tObjName, ms1);
+						GlobalTimer.instance.CreateTimer(tLuaFunction, tObjName, ms);
 						return 0;
 				}
 
@@ -774,8 +774,8 @@ namespace GameMod
 				[MonoPInvokeCallback(typeof(LuaInterface.LuaCSFunction))]
 				private static int GetLang(IntPtr L)
 				{
-						string plt = peltatro.GetCurLang();
-						LuaRgsHelper.Put<string>(plt);
+						string lang = peltatro.GetCurLang();
+						LuaRgsHelper.Put<string>(lang);
 						return 1;
 				}
 				[MonoPInvokeCallback(typeof(LuaInterface.LuaCSFunction))]
@@ -917,11 +917,11 @@ namespace GameMod
 												}
 
 												byte [] ltBytes = null;
-												byte flag = Encrypt.EncryptString(ref tDataString, out ltBytes);
+												byte key = Encrypt.EncryptString(ref tDataString, out ltBytes);
 
-												if(flag != 0)
+												if(key != 0)
 												{
-														fs.WriteByte(flag);
+														fs.WriteByte(key);
 														fs.Write(ltBytes, 0, ltBytes.Length);
 												}
 										}
@@ -1083,7 +1083,7 @@ namespace GameMod
 				{
 						string lt = LuaRgsHelper.Get<string>(1);		
 						byte[] dData;
-						byte flag = Encrypt.EncryptString(ref lt, out dData);
+						byte key = Encrypt.EncryptString(ref lt, out dData);
 
 						if(dData != null)
 						{
@@ -1092,7 +1092,7 @@ namespace GameMod
 										GxEncryptStringByteBuf = new byte [dData.Length * 2];
 								}
 
-								GxEncryptStringByteBuf[0] = flag;
+								GxEncryptStringByteBuf[0] = key;
 								Array.Copy(dData, 0, GxEncryptStringByteBuf, 1, dData.Length);
 
 								LuaDLL.lua_pushlstring(L, GxEncryptStringByteBuf, dData.Length + 1);
