@@ -224,7 +224,7 @@ namespace GameMod
 
 						LuaDLL.lua_insert(L, 1);
 
-						int rt = LuaDLL.lua_pcall(L, LuaDLL.lua_gettop(L) - 2, -1, 1);
+						int rt = LuaDLL.lua_pcall(L, LuaDLL.lua_gettop(L) - 2, LuaDLL.LUA_MULTRET, 1);
 
 						if(rt != 0)
 						{
