@@ -308,16 +308,16 @@ namespace GameMod {
 			    switch (t.mType)
 			    {
 			    case TokenType.Name:
-                    string text = Token_Text(t);
-				    v_sub = Token_GetValue(text);
+                    string termName = Token_Text(t);
+				    v_sub = Token_GetValue(termName);
 				    break;
 			    case TokenType.Add:
                     t = m_TokenData[++m_TokenPos];
 				    switch (t.mType)
 				    {
 				    case TokenType.Name:
-                        string text2 = Token_Text(t);
-					    v_sub = Token_GetValue(text2);
+                        string plusName = Token_Text(t);
+					    v_sub = Token_GetValue(plusName);
 					    break;
 				    case TokenType.Digit:
 					    v_sub = t.mValue;
@@ -333,8 +333,8 @@ namespace GameMod {
 				    switch (t.mType)
 				    {
 				    case TokenType.Name:
-                        string text3 = Token_Text(t);
-					    v_sub = Token_GetValue(text3);
+                        string minusName = Token_Text(t);
+					    v_sub = Token_GetValue(minusName);
 					    break;
 				    case TokenType.Digit:
 					    v_sub = t.mValue;
