@@ -493,11 +493,11 @@ namespace GameMod {
                     (mStrData[pos + 2] == 'u') &&
                     (mStrData[pos + 3] == 'm')))
             {
-                AddToken(TokenType.Enum, (int)pos);
+                AddToken(TokenType.Enum, pos);
             }
             else
             {
-                AddToken(TokenType.Name, (int)pos);
+                AddToken(TokenType.Name, pos);
             }
 	    }
 
@@ -508,7 +508,7 @@ namespace GameMod {
 	    int ParseValue(int sPos, out double v)
 	    {
 		    long value = 0;
-		    int pos = (int)sPos;
+		    int pos = sPos;
 
 		    for(; pos < mTxtEnd; ++pos)
 		    {
@@ -533,7 +533,7 @@ namespace GameMod {
 	    int ParseXValue(int sPos, out double v)
 	    {
 		    long value = 0;
-		    int pos = (int)sPos;
+		    int pos = sPos;
 
 		    for(; pos < mTxtEnd; ++pos)
 		    {
@@ -584,7 +584,7 @@ namespace GameMod {
 	    {
 		    double value = 0;
 		    int pos = mTxtPos - 1;
-		    int sPos = (int)pos + 2;
+		    int sPos = pos + 2;
 		    mTxtPos = ParseXValue(sPos, out value);
 
 		    var t = AddToken(TokenType.Digit, pos);
