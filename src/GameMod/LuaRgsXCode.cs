@@ -266,8 +266,7 @@ namespace GameMod {
 
 	    string Token_Text(TokenData td)
 	    {
-		    string sbText = td.mName;
-		    return sbText;
+		    return td.mName;
 	    }
 
 	    /// <summary>
