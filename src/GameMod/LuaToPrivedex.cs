@@ -101,8 +101,7 @@ namespace GameMod
 		{
 			// Index 1 is the table being read and index 2 is the key. With no metatable, the read
 			// returns nil after logging.
-			int num = LuaDLL.lua_getmetatable(L, 1);
-			if (num == 0)
+			if (LuaDLL.lua_getmetatable(L, 1) == 0)
 			{
 				FWDebugUtil.LogError("failed get Privedex metatable", new object[0]);
 				LuaDLL.lua_pushnil(L);
@@ -130,8 +129,7 @@ namespace GameMod
 		{
 			// Index 1 is the table, 2 the key and 3 the value. Nothing is ever stored raw, so the
 			// table contents cannot change from Lua.
-			int num = LuaDLL.lua_getmetatable(L, 1);
-			if (num == 0)
+			if (LuaDLL.lua_getmetatable(L, 1) == 0)
 			{
 				FWDebugUtil.LogError("failed get Privedex metatable", new object[0]);
 				return 0;
