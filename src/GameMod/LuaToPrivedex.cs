@@ -109,11 +109,11 @@ namespace GameMod
 			}
 			LuaDLL.lua_pushvalue(L, 2);
 			LuaDLL.lua_rawget(L, -2);
-			LuaTypes luaTypes = LuaDLL.lua_type(L, -1);
+			LuaTypes entryType = LuaDLL.lua_type(L, -1);
 			// A table entry here is treated as an accessor pair: element 1 is the getter, called
 			// with the object, and its first result is returned. Any other value, including a
 			// plain constant, is not returned and reads as nil.
-			if (luaTypes == LuaTypes.LUA_TTABLE)
+			if (entryType == LuaTypes.LUA_TTABLE)
 			{
 				LuaDLL.lua_rawgeti(L, -1, 1);
 				LuaDLL.lua_pushvalue(L, 1);
@@ -136,10 +136,10 @@ namespace GameMod
 			}
 			LuaDLL.lua_pushvalue(L, 2);
 			LuaDLL.lua_rawget(L, -2);
-			LuaTypes luaTypes = LuaDLL.lua_type(L, -1);
+			LuaTypes entryType = LuaDLL.lua_type(L, -1);
 			// For an accessor pair, element 2 is the setter and is called as setter(table, key,
 			// value).
-			if (luaTypes == LuaTypes.LUA_TTABLE)
+			if (entryType == LuaTypes.LUA_TTABLE)
 			{
 				LuaDLL.lua_rawgeti(L, -1, 2);
 				LuaDLL.lua_pushvalue(L, 1);
@@ -150,7 +150,7 @@ namespace GameMod
 			}
 			// A nil entry means the key is unknown. Any other type means a constant, and the write
 			// is rejected with a log message only.
-			if (luaTypes == LuaTypes.LUA_TNIL)
+			if (entryType == LuaTypes.LUA_TNIL)
 			{
 				FWDebugUtil.LogError("bad Privedex property name : {0}", new object[]
 				{
