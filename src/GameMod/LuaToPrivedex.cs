@@ -25,17 +25,17 @@ namespace GameMod
 				// and any write is routed or logged instead of being stored in the table.
 				LuaRgsHelper.FunctionX("__index", LuaToPrivedex.index);
 				LuaRgsHelper.FunctionX("__newindex", LuaToPrivedex.newindex);
-				LuaRgsHelper.FunctionX("GetNoADS", new LuaCSFunction(LuaToPrivedex.GetNoADS));
-				LuaRgsHelper.FunctionX("SetNoADS", new LuaCSFunction(LuaToPrivedex.SetNoADS));
-				LuaRgsHelper.FunctionX("GetTestADS", new LuaCSFunction(LuaToPrivedex.GetTestADS));
-				LuaRgsHelper.FunctionX("SetTestADS", new LuaCSFunction(LuaToPrivedex.SetTestADS));
-				LuaRgsHelper.FunctionX("SetFPS", new LuaCSFunction(LuaToPrivedex.SetFPS));
-				LuaRgsHelper.FunctionX("GetFPS", new LuaCSFunction(LuaToPrivedex.GetFPS));
-				LuaRgsHelper.FunctionX("SetL10nName", new LuaCSFunction(LuaToPrivedex.SetL10nName));
-				LuaRgsHelper.FunctionX("GetOptIP", new LuaCSFunction(LuaToPrivedex.GetOptIP));
-				LuaRgsHelper.FunctionX("SetOptIP", new LuaCSFunction(LuaToPrivedex.SetOptIP));
-				LuaRgsHelper.FunctionX("GetSwitchMusic", new LuaCSFunction(LuaToPrivedex.GetSwitchMusic));
-				LuaRgsHelper.FunctionX("SetSwitchMusic", new LuaCSFunction(LuaToPrivedex.SetSwitchMusic));
+				LuaRgsHelper.FunctionX("GetNoADS", LuaToPrivedex.GetNoADS);
+				LuaRgsHelper.FunctionX("SetNoADS", LuaToPrivedex.SetNoADS);
+				LuaRgsHelper.FunctionX("GetTestADS", LuaToPrivedex.GetTestADS);
+				LuaRgsHelper.FunctionX("SetTestADS", LuaToPrivedex.SetTestADS);
+				LuaRgsHelper.FunctionX("SetFPS", LuaToPrivedex.SetFPS);
+				LuaRgsHelper.FunctionX("GetFPS", LuaToPrivedex.GetFPS);
+				LuaRgsHelper.FunctionX("SetL10nName", LuaToPrivedex.SetL10nName);
+				LuaRgsHelper.FunctionX("GetOptIP", LuaToPrivedex.GetOptIP);
+				LuaRgsHelper.FunctionX("SetOptIP", LuaToPrivedex.SetOptIP);
+				LuaRgsHelper.FunctionX("GetSwitchMusic", LuaToPrivedex.GetSwitchMusic);
+				LuaRgsHelper.FunctionX("SetSwitchMusic", LuaToPrivedex.SetSwitchMusic);
 				// The CONST calls rawset into the table opened by RgsM, which must still sit at
 				// stack index -3 after the key and value are pushed; they only work inside this
 				// using block.
