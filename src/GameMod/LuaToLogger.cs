@@ -62,16 +62,16 @@ namespace GameMod
             switch (t)
             {
                 case GM_TOOL.LOG_TYPE.Error:
-                    FWDebugUtil.LogError(text, new object[0]);
+                    FWDebugUtil.LogError(text);
                     break;
                 case GM_TOOL.LOG_TYPE.Warning:
-                    FWDebugUtil.LogWarning(text, new object[0]);
+                    FWDebugUtil.LogWarning(text);
                     break;
                 case GM_TOOL.LOG_TYPE.Note:
-                    FWDebugUtil.LogNote(text, new object[0]);
+                    FWDebugUtil.LogNote(text);
                     break;
                 default:
-                    FWDebugUtil.Log(text, new object[0]);
+                    FWDebugUtil.Log(text);
                     break;
             }
         }

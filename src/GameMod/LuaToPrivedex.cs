@@ -103,7 +103,7 @@ namespace GameMod
 			// returns nil after logging.
 			if (LuaDLL.lua_getmetatable(L, 1) == 0)
 			{
-				FWDebugUtil.LogError("failed get Privedex metatable", new object[0]);
+				FWDebugUtil.LogError("failed get Privedex metatable");
 				LuaDLL.lua_pushnil(L);
 				return 1;
 			}
@@ -131,7 +131,7 @@ namespace GameMod
 			// table contents cannot change from Lua.
 			if (LuaDLL.lua_getmetatable(L, 1) == 0)
 			{
-				FWDebugUtil.LogError("failed get Privedex metatable", new object[0]);
+				FWDebugUtil.LogError("failed get Privedex metatable");
 				return 0;
 			}
 			LuaDLL.lua_pushvalue(L, 2);
