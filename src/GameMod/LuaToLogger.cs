@@ -21,28 +21,28 @@ namespace GameMod
         /// </summary>
         private static void LogCommon(IntPtr L, GM_TOOL.LOG_TYPE t)
         {
-            int num = LuaInterface.LuaDLL.lua_gettop(L);
-            string str;
+            int argCount = LuaInterface.LuaDLL.lua_gettop(L);
+            string format;
             // With no arguments, or a nil first argument, an empty line is still logged with its
             // prefix.
-            if (num > 0)
+            if (argCount > 0)
             {
-                str = LuaRgsHelper.Get<System.String>(1);
-                if (str == null)
+                format = LuaRgsHelper.Get<System.String>(1);
+                if (format == null)
                 {
-                    str = string.Empty;
+                    format = string.Empty;
                 }
             }
             else
             {
-                str = string.Empty;
+                format = string.Empty;
             }
-            if (num > 1)
+            if (argCount > 1)
             {
                 // Lua index 2 maps to slot 0; for example log("{0}+{1}", 3, 4) fills args[0]=3 and
                 // args[1]=4.
-                object[] args = new object[num - 1];
-                for (int i = 2; i <= num; i++)
+                object[] args = new object[argCount - 1];
+                for (int i = 2; i <= argCount; i++)
                 {
                     args[i - 2] = ArgToObject(L, i);
                 }
@@ -50,13 +50,13 @@ namespace GameMod
                 sb.Append("[LUA]");
                 // AppendFormat throws on a malformed format string or a slot number past the end
                 // of args.
-                sb.AppendFormat(str, args);
+                sb.AppendFormat(format, args);
             }
             else
             {
                 sb.Length = 0;
                 sb.Append("[LUA]");
-                sb.Append(str);
+                sb.Append(format);
             }
             string text = sb.ToString();
             switch (t)
