@@ -134,9 +134,9 @@ namespace GameMod
             {
                 case LuaTypes.LUA_TSTRING:
                     {
-                        string str = LuaDLL.lua_tostring(L, 1);
+                        string path = LuaDLL.lua_tostring(L, 1);
 
-                        ret = AudioSourceMgr.PlaySound(str);
+                        ret = AudioSourceMgr.PlaySound(path);
                     }
                     break;
 
@@ -173,13 +173,13 @@ namespace GameMod
             {
                 case LuaTypes.LUA_TSTRING:
                     {
-                        string str = LuaDLL.lua_tostring(L, 1);
+                        string path = LuaDLL.lua_tostring(L, 1);
 
                         // While the music switch is 0 or below, nothing plays and the script gets
                         // 0 back. Callers cannot tell this apart from a failed lookup.
                         if (GameGlobal.SwitchMusic > 0)
                         {
-                            ret = AudioSourceMgr.PlayMusic(str, loop);
+                            ret = AudioSourceMgr.PlayMusic(path, loop);
                         }
                     }
                     break;
