@@ -11,7 +11,6 @@ public static class mb_autoname_sp
     /// </summary>
     static string getpath(string s)
     {
-        string n = s;
         if (string.IsNullOrEmpty(k_autoname_local))
         {
             k_autoname_local = "en";
@@ -20,8 +19,7 @@ public static class mb_autoname_sp
         {
             return s;
         }
-        n = k_autoname_local + "/" + s;
-        return n;
+        return k_autoname_local + "/" + s;
     }
     static string k_autoname_local = string.Empty;
     public static Waste.Excel.Table m_na = null;
