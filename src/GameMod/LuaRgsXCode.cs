@@ -266,8 +266,7 @@ namespace GameMod {
 
 	    string Token_Text(TokenData td)
 	    {
-		    string sbText = td.mName;
-		    return sbText;
+		    return td.mName;
 	    }
 
 	    /// <summary>
@@ -308,16 +307,16 @@ namespace GameMod {
 			    switch (t.mType)
 			    {
 			    case TokenType.Name:
-                    string text = Token_Text(t);
-				    v_sub = Token_GetValue(text);
+                    string termName = Token_Text(t);
+				    v_sub = Token_GetValue(termName);
 				    break;
 			    case TokenType.Add:
                     t = m_TokenData[++m_TokenPos];
 				    switch (t.mType)
 				    {
 				    case TokenType.Name:
-                        string text2 = Token_Text(t);
-					    v_sub = Token_GetValue(text2);
+                        string plusName = Token_Text(t);
+					    v_sub = Token_GetValue(plusName);
 					    break;
 				    case TokenType.Digit:
 					    v_sub = t.mValue;
@@ -333,8 +332,8 @@ namespace GameMod {
 				    switch (t.mType)
 				    {
 				    case TokenType.Name:
-                        string text3 = Token_Text(t);
-					    v_sub = Token_GetValue(text3);
+                        string minusName = Token_Text(t);
+					    v_sub = Token_GetValue(minusName);
 					    break;
 				    case TokenType.Digit:
 					    v_sub = t.mValue;
@@ -493,11 +492,11 @@ namespace GameMod {
                     (mStrData[pos + 2] == 'u') &&
                     (mStrData[pos + 3] == 'm')))
             {
-                AddToken(TokenType.Enum, (int)pos);
+                AddToken(TokenType.Enum, pos);
             }
             else
             {
-                AddToken(TokenType.Name, (int)pos);
+                AddToken(TokenType.Name, pos);
             }
 	    }
 
@@ -508,7 +507,7 @@ namespace GameMod {
 	    int ParseValue(int sPos, out double v)
 	    {
 		    long value = 0;
-		    int pos = (int)sPos;
+		    int pos = sPos;
 
 		    for(; pos < mTxtEnd; ++pos)
 		    {
@@ -533,7 +532,7 @@ namespace GameMod {
 	    int ParseXValue(int sPos, out double v)
 	    {
 		    long value = 0;
-		    int pos = (int)sPos;
+		    int pos = sPos;
 
 		    for(; pos < mTxtEnd; ++pos)
 		    {
@@ -584,7 +583,7 @@ namespace GameMod {
 	    {
 		    double value = 0;
 		    int pos = mTxtPos - 1;
-		    int sPos = (int)pos + 2;
+		    int sPos = pos + 2;
 		    mTxtPos = ParseXValue(sPos, out value);
 
 		    var t = AddToken(TokenType.Digit, pos);

@@ -25,17 +25,17 @@ namespace GameMod
 				// and any write is routed or logged instead of being stored in the table.
 				LuaRgsHelper.FunctionX("__index", LuaToPrivedex.index);
 				LuaRgsHelper.FunctionX("__newindex", LuaToPrivedex.newindex);
-				LuaRgsHelper.FunctionX("GetNoADS", new LuaCSFunction(LuaToPrivedex.GetNoADS));
-				LuaRgsHelper.FunctionX("SetNoADS", new LuaCSFunction(LuaToPrivedex.SetNoADS));
-				LuaRgsHelper.FunctionX("GetTestADS", new LuaCSFunction(LuaToPrivedex.GetTestADS));
-				LuaRgsHelper.FunctionX("SetTestADS", new LuaCSFunction(LuaToPrivedex.SetTestADS));
-				LuaRgsHelper.FunctionX("SetFPS", new LuaCSFunction(LuaToPrivedex.SetFPS));
-				LuaRgsHelper.FunctionX("GetFPS", new LuaCSFunction(LuaToPrivedex.GetFPS));
-				LuaRgsHelper.FunctionX("SetL10nName", new LuaCSFunction(LuaToPrivedex.SetL10nName));
-				LuaRgsHelper.FunctionX("GetOptIP", new LuaCSFunction(LuaToPrivedex.GetOptIP));
-				LuaRgsHelper.FunctionX("SetOptIP", new LuaCSFunction(LuaToPrivedex.SetOptIP));
-				LuaRgsHelper.FunctionX("GetSwitchMusic", new LuaCSFunction(LuaToPrivedex.GetSwitchMusic));
-				LuaRgsHelper.FunctionX("SetSwitchMusic", new LuaCSFunction(LuaToPrivedex.SetSwitchMusic));
+				LuaRgsHelper.FunctionX("GetNoADS", LuaToPrivedex.GetNoADS);
+				LuaRgsHelper.FunctionX("SetNoADS", LuaToPrivedex.SetNoADS);
+				LuaRgsHelper.FunctionX("GetTestADS", LuaToPrivedex.GetTestADS);
+				LuaRgsHelper.FunctionX("SetTestADS", LuaToPrivedex.SetTestADS);
+				LuaRgsHelper.FunctionX("SetFPS", LuaToPrivedex.SetFPS);
+				LuaRgsHelper.FunctionX("GetFPS", LuaToPrivedex.GetFPS);
+				LuaRgsHelper.FunctionX("SetL10nName", LuaToPrivedex.SetL10nName);
+				LuaRgsHelper.FunctionX("GetOptIP", LuaToPrivedex.GetOptIP);
+				LuaRgsHelper.FunctionX("SetOptIP", LuaToPrivedex.SetOptIP);
+				LuaRgsHelper.FunctionX("GetSwitchMusic", LuaToPrivedex.GetSwitchMusic);
+				LuaRgsHelper.FunctionX("SetSwitchMusic", LuaToPrivedex.SetSwitchMusic);
 				// The CONST calls rawset into the table opened by RgsM, which must still sit at
 				// stack index -3 after the key and value are pushed; they only work inside this
 				// using block.
@@ -101,20 +101,19 @@ namespace GameMod
 		{
 			// Index 1 is the table being read and index 2 is the key. With no metatable, the read
 			// returns nil after logging.
-			int num = LuaDLL.lua_getmetatable(L, 1);
-			if (num == 0)
+			if (LuaDLL.lua_getmetatable(L, 1) == 0)
 			{
-				FWDebugUtil.LogError("failed get Privedex metatable", new object[0]);
+				FWDebugUtil.LogError("failed get Privedex metatable");
 				LuaDLL.lua_pushnil(L);
 				return 1;
 			}
 			LuaDLL.lua_pushvalue(L, 2);
 			LuaDLL.lua_rawget(L, -2);
-			LuaTypes luaTypes = LuaDLL.lua_type(L, -1);
+			LuaTypes entryType = LuaDLL.lua_type(L, -1);
 			// A table entry here is treated as an accessor pair: element 1 is the getter, called
 			// with the object, and its first result is returned. Any other value, including a
 			// plain constant, is not returned and reads as nil.
-			if (luaTypes == LuaTypes.LUA_TTABLE)
+			if (entryType == LuaTypes.LUA_TTABLE)
 			{
 				LuaDLL.lua_rawgeti(L, -1, 1);
 				LuaDLL.lua_pushvalue(L, 1);
@@ -130,18 +129,17 @@ namespace GameMod
 		{
 			// Index 1 is the table, 2 the key and 3 the value. Nothing is ever stored raw, so the
 			// table contents cannot change from Lua.
-			int num = LuaDLL.lua_getmetatable(L, 1);
-			if (num == 0)
+			if (LuaDLL.lua_getmetatable(L, 1) == 0)
 			{
-				FWDebugUtil.LogError("failed get Privedex metatable", new object[0]);
+				FWDebugUtil.LogError("failed get Privedex metatable");
 				return 0;
 			}
 			LuaDLL.lua_pushvalue(L, 2);
 			LuaDLL.lua_rawget(L, -2);
-			LuaTypes luaTypes = LuaDLL.lua_type(L, -1);
+			LuaTypes entryType = LuaDLL.lua_type(L, -1);
 			// For an accessor pair, element 2 is the setter and is called as setter(table, key,
 			// value).
-			if (luaTypes == LuaTypes.LUA_TTABLE)
+			if (entryType == LuaTypes.LUA_TTABLE)
 			{
 				LuaDLL.lua_rawgeti(L, -1, 2);
 				LuaDLL.lua_pushvalue(L, 1);
@@ -152,7 +150,7 @@ namespace GameMod
 			}
 			// A nil entry means the key is unknown. Any other type means a constant, and the write
 			// is rejected with a log message only.
-			if (luaTypes == LuaTypes.LUA_TNIL)
+			if (entryType == LuaTypes.LUA_TNIL)
 			{
 				FWDebugUtil.LogError("bad Privedex property name : {0}", new object[]
 				{
