@@ -248,11 +248,11 @@ public class LuaToGameObject
 
         // Depth is stored as the z of the BoxCollider center; without a collider the set does
         // nothing and the value in slot 3 is never read.
-        BoxCollider collerder = GCOptimize.X_GetComponent<BoxCollider>(GO_self);
-        if (collerder != null)
+        BoxCollider collider = GCOptimize.X_GetComponent<BoxCollider>(GO_self);
+        if (collider != null)
         {
             float value = LuaRgsHelper.Get<float>(3);
-            collerder.center = new Vector3(collerder.center.x, collerder.center.y, value);
+            collider.center = new Vector3(collider.center.x, collider.center.y, value);
         }
         return 0;
     }
@@ -261,10 +261,10 @@ public class LuaToGameObject
     public static int get_GO_depth(IntPtr L)
     {
         GameObject GO_self = LuaRgsHelper.GetGameObject(1);
-        BoxCollider collerder = GCOptimize.X_GetComponent<BoxCollider>(GO_self);
-        if (collerder != null)
+        BoxCollider collider = GCOptimize.X_GetComponent<BoxCollider>(GO_self);
+        if (collider != null)
         {
-            float value = collerder.center.z;
+            float value = collider.center.z;
             LuaRgsHelper.Put<float>(value);
             return 1;
         }
