@@ -652,10 +652,10 @@ public class LuaToGameObject
         float fduration = LuaRgsHelper.Get<float>(2);
         float x = LuaRgsHelper.Get<float>(3);
         float y = LuaRgsHelper.Get<float>(4);
-        Vector3 vibrato = new Vector3(x, y, 0);
+        Vector3 strength = new Vector3(x, y, 0);
         // Only x and y get strength, so z never shakes; vibrato is 10, randomness 90, snapping on
         // and fade off.
-        tf.DOShakePosition(fduration, vibrato, 10, 90, true, false);
+        tf.DOShakePosition(fduration, strength, 10, 90, true, false);
         return 0;
     }
 
