@@ -13,12 +13,12 @@ public class LuaToGameObject
     {
         // The base class is registered first so that GameObject can name it as its parent type in
         // the next registration.
-        using (var ms1 = LuaRgsHelper.RgsClass<UnityEngine.Object, object>("UnityEngine.Object"))
+        using (var objectClass = LuaRgsHelper.RgsClass<UnityEngine.Object, object>("UnityEngine.Object"))
         {
 
         }
 
-        using (var ms3 = LuaRgsHelper.RgsClass<GameObject, UnityEngine.Object>("UnityEngine.GameObject"))          //注册父类
+        using (var gameObjectClass = LuaRgsHelper.RgsClass<GameObject, UnityEngine.Object>("UnityEngine.GameObject"))          //注册父类
         {
             LuaRgsHelper.FunctionX("GO_GetComponent", GO_GetComponent);
             LuaRgsHelper.FunctionX("GO_EnableComponent", GO_EnableComponent);
