@@ -55,10 +55,10 @@ public class LuaToTangramScript
     [MonoPInvokeCallback(typeof(LuaCSFunction))]
     static int TangramScript_GetShapeSection(IntPtr L)
     {
-        var one = LuaRgsHelper.Get<TangramScript>(1);
-        var ole = LuaRgsHelper.Get<TangramShape>(2);
+        var script = LuaRgsHelper.Get<TangramScript>(1);
+        var shape = LuaRgsHelper.Get<TangramShape>(2);
         // Pushes nil-equivalent when no section contains the piece.
-        GameObject slot = one.GetShapeSection(ole.Polygon);
+        GameObject slot = script.GetShapeSection(shape.Polygon);
         LuaRgsHelper.Put<GameObject>(slot);
         return 1;
     }
