@@ -33,8 +33,7 @@ public class LuaToAddon
 
     static string getstr(string filePath)
     {
-        string text = AssetBundleManager.ABLoadText(filePath, ".json");
-        return text;
+        return AssetBundleManager.ABLoadText(filePath, ".json");
     }
 
     static bool LoadModule(List<AddonMetaData> modules, Dictionary<string, AddonMetaData> dict, string path)
