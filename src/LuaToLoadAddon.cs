@@ -28,10 +28,10 @@ class LuaToLoadAddon
 
     private LuaToLoadAddon()
     {
-        int Count = LuaToAddonMgr.mAddons.Count;
+        int count = LuaToAddonMgr.mAddons.Count;
         int i = 0;
 
-        mInfos = new AddonTOC[Count];
+        mInfos = new AddonTOC[count];
 
         List<string> tmp = new List<string>(2);
         foreach (var kv in LuaToAddonMgr.mAddons)
@@ -64,7 +64,7 @@ class LuaToLoadAddon
         }
 
         // Ceiling division over tickLoadSplit, e.g. 10 addons give (10 + 3) / 4 = 3 per pass.
-        mTickstep = (Count + tickLoadSplit - 1) / tickLoadSplit;
+        mTickstep = (count + tickLoadSplit - 1) / tickLoadSplit;
     }
 
     public static void Init()
