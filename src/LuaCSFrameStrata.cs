@@ -85,14 +85,14 @@ public class FrameStrataInt
 
     void Transition()
     {
-        int i = mFrameStrata;
+        int strata = mFrameStrata;
         int len = arrayPanel.Length;
         for (int j = 0; j < len; ++j)
         {
             int savedDepth = SavedFrameLevel[j];
             // The new depth is base + strata + level. For example, base 3 with strata 100 and
             // level 2 gives 105. Setting either value again does not add to the offset twice.
-            arrayPanel[j].depth = savedDepth + i + mFrameLevel;
+            arrayPanel[j].depth = savedDepth + strata + mFrameLevel;
         }
     }
 
