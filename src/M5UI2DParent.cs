@@ -94,7 +94,7 @@ public static class M5UI2DParent
         return go;
     }
 
-	public static string cast1<T>() where T : MonoBehaviour { 
+	public static string TypeName<T>() where T : MonoBehaviour { 
 		return typeof(T).Name;
 	}
 
