@@ -28,11 +28,11 @@ public static class M5UI2DParent
     private class FadeOutLowToHighComparer : System.Collections.Generic.IComparer<LuaCSFrame>
     {
 		public FadeOutLowToHighComparer() {}
-        public int Compare(LuaCSFrame x1, LuaCSFrame y1)
+        public int Compare(LuaCSFrame x, LuaCSFrame y)
         {
             // Sorts by fade time in ascending order, so the frame with the oldest time comes
             // first. Subtracting the two times could overflow if they are far apart.
-            return x1.GetFadeTime() - y1.GetFadeTime();
+            return x.GetFadeTime() - y.GetFadeTime();
         }
     };
     
