@@ -80,7 +80,7 @@ public static class M5UI2DParent
 
     public static GameObject AddChild(GameObject parent, GameObject prefab)
     {
-		GameObject go = GameObject.Instantiate(prefab) as GameObject;
+		GameObject go = GameObject.Instantiate(prefab);
 
         if (go != null && parent != null)
         {
