@@ -273,15 +273,15 @@ public static class M5UI2DParent
 		// background, nothing is freed on this call, even if other frames qualify.
 		IDs.Sort(fnFrameSecsSorted);
 
-        var dv = IDs[0];
+        var oldest = IDs[0];
         int now = peltatro.GetCurTime();
-        int t2 = now - dv.GetFadeTime();
-        if (dv.BACKGROUND && t2 > 15)
+        int idleSeconds = now - oldest.GetFadeTime();
+        if (oldest.BACKGROUND && idleSeconds > 15)
         {
-            dv.DOFadeInDestroy();
-            ClearEventAndFrame(dv);
-            childsCSFrame.Remove(dv.name);
-            DestroyGameObject(dv.gameObject);
+            oldest.DOFadeInDestroy();
+            ClearEventAndFrame(oldest);
+            childsCSFrame.Remove(oldest.name);
+            DestroyGameObject(oldest.gameObject);
         }
     }
 }
