@@ -245,10 +245,10 @@ public static class M5UI2DParent
 
         // The frames bound before the loop hear the event; one that a handler unbinds or destroys
         // meanwhile is skipped.
-        int t = list.list.size;
-        var targets = new LuaCSFrame[t];
-        System.Array.Copy(list.list.buffer, targets, t);
-        for (int ix = 0; ix < t; ++ix)
+        int count = list.list.size;
+        var targets = new LuaCSFrame[count];
+        System.Array.Copy(list.list.buffer, targets, count);
+        for (int ix = 0; ix < count; ++ix)
         {
             var target = targets[ix];
             if (list.list.Contains(target))
