@@ -23,7 +23,7 @@ public static class M5UI2DParent
     static List<LuaCSFrame> childsInLabor;
 
     static FadeOutLowToHighComparer fnFrameSecsSorted = new FadeOutLowToHighComparer();
-	static List<LuaCSFrame> IDs = new List<LuaCSFrame>();
+	static List<LuaCSFrame> gcFrames = new List<LuaCSFrame>();
 
     private class FadeOutLowToHighComparer : System.Collections.Generic.IComparer<LuaCSFrame>
     {
@@ -262,18 +262,18 @@ public static class M5UI2DParent
         if (childsCSFrame.Count < 1)
         { return; }
 
-		IDs.Clear();
+		gcFrames.Clear();
         var iter = childsCSFrame.GetEnumerator();
         while (iter.MoveNext())
         {
-            IDs.Add(iter.Current.Value);
+            gcFrames.Add(iter.Current.Value);
         }
 
 		// Only the frame with the oldest fade time is considered. If that frame is not in the
 		// background, nothing is freed on this call, even if other frames qualify.
-		IDs.Sort(fnFrameSecsSorted);
+		gcFrames.Sort(fnFrameSecsSorted);
 
-        var oldest = IDs[0];
+        var oldest = gcFrames[0];
         int now = peltatro.GetCurTime();
         int idleSeconds = now - oldest.GetFadeTime();
         if (oldest.BACKGROUND && idleSeconds > 15)
