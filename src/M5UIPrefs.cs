@@ -16,21 +16,21 @@ public static class M5UIPrefs{
     /// </summary>
     public static Transform FindCall(Transform Ts, string node)
     {
-        Transform UI = Ts.Find(node);
-        if (UI == null)
+        Transform child = Ts.Find(node);
+        if (child == null)
         {
             return null;
         }
-        return UI;
+        return child;
     }
     public static GameObject GO_FindCall(Transform Ts, string node)
     {
-        Transform UI = Ts.Find(node);
-        if (UI == null)
+        Transform child = Ts.Find(node);
+        if (child == null)
         {
             return null;
         }
-        return UI.gameObject;
+        return child.gameObject;
     }
 
     public static GameObject GO_FindCall_X(this GameObject s, string n)
