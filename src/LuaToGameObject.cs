@@ -109,8 +109,7 @@ public class LuaToGameObject
             }
         }
 
-        T com = targetGO.GetComponent<T>();
-        return com;
+        return targetGO.GetComponent<T>();
     }
 
 
