@@ -13,12 +13,12 @@ public class LuaToGameObject
     {
         // The base class is registered first so that GameObject can name it as its parent type in
         // the next registration.
-        using (var ms1 = LuaRgsHelper.RgsClass<UnityEngine.Object, object>("UnityEngine.Object"))
+        using (var objectClass = LuaRgsHelper.RgsClass<UnityEngine.Object, object>("UnityEngine.Object"))
         {
 
         }
 
-        using (var ms3 = LuaRgsHelper.RgsClass<GameObject, UnityEngine.Object>("UnityEngine.GameObject"))          //注册父类
+        using (var gameObjectClass = LuaRgsHelper.RgsClass<GameObject, UnityEngine.Object>("UnityEngine.GameObject"))          //注册父类
         {
             LuaRgsHelper.FunctionX("GO_GetComponent", GO_GetComponent);
             LuaRgsHelper.FunctionX("GO_EnableComponent", GO_EnableComponent);
@@ -109,8 +109,7 @@ public class LuaToGameObject
             }
         }
 
-        T com = targetGO.GetComponent<T>();
-        return com;
+        return targetGO.GetComponent<T>();
     }
 
 
@@ -248,11 +247,11 @@ public class LuaToGameObject
 
         // Depth is stored as the z of the BoxCollider center; without a collider the set does
         // nothing and the value in slot 3 is never read.
-        BoxCollider collerder = GCOptimize.X_GetComponent<BoxCollider>(GO_self);
-        if (collerder != null)
+        BoxCollider collider = GCOptimize.X_GetComponent<BoxCollider>(GO_self);
+        if (collider != null)
         {
             float value = LuaRgsHelper.Get<float>(3);
-            collerder.center = new Vector3(collerder.center.x, collerder.center.y, value);
+            collider.center = new Vector3(collider.center.x, collider.center.y, value);
         }
         return 0;
     }
@@ -261,10 +260,10 @@ public class LuaToGameObject
     public static int get_GO_depth(IntPtr L)
     {
         GameObject GO_self = LuaRgsHelper.GetGameObject(1);
-        BoxCollider collerder = GCOptimize.X_GetComponent<BoxCollider>(GO_self);
-        if (collerder != null)
+        BoxCollider collider = GCOptimize.X_GetComponent<BoxCollider>(GO_self);
+        if (collider != null)
         {
-            float value = collerder.center.z;
+            float value = collider.center.z;
             LuaRgsHelper.Put<float>(value);
             return 1;
         }
@@ -652,10 +651,10 @@ public class LuaToGameObject
         float fduration = LuaRgsHelper.Get<float>(2);
         float x = LuaRgsHelper.Get<float>(3);
         float y = LuaRgsHelper.Get<float>(4);
-        Vector3 vibrato = new Vector3(x, y, 0);
+        Vector3 strength = new Vector3(x, y, 0);
         // Only x and y get strength, so z never shakes; vibrato is 10, randomness 90, snapping on
         // and fade off.
-        tf.DOShakePosition(fduration, vibrato, 10, 90, true, false);
+        tf.DOShakePosition(fduration, strength, 10, 90, true, false);
         return 0;
     }
 

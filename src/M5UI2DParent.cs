@@ -23,16 +23,16 @@ public static class M5UI2DParent
     static List<LuaCSFrame> childsInLabor;
 
     static FadeOutLowToHighComparer fnFrameSecsSorted = new FadeOutLowToHighComparer();
-	static List<LuaCSFrame> IDs = new List<LuaCSFrame>();
+	static List<LuaCSFrame> gcFrames = new List<LuaCSFrame>();
 
     private class FadeOutLowToHighComparer : System.Collections.Generic.IComparer<LuaCSFrame>
     {
 		public FadeOutLowToHighComparer() {}
-        public int Compare(LuaCSFrame x1, LuaCSFrame y1)
+        public int Compare(LuaCSFrame x, LuaCSFrame y)
         {
             // Sorts by fade time in ascending order, so the frame with the oldest time comes
             // first. Subtracting the two times could overflow if they are far apart.
-            return x1.GetFadeTime() - y1.GetFadeTime();
+            return x.GetFadeTime() - y.GetFadeTime();
         }
     };
     
@@ -80,7 +80,7 @@ public static class M5UI2DParent
 
     public static GameObject AddChild(GameObject parent, GameObject prefab)
     {
-		GameObject go = GameObject.Instantiate(prefab) as GameObject;
+		GameObject go = GameObject.Instantiate(prefab);
 
         if (go != null && parent != null)
         {
@@ -94,7 +94,7 @@ public static class M5UI2DParent
         return go;
     }
 
-	public static string cast1<T>() where T : MonoBehaviour { 
+	public static string TypeName<T>() where T : MonoBehaviour { 
 		return typeof(T).Name;
 	}
 
@@ -245,10 +245,10 @@ public static class M5UI2DParent
 
         // The frames bound before the loop hear the event; one that a handler unbinds or destroys
         // meanwhile is skipped.
-        int t = list.list.size;
-        var targets = new LuaCSFrame[t];
-        System.Array.Copy(list.list.buffer, targets, t);
-        for (int ix = 0; ix < t; ++ix)
+        int count = list.list.size;
+        var targets = new LuaCSFrame[count];
+        System.Array.Copy(list.list.buffer, targets, count);
+        for (int ix = 0; ix < count; ++ix)
         {
             var target = targets[ix];
             if (list.list.Contains(target))
@@ -262,26 +262,26 @@ public static class M5UI2DParent
         if (childsCSFrame.Count < 1)
         { return; }
 
-		IDs.Clear();
+		gcFrames.Clear();
         var iter = childsCSFrame.GetEnumerator();
         while (iter.MoveNext())
         {
-            IDs.Add(iter.Current.Value);
+            gcFrames.Add(iter.Current.Value);
         }
 
 		// Only the frame with the oldest fade time is considered. If that frame is not in the
 		// background, nothing is freed on this call, even if other frames qualify.
-		IDs.Sort(fnFrameSecsSorted);
+		gcFrames.Sort(fnFrameSecsSorted);
 
-        var dv = IDs[0];
+        var oldest = gcFrames[0];
         int now = peltatro.GetCurTime();
-        int t2 = now - dv.GetFadeTime();
-        if (dv.BACKGROUND && t2 > 15)
+        int idleSeconds = now - oldest.GetFadeTime();
+        if (oldest.BACKGROUND && idleSeconds > 15)
         {
-            dv.DOFadeInDestroy();
-            ClearEventAndFrame(dv);
-            childsCSFrame.Remove(dv.name);
-            DestroyGameObject(dv.gameObject);
+            oldest.DOFadeInDestroy();
+            ClearEventAndFrame(oldest);
+            childsCSFrame.Remove(oldest.name);
+            DestroyGameObject(oldest.gameObject);
         }
     }
 }
