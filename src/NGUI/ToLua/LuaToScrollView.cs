@@ -593,30 +593,30 @@ namespace NGUI.ToLua
                 {
                     case LuaTypes.LUA_TNUMBER:
                     {
-                        int num = (int) LuaDLL.lua_tonumber(L, 2);
+                        int childIndex = (int) LuaDLL.lua_tonumber(L, 2);
                         Transform transform = gameObject.transform;
                         // An index past the last child returns nil instead of throwing. A negative
                         // index is not caught here.
-                        if (num >= transform.childCount)
+                        if (childIndex >= transform.childCount)
                         {
                             LuaRgsHelper.PutNil();
                             return 1;
                         }
-                        transform = transform.GetChild(num);
+                        transform = transform.GetChild(childIndex);
                         gameObject = transform.gameObject;
                         break;
                     }
                     case LuaTypes.LUA_TSTRING:
                     {
                         string key = LuaDLL.lua_tostring(L, 2);
-                        Transform transform2 = gameObject.transform.Find(key);
+                        Transform child = gameObject.transform.Find(key);
                         // If no child has that path, the result is nil rather than an error.
-                        if (transform2 == null)
+                        if (child == null)
                         {
                             LuaRgsHelper.PutNil();
                             return 1;
                         }
-                        gameObject = transform2.gameObject;
+                        gameObject = child.gameObject;
                         break;
                     }
                 }
