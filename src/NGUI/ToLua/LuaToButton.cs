@@ -49,10 +49,10 @@ namespace NGUI.ToLua
 			// LuaRgsHelper.IsType.
 			if (LuaScriptMgr.CheckTypes(L, 1, typeof(UIButton)))
 			{
-				UIButton uIButton = LuaRgsHelper.Get<UIButton>(1);
+				UIButton button = LuaRgsHelper.Get<UIButton>(1);
 				string normalSprite = LuaRgsHelper.Get<string>(2);
 				// Despite the Texture name, this sets NGUI sprite names, not texture paths.
-				uIButton.normalSprite = normalSprite;
+				button.normalSprite = normalSprite;
 			}
 			else
 			{
@@ -67,9 +67,9 @@ namespace NGUI.ToLua
 			LuaRgsHelper.luaL_argcheck(L, 2, "Usage: SetHighlightTexture(\"path\")");
 			if (LuaRgsHelper.IsType(1, typeof(UIButton)))
 			{
-				UIButton uIButton = LuaRgsHelper.Get<UIButton>(1);
+				UIButton button = LuaRgsHelper.Get<UIButton>(1);
 				string hoverSprite = LuaRgsHelper.Get<string>(2);
-				uIButton.hoverSprite = hoverSprite;
+				button.hoverSprite = hoverSprite;
 			}
 			else
 			{
@@ -84,9 +84,9 @@ namespace NGUI.ToLua
 			LuaRgsHelper.luaL_argcheck(L, 2, "Usage: SetPressedTexture(\"path\")");
 			if (LuaRgsHelper.IsType(1, typeof(UIButton)))
 			{
-				UIButton uIButton = LuaRgsHelper.Get<UIButton>(1);
+				UIButton button = LuaRgsHelper.Get<UIButton>(1);
 				string pressedSprite = LuaRgsHelper.Get<string>(2);
-				uIButton.pressedSprite = pressedSprite;
+				button.pressedSprite = pressedSprite;
 			}
 			else
 			{
@@ -101,10 +101,10 @@ namespace NGUI.ToLua
 			LuaRgsHelper.luaL_argcheck(L, 1, "Usage: Enable(\"void\")");
 			if (LuaRgsHelper.IsType(1, typeof(UIButton)))
 			{
-				UIButton uIButton = LuaRgsHelper.Get<UIButton>(1);
+				UIButton button = LuaRgsHelper.Get<UIButton>(1);
 				// Setting isEnabled turns off NGUI's input and state visuals together, not just
 				// the button's look.
-				uIButton.isEnabled = true;
+				button.isEnabled = true;
 			}
 			else
 			{
@@ -119,8 +119,8 @@ namespace NGUI.ToLua
 			LuaRgsHelper.luaL_argcheck(L, 1, "Usage: Disable(\"void\")");
 			if (LuaRgsHelper.IsType(1, typeof(UIButton)))
 			{
-				UIButton uIButton = LuaRgsHelper.Get<UIButton>(1);
-				uIButton.isEnabled = false;
+				UIButton button = LuaRgsHelper.Get<UIButton>(1);
+				button.isEnabled = false;
 			}
 			else
 			{
