@@ -125,12 +125,12 @@ namespace NGUI.ToLua
                 int height = Mathf.CeilToInt(componentInParent.baseClipRegion.w);
                 // The clip region is re-centred at 0,0, so any clip offset the panel had before is
                 // dropped.
-                componentInParent.baseClipRegion = new Vector4(0f, 0f, (float) sticker.rawWidth, (float) height);
+                componentInParent.baseClipRegion = new Vector4(0f, 0f, sticker.rawWidth, height);
                 if (component.dragInst != null)
                 {
                     // The drag area is given the same size as the new clip region, so dragging
                     // covers exactly the visible area.
-                    component.dragInst.size = new Vector3((float) sticker.rawWidth, (float) height, 0f);
+                    component.dragInst.size = new Vector3(sticker.rawWidth, height, 0f);
                 }
                 if (component.hideBarIn != null)
                 {
@@ -144,10 +144,10 @@ namespace NGUI.ToLua
                 // Mode 2 is the mirror case: it keeps the current clip width, rounded up, and
                 // takes the sticker's raw height. Any mode other than 1 or 2 changes nothing.
                 int width = Mathf.CeilToInt(componentInParent.baseClipRegion.z);
-                componentInParent.baseClipRegion = new Vector4(0f, 0f, (float) width, (float) sticker.rawHeight);
+                componentInParent.baseClipRegion = new Vector4(0f, 0f, width, sticker.rawHeight);
                 if (component.dragInst != null)
                 {
-                    component.dragInst.size = new Vector3((float) width, (float) sticker.rawHeight, 0f);
+                    component.dragInst.size = new Vector3(width, sticker.rawHeight, 0f);
                 }
                 if (component.hideBarIn != null)
                 {
