@@ -103,8 +103,8 @@ namespace NGUI.ToLua
             }
             // The panel is searched for from the tab object up through its parents, so the tab can
             // sit anywhere below the clipping panel.
-            UIPanel componentInParent = component.tabGo.GetComponentInParent<UIPanel>();
-            if (componentInParent == null)
+            UIPanel panel = component.tabGo.GetComponentInParent<UIPanel>();
+            if (panel == null)
             {
                 return 0;
             }
@@ -122,10 +122,10 @@ namespace NGUI.ToLua
             {
                 // Mode 1 keeps the panel's current clip height, rounded up, and widens the clip to
                 // the sticker's raw width; for example, a clip height of 639.2 becomes 640.
-                int height = Mathf.CeilToInt(componentInParent.baseClipRegion.w);
+                int height = Mathf.CeilToInt(panel.baseClipRegion.w);
                 // The clip region is re-centred at 0,0, so any clip offset the panel had before is
                 // dropped.
-                componentInParent.baseClipRegion = new Vector4(0f, 0f, sticker.rawWidth, height);
+                panel.baseClipRegion = new Vector4(0f, 0f, sticker.rawWidth, height);
                 if (component.dragInst != null)
                 {
                     // The drag area is given the same size as the new clip region, so dragging
@@ -143,8 +143,8 @@ namespace NGUI.ToLua
             {
                 // Mode 2 is the mirror case: it keeps the current clip width, rounded up, and
                 // takes the sticker's raw height. Any mode other than 1 or 2 changes nothing.
-                int width = Mathf.CeilToInt(componentInParent.baseClipRegion.z);
-                componentInParent.baseClipRegion = new Vector4(0f, 0f, width, sticker.rawHeight);
+                int width = Mathf.CeilToInt(panel.baseClipRegion.z);
+                panel.baseClipRegion = new Vector4(0f, 0f, width, sticker.rawHeight);
                 if (component.dragInst != null)
                 {
                     component.dragInst.size = new Vector3(width, sticker.rawHeight, 0f);
