@@ -94,12 +94,12 @@ public class M3TileObjects : MonoBehaviour
 		// A single cell needs only the center slot (index 12).
 		if (SLICE_MAX == SLICEx1)
 		{
-			int spot = (25 - 1) / 2;
+			int spot = (SURFACE_NUM - 1) / 2;
 			TileSurface tile = mPagedSlots[spot];
             tile.rowSlice = SLICEx1;
             SetTileSurface(tile, true);
         }
-        else if (SLICE_MAX == 3)
+        else if (SLICE_MAX == SLICEx3)
         {
             int Max = Mathf.Min(5, SLICE_MAX);
             // The first nine spiral entries are the 3x3 block around the center slot.
