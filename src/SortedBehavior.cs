@@ -107,12 +107,12 @@ public class SortedBehavior : MonoBehaviour
     protected void AddRenderToList(ref List<Renderer> list, GameObject go)
     {
         var tran = go.transform;
-        int num = tran.childCount;
-        if (num <= 0) {
+        int childCount = tran.childCount;
+        if (childCount <= 0) {
             list.Add(go.GetComponent<Renderer>());
         }
         else {
-            for (int i = 0; i < num; ++i) {
+            for (int i = 0; i < childCount; ++i) {
                 var subtran = tran.GetChild(i);
                 AddRenderToList(ref list, subtran.gameObject);
             }
