@@ -158,8 +158,8 @@ public class SortedBehavior : MonoBehaviour
         mChildRenders = null;
     }
     /// <summary>
-    /// Example: a draw call queue of 3000 with adjust -1 gives 3999? No: 3000 + (-1) = 2999, so it
-    /// draws just before the widget. Materials are only rewritten when the value changes.
+    /// Example: a draw call queue of 3000 with adjust -1 gives 2999, so it draws just before the
+    /// widget. Materials are only rewritten when the value changes.
     /// </summary>
     void adjustRenderQ()
     {
