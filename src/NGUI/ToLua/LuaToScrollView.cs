@@ -18,7 +18,7 @@ namespace NGUI.ToLua
         /// </summary>
         public static void Register(IntPtr L)
         {
-            LuaRgsHelper.RgsModule module = LuaRgsHelper.RgsM("ScrollView");
+            LuaRgsHelper.RgsModule module = LuaRgsHelper.RgsM(LuaToScrollView.TypeOfScrollView);
             try
             {
                 LuaRgsHelper.FunctionX("RgsVertical", new LuaCSFunction(LuaToScrollView.RgsVertical));
@@ -373,7 +373,7 @@ namespace NGUI.ToLua
         /// </summary>
         public static void Register(IntPtr L)
         {
-            LuaRgsHelper.RgsObject rgsObject = LuaRgsHelper.RgsClass<M3UIScrollEndless, UnityEngine.Component>("ScrollEndless");
+            LuaRgsHelper.RgsObject rgsObject = LuaRgsHelper.RgsClass<M3UIScrollEndless, UnityEngine.Component>(LuaToScrollEndless.TypeOfScrollEndless);
             try
             {
                 LuaRgsHelper.ClassType<M3UIScrollEndless>();
@@ -460,7 +460,7 @@ namespace NGUI.ToLua
 
         public static void Register(IntPtr L)
         {
-            LuaRgsHelper.RgsObject rgsObject = LuaRgsHelper.RgsClass<M3UIScrollObjects, UnityEngine.Component>("ScrollObjects");
+            LuaRgsHelper.RgsObject rgsObject = LuaRgsHelper.RgsClass<M3UIScrollObjects, UnityEngine.Component>(LuaToScrollObjects.TypeOfScrollObjects);
             try
             {
                 LuaRgsHelper.ClassType<M3UIScrollObjects>();
@@ -508,7 +508,7 @@ namespace NGUI.ToLua
         {
             // The slider reuses generic helpers from the other bridges for visibility, text,
             // sprite and enable state.
-            LuaRgsHelper.RgsObject rgsObject = LuaRgsHelper.RgsClass<UISlider, UnityEngine.Component>("Slider");
+            LuaRgsHelper.RgsObject rgsObject = LuaRgsHelper.RgsClass<UISlider, UnityEngine.Component>(LuaToSlider.TypeOfSlider);
             try
             {
                 LuaRgsHelper.ClassType<UISlider>();
@@ -683,7 +683,7 @@ namespace NGUI.ToLua
         {
             // UISprite is exposed to Lua as TextureGraphic. GO_index is mapped to the GameObject
             // game-id accessors.
-            LuaRgsHelper.RgsObject rgsObject = LuaRgsHelper.RgsClass<UISprite, UnityEngine.Component>("TextureGraphic");
+            LuaRgsHelper.RgsObject rgsObject = LuaRgsHelper.RgsClass<UISprite, UnityEngine.Component>(LuaToTexture.TypeOfTextureGraphic);
             try
             {
                 LuaRgsHelper.ClassType<UISprite>();
