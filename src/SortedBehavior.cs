@@ -107,12 +107,12 @@ public class SortedBehavior : MonoBehaviour
     protected void AddRenderToList(ref List<Renderer> list, GameObject go)
     {
         var tran = go.transform;
-        int num = tran.childCount;
-        if (num <= 0) {
+        int childCount = tran.childCount;
+        if (childCount <= 0) {
             list.Add(go.GetComponent<Renderer>());
         }
         else {
-            for (int i = 0; i < num; ++i) {
+            for (int i = 0; i < childCount; ++i) {
                 var subtran = tran.GetChild(i);
                 AddRenderToList(ref list, subtran.gameObject);
             }
@@ -158,8 +158,8 @@ public class SortedBehavior : MonoBehaviour
         mChildRenders = null;
     }
     /// <summary>
-    /// Example: a draw call queue of 3000 with adjust -1 gives 3999? No: 3000 + (-1) = 2999, so it
-    /// draws just before the widget. Materials are only rewritten when the value changes.
+    /// Example: a draw call queue of 3000 with adjust -1 gives 2999, so it draws just before the
+    /// widget. Materials are only rewritten when the value changes.
     /// </summary>
     void adjustRenderQ()
     {

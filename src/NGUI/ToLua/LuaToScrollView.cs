@@ -18,7 +18,7 @@ namespace NGUI.ToLua
         /// </summary>
         public static void Register(IntPtr L)
         {
-            LuaRgsHelper.RgsModule module = LuaRgsHelper.RgsM("ScrollView");
+            LuaRgsHelper.RgsModule module = LuaRgsHelper.RgsM(LuaToScrollView.TypeOfScrollView);
             try
             {
                 LuaRgsHelper.FunctionX("RgsVertical", new LuaCSFunction(LuaToScrollView.RgsVertical));
@@ -103,8 +103,8 @@ namespace NGUI.ToLua
             }
             // The panel is searched for from the tab object up through its parents, so the tab can
             // sit anywhere below the clipping panel.
-            UIPanel componentInParent = component.tabGo.GetComponentInParent<UIPanel>();
-            if (componentInParent == null)
+            UIPanel panel = component.tabGo.GetComponentInParent<UIPanel>();
+            if (panel == null)
             {
                 return 0;
             }
@@ -122,15 +122,15 @@ namespace NGUI.ToLua
             {
                 // Mode 1 keeps the panel's current clip height, rounded up, and widens the clip to
                 // the sticker's raw width; for example, a clip height of 639.2 becomes 640.
-                int height = Mathf.CeilToInt(componentInParent.baseClipRegion.w);
+                int height = Mathf.CeilToInt(panel.baseClipRegion.w);
                 // The clip region is re-centred at 0,0, so any clip offset the panel had before is
                 // dropped.
-                componentInParent.baseClipRegion = new Vector4(0f, 0f, (float) sticker.rawWidth, (float) height);
+                panel.baseClipRegion = new Vector4(0f, 0f, sticker.rawWidth, height);
                 if (component.dragInst != null)
                 {
                     // The drag area is given the same size as the new clip region, so dragging
                     // covers exactly the visible area.
-                    component.dragInst.size = new Vector3((float) sticker.rawWidth, (float) height, 0f);
+                    component.dragInst.size = new Vector3(sticker.rawWidth, height, 0f);
                 }
                 if (component.hideBarIn != null)
                 {
@@ -143,11 +143,11 @@ namespace NGUI.ToLua
             {
                 // Mode 2 is the mirror case: it keeps the current clip width, rounded up, and
                 // takes the sticker's raw height. Any mode other than 1 or 2 changes nothing.
-                int width = Mathf.CeilToInt(componentInParent.baseClipRegion.z);
-                componentInParent.baseClipRegion = new Vector4(0f, 0f, (float) width, (float) sticker.rawHeight);
+                int width = Mathf.CeilToInt(panel.baseClipRegion.z);
+                panel.baseClipRegion = new Vector4(0f, 0f, width, sticker.rawHeight);
                 if (component.dragInst != null)
                 {
-                    component.dragInst.size = new Vector3((float) width, (float) sticker.rawHeight, 0f);
+                    component.dragInst.size = new Vector3(width, sticker.rawHeight, 0f);
                 }
                 if (component.hideBarIn != null)
                 {
@@ -373,7 +373,7 @@ namespace NGUI.ToLua
         /// </summary>
         public static void Register(IntPtr L)
         {
-            LuaRgsHelper.RgsObject rgsObject = LuaRgsHelper.RgsClass<M3UIScrollEndless, UnityEngine.Component>("ScrollEndless");
+            LuaRgsHelper.RgsObject rgsObject = LuaRgsHelper.RgsClass<M3UIScrollEndless, UnityEngine.Component>(LuaToScrollEndless.TypeOfScrollEndless);
             try
             {
                 LuaRgsHelper.ClassType<M3UIScrollEndless>();
@@ -460,7 +460,7 @@ namespace NGUI.ToLua
 
         public static void Register(IntPtr L)
         {
-            LuaRgsHelper.RgsObject rgsObject = LuaRgsHelper.RgsClass<M3UIScrollObjects, UnityEngine.Component>("ScrollObjects");
+            LuaRgsHelper.RgsObject rgsObject = LuaRgsHelper.RgsClass<M3UIScrollObjects, UnityEngine.Component>(LuaToScrollObjects.TypeOfScrollObjects);
             try
             {
                 LuaRgsHelper.ClassType<M3UIScrollObjects>();
@@ -508,7 +508,7 @@ namespace NGUI.ToLua
         {
             // The slider reuses generic helpers from the other bridges for visibility, text,
             // sprite and enable state.
-            LuaRgsHelper.RgsObject rgsObject = LuaRgsHelper.RgsClass<UISlider, UnityEngine.Component>("Slider");
+            LuaRgsHelper.RgsObject rgsObject = LuaRgsHelper.RgsClass<UISlider, UnityEngine.Component>(LuaToSlider.TypeOfSlider);
             try
             {
                 LuaRgsHelper.ClassType<UISlider>();
@@ -593,30 +593,30 @@ namespace NGUI.ToLua
                 {
                     case LuaTypes.LUA_TNUMBER:
                     {
-                        int num = (int) LuaDLL.lua_tonumber(L, 2);
+                        int childIndex = (int) LuaDLL.lua_tonumber(L, 2);
                         Transform transform = gameObject.transform;
                         // An index past the last child returns nil instead of throwing. A negative
                         // index is not caught here.
-                        if (num >= transform.childCount)
+                        if (childIndex >= transform.childCount)
                         {
                             LuaRgsHelper.PutNil();
                             return 1;
                         }
-                        transform = transform.GetChild(num);
+                        transform = transform.GetChild(childIndex);
                         gameObject = transform.gameObject;
                         break;
                     }
                     case LuaTypes.LUA_TSTRING:
                     {
                         string key = LuaDLL.lua_tostring(L, 2);
-                        Transform transform2 = gameObject.transform.Find(key);
+                        Transform child = gameObject.transform.Find(key);
                         // If no child has that path, the result is nil rather than an error.
-                        if (transform2 == null)
+                        if (child == null)
                         {
                             LuaRgsHelper.PutNil();
                             return 1;
                         }
-                        gameObject = transform2.gameObject;
+                        gameObject = child.gameObject;
                         break;
                     }
                 }
@@ -683,7 +683,7 @@ namespace NGUI.ToLua
         {
             // UISprite is exposed to Lua as TextureGraphic. GO_index is mapped to the GameObject
             // game-id accessors.
-            LuaRgsHelper.RgsObject rgsObject = LuaRgsHelper.RgsClass<UISprite, UnityEngine.Component>("TextureGraphic");
+            LuaRgsHelper.RgsObject rgsObject = LuaRgsHelper.RgsClass<UISprite, UnityEngine.Component>(LuaToTexture.TypeOfTextureGraphic);
             try
             {
                 LuaRgsHelper.ClassType<UISprite>();
