@@ -299,11 +299,11 @@ public class PrefabPool
 		}
 
 		// 新创建一个
-		PrefabItem item2 = OnCreatePrefabItem(cache);
-		InstantiateItem(item2, poolSharedSection);
+		PrefabItem created = OnCreatePrefabItem(cache);
+		InstantiateItem(created, poolSharedSection);
 		// Without shared mode the instance itself serves as the root.
-		item2.root = item2.mGo;
-		return item2;
+		created.root = created.mGo;
+		return created;
 	}
 
 	PrefabItem OnCreatePrefabItem(Cache cache)
@@ -387,10 +387,10 @@ public class PrefabPool
 		}
 
 		// 新创建一个
-		PrefabItem item2 = OnCreatePrefabItem(cache);
-		item2.root = new GameObject(cache.file);
-		item2.root.transform.parent = poolSharedSection;
-		return item2;
+		PrefabItem created = OnCreatePrefabItem(cache);
+		created.root = new GameObject(cache.file);
+		created.root.transform.parent = poolSharedSection;
+		return created;
 	}
 	void PutSharedItem(PrefabItem itemSpawned)
 	{
