@@ -451,8 +451,7 @@ public class PrefabPool
 				}
 			}
 			List<PrefabItem> freeObjects = cache.freeObjects;
-			int ncs = freeObjects.Count;
-			int nt = ncs;
+			int nt = freeObjects.Count;
 			while (nt > 0)
 			{
 				PrefabItem item = freeObjects[--nt];
@@ -504,8 +503,7 @@ public class PrefabPool
 				}
 			}
 			List<PrefabItem> freeObjects = cache.freeObjects;
-			int ncs = freeObjects.Count;
-			int nt = ncs;
+			int nt = freeObjects.Count;
 			while (nt > 0)
 			{
 				PrefabItem item = freeObjects[--nt];
