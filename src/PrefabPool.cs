@@ -66,7 +66,7 @@ public class PrefabPool
 	/// These are compared against Environment.TickCount differences, so they are in milliseconds:
 	/// 30 s per item and 180 s per cache.
 	/// </summary>
-	public int framesLifeItem = 30000;
+	public int itemLife = 30000;
 	public int framesLifeCache = 180000;
 
 	public PrefabPool(string name)
@@ -508,7 +508,7 @@ public class PrefabPool
 			{
 				PrefabItem item = freeObjects[--nt];
 				int tick = now - item.tick;
-				if (tick > framesLifeItem)
+				if (tick > itemLife)
 				{
 					freeObjects.RemoveAt(nt);
 					cache.spawnedObjects.Remove(item);

@@ -102,7 +102,7 @@ public class PoolTests
 
             ball.GreenRecycle();
             box.gameObject.GreenRecycle();
-            PrefabManager.objectsPool.framesLifeItem = 1;
+            PrefabManager.objectsPool.itemLife = 1;
             Assert.True(run.RunUntil(() => !ball && !box, 4000));
         }
     }
