@@ -67,7 +67,7 @@ public class PrefabPool
 	/// 30 s per item and 180 s per cache.
 	/// </summary>
 	public int itemLife = 30000;
-	public int framesLifeCache = 180000;
+	public int cacheLife = 180000;
 
 	public PrefabPool(string name)
 	{
@@ -486,7 +486,7 @@ public class PrefabPool
 				// Example: a cache last used 200000 ms ago is past the 180000 ms limit and its
 				// prefab is released.
 				int t = now - cache.tick;
-				if (t > framesLifeCache)
+				if (t > cacheLife)
 				{
 					if (cache.permanent)
 					{
