@@ -157,8 +157,8 @@ public class PrefabManager : MonoBehaviour
 	{
 		int c = pools.Count;
 		for (int i = 0; i < c; ++i)
-			pools[i].RetrySection();
-		// Queued requests point at caches that RetrySection just dropped.
+			pools[i].RebuildPool();
+		// Queued requests point at caches that RebuildPool just dropped.
 		requests.Clear();
 		freeRequests.Clear();
 	}

@@ -330,7 +330,7 @@ public class PrefabPool
 		return GameObject.Instantiate(asset);
 	}
 
-	public virtual void RetrySection()
+	public virtual void RebuildPool()
 	{
 		cacheDict.Clear();
 		cacheList.Clear();
@@ -601,9 +601,9 @@ public class PrefabPool
 		}
 
 		// 重建缺页池
-		public override void RetrySection()
+		public override void RebuildPool()
 		{
-			base.RetrySection();
+			base.RebuildPool();
 			objectToPrefabDict.Clear();
 		}
 	}
