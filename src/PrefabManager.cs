@@ -144,16 +144,16 @@ public class PrefabManager : MonoBehaviour
 			pools[i].Clear();
 	}
 
-	public static void RetryPrefabPool()
+	public static void RebuildPrefabPool()
 	{
 		if (mInstance == null)
 		{
 			return;
 		}
-		mInstance.INTERNAL_RetryPrefabPool();
+		mInstance.INTERNAL_RebuildPrefabPool();
 	}
 
-	void INTERNAL_RetryPrefabPool()
+	void INTERNAL_RebuildPrefabPool()
 	{
 		int c = pools.Count;
 		for (int i = 0; i < c; ++i)
