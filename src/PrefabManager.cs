@@ -34,9 +34,8 @@ public class PrefabManager : MonoBehaviour
 		GameObject ownerObj = new GameObject("PrefabManager");
 		mInstance = ownerObj.AddComponent<PrefabManager>();
 		PrefabPool.ownerMgr = mInstance;
-		PrefabManager gm = mInstance;
-		gm.StartCoroutine(gm.CheckIdle());
-		gm.StartCoroutine(gm.CheckAsync());
+		mInstance.StartCoroutine(mInstance.CheckIdle());
+		mInstance.StartCoroutine(mInstance.CheckAsync());
 		objectsPool = new PrefabPool_ObjectsPool();
 	}
 	void RemoveRequest(int index)
