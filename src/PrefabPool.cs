@@ -611,8 +611,7 @@ public class PrefabPool
 	{
 		public static T Spawn<T>(this Transform parent, string file, Vector3 position, Quaternion rotation) where T : Component
 		{
-			PrefabItem item = null;
-			item = PrefabManager.objectsPool.Spawn(file);
+			PrefabItem item = PrefabManager.objectsPool.Spawn(file);
 			if (item == null)
 			{
 				return null;
@@ -626,8 +625,7 @@ public class PrefabPool
 
 		public static T Spawn<T>(this Transform parent, string file, Vector3 position) where T : Component
 		{
-			PrefabItem item = null;
-			item = PrefabManager.objectsPool.Spawn(file);
+			PrefabItem item = PrefabManager.objectsPool.Spawn(file);
 			if (item == null)
 			{
 				return null;
@@ -641,8 +639,7 @@ public class PrefabPool
 
 		public static GameObject SpawnGameObject(this GameObject parent, string file)
 		{
-			PrefabItem item = null;
-			item = PrefabManager.objectsPool.Spawn(file);
+			PrefabItem item = PrefabManager.objectsPool.Spawn(file);
 			if (item == null)
 			{
 				return null;
