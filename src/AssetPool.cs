@@ -260,7 +260,7 @@ public class AssetPool
 
 	private UnityEngine.Object DoLoadAsset(string u)
 	{
-		return AssetBundleManager.Load(u, assetType) as UnityEngine.Object;
+		return AssetBundleManager.Load(u, assetType);
 	}
 
 	/// <summary>
