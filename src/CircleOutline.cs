@@ -57,9 +57,9 @@ public class CircleOutline : ModifiedShadow
 
         // Room for the original vertices plus every copy, so the list grows once instead of on
         // each ApplyShadow.
-        var neededCpacity = verts.Count * (count + 1);
-        if (verts.Capacity < neededCpacity)
-            verts.Capacity = neededCpacity;
+        var neededCapacity = verts.Count * (count + 1);
+        if (verts.Capacity < neededCapacity)
+            verts.Capacity = neededCapacity;
 
         var end = verts.Count;
 
