@@ -227,19 +227,19 @@ public class AssetPool_Texture : AssetPoolX<Texture>
 		if (allWeakAtlas.Count > 0 && drawCallIndex != UIDrawCall.drawIndex)
 		{
 			drawCallIndex = UIDrawCall.drawIndex;
-			int nAtlaCount = allWeakAtlas.Count;
+			int nAtlasCount = allWeakAtlas.Count;
 			// Five or fewer atlases are unloaded straight away with no draw-call check; entries
 			// stay listed while Unload returns false.
-			if (nAtlaCount <= usingMapCount)
+			if (nAtlasCount <= usingMapCount)
 			{
 				int i = 0;
-				while (i < nAtlaCount)
+				while (i < nAtlasCount)
 				{
 					UIAtlas atlas = allWeakAtlas[i].Target as UIAtlas;
 					if (atlas == null || atlas.Unload())
 					{
 						allWeakAtlas.RemoveAt(i);
-						nAtlaCount--;
+						nAtlasCount--;
 					}
 					else
 					{
@@ -252,7 +252,7 @@ public class AssetPool_Texture : AssetPoolX<Texture>
 				try
 				{
 					int i = 0;
-					while (i < nAtlaCount)
+					while (i < nAtlasCount)
 					{
 						UIAtlas atlas = allWeakAtlas[i].Target as UIAtlas;
 						Texture atlasTex = null;
@@ -263,7 +263,7 @@ public class AssetPool_Texture : AssetPoolX<Texture>
 						if (atlas == null || atlasTex == null)
 						{
 							allWeakAtlas.RemoveAt(i);
-							nAtlaCount--;
+							nAtlasCount--;
 							continue;
 						}
 						// The first atlas for a texture goes into mAtlas and any more into
