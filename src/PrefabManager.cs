@@ -34,9 +34,8 @@ public class PrefabManager : MonoBehaviour
 		GameObject ownerObj = new GameObject("PrefabManager");
 		mInstance = ownerObj.AddComponent<PrefabManager>();
 		PrefabPool.ownerMgr = mInstance;
-		PrefabManager gm = mInstance;
-		gm.StartCoroutine(gm.CheckIdle());
-		gm.StartCoroutine(gm.CheckAsync());
+		mInstance.StartCoroutine(mInstance.CheckIdle());
+		mInstance.StartCoroutine(mInstance.CheckAsync());
 		objectsPool = new PrefabPool_ObjectsPool();
 	}
 	void RemoveRequest(int index)
@@ -144,21 +143,21 @@ public class PrefabManager : MonoBehaviour
 			pools[i].Clear();
 	}
 
-	public static void RetryPrefabPool()
+	public static void RebuildPrefabPool()
 	{
 		if (mInstance == null)
 		{
 			return;
 		}
-		mInstance.INTERNAL_RetryPrefabPool();
+		mInstance.INTERNAL_RebuildPrefabPool();
 	}
 
-	void INTERNAL_RetryPrefabPool()
+	void INTERNAL_RebuildPrefabPool()
 	{
 		int c = pools.Count;
 		for (int i = 0; i < c; ++i)
-			pools[i].RetrySection();
-		// Queued requests point at caches that RetrySection just dropped.
+			pools[i].RebuildPool();
+		// Queued requests point at caches that RebuildPool just dropped.
 		requests.Clear();
 		freeRequests.Clear();
 	}

@@ -66,8 +66,8 @@ public class PrefabPool
 	/// These are compared against Environment.TickCount differences, so they are in milliseconds:
 	/// 30 s per item and 180 s per cache.
 	/// </summary>
-	public int framesLifeItem = 30000;
-	public int framesLifeCache = 180000;
+	public int itemLife = 30000;
+	public int cacheLife = 180000;
 
 	public PrefabPool(string name)
 	{
@@ -299,11 +299,11 @@ public class PrefabPool
 		}
 
 		// 新创建一个
-		PrefabItem item2 = OnCreatePrefabItem(cache);
-		InstantiateItem(item2, poolSharedSection);
+		PrefabItem created = OnCreatePrefabItem(cache);
+		InstantiateItem(created, poolSharedSection);
 		// Without shared mode the instance itself serves as the root.
-		item2.root = item2.mGo;
-		return item2;
+		created.root = created.mGo;
+		return created;
 	}
 
 	PrefabItem OnCreatePrefabItem(Cache cache)
@@ -330,7 +330,7 @@ public class PrefabPool
 		return GameObject.Instantiate(asset);
 	}
 
-	public virtual void RetrySection()
+	public virtual void RebuildPool()
 	{
 		cacheDict.Clear();
 		cacheList.Clear();
@@ -387,10 +387,10 @@ public class PrefabPool
 		}
 
 		// 新创建一个
-		PrefabItem item2 = OnCreatePrefabItem(cache);
-		item2.root = new GameObject(cache.file);
-		item2.root.transform.parent = poolSharedSection;
-		return item2;
+		PrefabItem created = OnCreatePrefabItem(cache);
+		created.root = new GameObject(cache.file);
+		created.root.transform.parent = poolSharedSection;
+		return created;
 	}
 	void PutSharedItem(PrefabItem itemSpawned)
 	{
@@ -451,8 +451,7 @@ public class PrefabPool
 				}
 			}
 			List<PrefabItem> freeObjects = cache.freeObjects;
-			int ncs = freeObjects.Count;
-			int nt = ncs;
+			int nt = freeObjects.Count;
 			while (nt > 0)
 			{
 				PrefabItem item = freeObjects[--nt];
@@ -487,7 +486,7 @@ public class PrefabPool
 				// Example: a cache last used 200000 ms ago is past the 180000 ms limit and its
 				// prefab is released.
 				int t = now - cache.tick;
-				if (t > framesLifeCache)
+				if (t > cacheLife)
 				{
 					if (cache.permanent)
 					{
@@ -504,13 +503,12 @@ public class PrefabPool
 				}
 			}
 			List<PrefabItem> freeObjects = cache.freeObjects;
-			int ncs = freeObjects.Count;
-			int nt = ncs;
+			int nt = freeObjects.Count;
 			while (nt > 0)
 			{
 				PrefabItem item = freeObjects[--nt];
 				int tick = now - item.tick;
-				if (tick > framesLifeItem)
+				if (tick > itemLife)
 				{
 					freeObjects.RemoveAt(nt);
 					cache.spawnedObjects.Remove(item);
@@ -603,9 +601,9 @@ public class PrefabPool
 		}
 
 		// 重建缺页池
-		public override void RetrySection()
+		public override void RebuildPool()
 		{
-			base.RetrySection();
+			base.RebuildPool();
 			objectToPrefabDict.Clear();
 		}
 	}
@@ -613,8 +611,7 @@ public class PrefabPool
 	{
 		public static T Spawn<T>(this Transform parent, string file, Vector3 position, Quaternion rotation) where T : Component
 		{
-			PrefabItem item = null;
-			item = PrefabManager.objectsPool.Spawn(file);
+			PrefabItem item = PrefabManager.objectsPool.Spawn(file);
 			if (item == null)
 			{
 				return null;
@@ -628,8 +625,7 @@ public class PrefabPool
 
 		public static T Spawn<T>(this Transform parent, string file, Vector3 position) where T : Component
 		{
-			PrefabItem item = null;
-			item = PrefabManager.objectsPool.Spawn(file);
+			PrefabItem item = PrefabManager.objectsPool.Spawn(file);
 			if (item == null)
 			{
 				return null;
@@ -643,8 +639,7 @@ public class PrefabPool
 
 		public static GameObject SpawnGameObject(this GameObject parent, string file)
 		{
-			PrefabItem item = null;
-			item = PrefabManager.objectsPool.Spawn(file);
+			PrefabItem item = PrefabManager.objectsPool.Spawn(file);
 			if (item == null)
 			{
 				return null;
