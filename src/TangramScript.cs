@@ -78,7 +78,7 @@ public class TangramScript : MonoBehaviour
     public GameObject GetShapeSection(PolygonCollider2D shape)
     {
         // Test the sections it fits in
-        for (int k = 0, num16 = puzzleSections.Length; k < num16; k++)
+        for (int k = 0, sectionCount = puzzleSections.Length; k < sectionCount; k++)
         {
             PolygonCollider2D shape2 = puzzleSections[k];
             if (!this.IsContained(shape, shape2))
