@@ -65,9 +65,9 @@ public class TangramScript : MonoBehaviour
     public bool IsContained(TangramShape shape)
     {
         // The shape must lie inside one of the sections. With no sections it returns false.
-        foreach (PolygonCollider2D shape2 in puzzleSections)
+        foreach (PolygonCollider2D section in puzzleSections)
         {
-            if (this.IsContained(shape.Polygon, shape2))
+            if (this.IsContained(shape.Polygon, section))
             {
                 return true;
             }
@@ -80,8 +80,8 @@ public class TangramScript : MonoBehaviour
         // Test the sections it fits in
         for (int k = 0, sectionCount = puzzleSections.Length; k < sectionCount; k++)
         {
-            PolygonCollider2D shape2 = puzzleSections[k];
-            if (!this.IsContained(shape, shape2))
+            PolygonCollider2D section = puzzleSections[k];
+            if (!this.IsContained(shape, section))
             {
                 continue;
             }
