@@ -32,7 +32,7 @@ public class FGTouchInputProvider : MonoBehaviour {
                 Vector2 nowPosition1 = Input.GetTouch(1).position;
 
                 // A positive value means the fingers spread apart, in pixels since the baseline.
-                int distance = (int)isEnlarge(oldPosition1, oldPosition2, nowPosition2, nowPosition1);
+                int distance = isEnlarge(oldPosition1, oldPosition2, nowPosition2, nowPosition1);
                 // A jump of 100 px or more in one frame is ignored, and the baseline stays
                 // unchanged.
                 if(Mathf.Abs(distance) < 100)

@@ -338,7 +338,7 @@ public class PaintingCanvas : MonoBehaviour
 
     public void SetStampTexture( string file )
     {
-		Texture2D tex = Waste.AssetBundleManager.Load<Texture2D>( file ) as Texture2D;
+		Texture2D tex = Waste.AssetBundleManager.Load<Texture2D>( file );
 		if ( tex == null )
 		{
 			return;

@@ -17,7 +17,7 @@ public class TangramShape : MonoBehaviour
 
     void Awake()
     {
-        draggable = GCOptimize.X_GetComponent<DragDropItem>((Component)this);
+        draggable = GCOptimize.X_GetComponent<DragDropItem>(this);
         polygon = GCOptimize.X_GetComponent<PolygonCollider2D>(this.shapePolygon);
 
         mTrans = transform;
