@@ -28,11 +28,11 @@ public class FGTouchInputProvider : MonoBehaviour {
             if (Input.GetTouch(0).phase == TouchPhase.Moved
              || Input.GetTouch(1).phase == TouchPhase.Moved)
             {
-                Vector2 nowPosition2 = Input.GetTouch(0).position;
-                Vector2 nowPosition1 = Input.GetTouch(1).position;
+                Vector2 nowPosition1 = Input.GetTouch(0).position;
+                Vector2 nowPosition2 = Input.GetTouch(1).position;
 
                 // A positive value means the fingers spread apart, in pixels since the baseline.
-                int distance = isEnlarge(oldPosition1, oldPosition2, nowPosition2, nowPosition1);
+                int distance = isEnlarge(oldPosition1, oldPosition2, nowPosition1, nowPosition2);
                 // A jump of 100 px or more in one frame is ignored, and the baseline stays
                 // unchanged.
                 if(Mathf.Abs(distance) < 100)
@@ -47,8 +47,8 @@ public class FGTouchInputProvider : MonoBehaviour {
                     CorrectPosition();
                     // Advancing the baseline makes each zoom step respond to per-frame movement,
                     // not the whole gesture.
-                    oldPosition1 = nowPosition2;
-                    oldPosition2 = nowPosition1;
+                    oldPosition1 = nowPosition1;
+                    oldPosition2 = nowPosition2;
                 }
             }
             else if (Input.GetTouch(0).phase == TouchPhase.Ended
