@@ -32,7 +32,7 @@ public class FGTouchInputProvider : MonoBehaviour {
                 Vector2 nowPosition2 = Input.GetTouch(1).position;
 
                 // A positive value means the fingers spread apart, in pixels since the baseline.
-                int distance = isEnlarge(oldPosition1, oldPosition2, nowPosition1, nowPosition2);
+                int distance = GetDistanceChange(oldPosition1, oldPosition2, nowPosition1, nowPosition2);
                 // A jump of 100 px or more in one frame is ignored, and the baseline stays
                 // unchanged.
                 if(Mathf.Abs(distance) < 100)
@@ -65,7 +65,7 @@ public class FGTouchInputProvider : MonoBehaviour {
 
     private Vector3 oldPosition1;
     private Vector3 oldPosition2;
-    private int isEnlarge(Vector2 oP1, Vector2 oP2, Vector2 nP1, Vector2 nP2)  
+    private int GetDistanceChange(Vector2 oP1, Vector2 oP2, Vector2 nP1, Vector2 nP2)  
     {
         float leng1 = Mathf.Sqrt((oP1.x-oP2.x)*(oP1.x-oP2.x)+(oP1.y-oP2.y)*(oP1.y-oP2.y));
         float leng2 = Mathf.Sqrt((nP1.x-nP2.x)*(nP1.x-nP2.x)+(nP1.y-nP2.y)*(nP1.y-nP2.y));
