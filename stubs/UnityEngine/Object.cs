@@ -40,7 +40,7 @@ namespace UnityEngine
         // The engine tears an object down here; assets only drop their data.
         internal virtual void OnDestroyInternal() { m_Destroyed = true; }
 
-        public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original, null, false); }
+        public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate(original, null, false); }
 
         public static Object Instantiate(Object original, Transform parent, bool worldStays)
         {
