@@ -8,8 +8,7 @@ public class AddonTests
 
     static GameRun Game(params (string, string)[] files)
     {
-        var run = new GameRun(Exit0, files);
-        return run;
+        return new GameRun(Exit0, files);
     }
 
     [Fact]
