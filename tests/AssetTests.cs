@@ -66,7 +66,7 @@ public class AssetTests
             Assert.Equal(Color.red, red.GetPixel(3, 1));
             var info = AssetBundleManager.GetAssetInfo("pics/red");
             Assert.Equal((2, 2), (info.sourceType, info.fileType));
-            Assert.Same(red, AssetBundleManager.Load(("pics/red"), typeof(Texture)));
+            Assert.Same(red, AssetBundleManager.Load("pics/red", typeof(Texture)));
             Assert.Equal(count + 1, AssetBundleManager.loadCount);
 
             Assert.Equal("downloaded", AssetBundleManager.Load<TextAsset>("data/info").text);
@@ -86,7 +86,7 @@ public class AssetTests
 
             Assert.Null(AssetBundleManager.GetAsset("pics/blue"));
             var found = AssetBundleManager.LoadAsync<Texture2D>("pics/blue");
-            var missing = AssetBundleManager.LoadAsync(("pics/none"), typeof(Texture));
+            var missing = AssetBundleManager.LoadAsync("pics/none", typeof(Texture));
             Assert.False(found.isDone);
             Assert.True(AssetBundleManager.CheckAsyncRequest("pics/blue"));
             Assert.Equal(2, AssetBundleManager.requestCount);
