@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: textures with real pixels (images decoded and encoded by ImageSharp), materials, audio clips.
+// Stand-in for the Unity engine: textures with real pixels (images decoded and encoded by ImageSharp) and materials.
 using System;
 using System.IO;
 using SixLabors.ImageSharp;
