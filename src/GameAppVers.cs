@@ -130,7 +130,7 @@ internal static class GameAppVers
             {
                 string ip2port = String.Format("{0}", sl[key]);
                 // Each ping entry is an "ip:port" string with a 3000 timeout.
-                int ms = peltatro.MyPingByUDP(
+                int ms = xd_gameware.MyPingByUDP(
                     ip2port,
                     3000);
 
@@ -194,7 +194,7 @@ internal static class GameAppVers
 
         StringComparer cpr = StringComparer.OrdinalIgnoreCase;
         Dictionary<string, Waste.AssetBundleManager.Xpq3AssetInfo> assetInfos = new Dictionary<string, Waste.AssetBundleManager.Xpq3AssetInfo>(10, cpr);
-        Waste.PkgTools.PkgFunctions.initPkgSystem(peltatro.dataPath);
+        Waste.PkgTools.PkgFunctions.initPkgSystem(xd_gameware.dataPath);
 
         string updatePath = Waste.AssetBundleUri.m_dir_update + strVerLibPackage;
         // update configs

@@ -274,7 +274,7 @@ public static class M5UI2DParent
 		gcFrames.Sort(fnFrameSecsSorted);
 
         var oldest = gcFrames[0];
-        int now = peltatro.GetCurTime();
+        int now = xd_gameware.GetCurTime();
         int idleSeconds = now - oldest.GetFadeTime();
         if (oldest.BACKGROUND && idleSeconds > 15)
         {

@@ -13,7 +13,7 @@ public class MBLocalization
     public static MBLocalization instance;
 
     // The language of the game's texts, as its folder under l10n/ is named ("zh_cn", "en_us").
-    public string langName = peltatro.GetCurLang();
+    public string langName = xd_gameware.GetCurLang();
 
     static bool mReloading;
 
@@ -78,7 +78,7 @@ public class MBLocalization
     // The uri of a language file of the current language.
     public static string MakeLangAssetUri(string file)
     {
-        return "l10n/" + (instance != null ? instance.langName : peltatro.GetCurLang()) + "/" + file;
+        return "l10n/" + (instance != null ? instance.langName : xd_gameware.GetCurLang()) + "/" + file;
     }
 
     // Runs the language file and leaves what it returns (the language table) on the main Lua stack.

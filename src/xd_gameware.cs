@@ -1,4 +1,3 @@
-global using peltatro = xd_gameware;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -9,8 +8,7 @@ using System.Text;
 using UnityEngine;
 
 /// <summary>
-/// Device and platform helpers. The code reaches them under two names, xd_gameware and
-/// peltatro; both are this class, so the two share one clock and one set of paths.
+/// Device and platform helpers.
 /// </summary>
 public static class xd_gameware
 {

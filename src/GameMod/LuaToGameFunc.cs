@@ -594,7 +594,7 @@ namespace GameMod
 				private static int DeleteBill(IntPtr L)
 				{
 						string ltBill = LuaRgsHelper.Get<string>(1);
-						peltatro.DeleteBill(ltBill);
+						xd_gameware.DeleteBill(ltBill);
 						return 0;
 				}
 				/// <summary>
@@ -603,7 +603,7 @@ namespace GameMod
 				[MonoPInvokeCallback(typeof(LuaInterface.LuaCSFunction))]
 				private static int CheckBill(IntPtr L)
 				{
-						peltatro.CheckBill();
+						xd_gameware.CheckBill();
 						return 0;
 				}
 				#endregion
@@ -752,7 +752,7 @@ namespace GameMod
 				[MonoPInvokeCallback(typeof(LuaInterface.LuaCSFunction))]
 				private static int GetDeviceID(IntPtr L)
 				{
-						string tUniqueDeviceID = peltatro.GetDeviceID();
+						string tUniqueDeviceID = xd_gameware.GetDeviceID();
 						LuaRgsHelper.Put<string>(tUniqueDeviceID);
 						return 1;
 				}
@@ -774,7 +774,7 @@ namespace GameMod
 				[MonoPInvokeCallback(typeof(LuaInterface.LuaCSFunction))]
 				private static int GetLang(IntPtr L)
 				{
-						string lang = peltatro.GetCurLang();
+						string lang = xd_gameware.GetCurLang();
 						LuaRgsHelper.Put<string>(lang);
 						return 1;
 				}

@@ -71,7 +71,7 @@ namespace GameMod
         {
             string ipPort = LuaRgsHelper.Get<string>(1);
             int timeout = LuaRgsHelper.IsArg(2) ? LuaRgsHelper.Get<int>(2) : 1000;
-            LuaRgsHelper.Put(peltatro.MyPingByUDP(ipPort, timeout));
+            LuaRgsHelper.Put(xd_gameware.MyPingByUDP(ipPort, timeout));
             return 1;
         }
     }
