@@ -83,7 +83,7 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
-        // Shakes the local position by up to strength on each axis, vibrato times a second, back to the start at the end.
+        // Shakes the local position by up to strength on each axis, a new offset every frame (vibrato seeds the offsets), back to the start at the end.
         public static Tweener DOShakePosition(this Transform target, float duration, Vector3 strength, int vibrato, float randomness, bool snapping, bool fadeOut)
         {
             Vector3 start = target.localPosition;
