@@ -86,54 +86,54 @@ namespace Waste.PkgTools
         static PkgFunctions()
         {
             // 0
-            IntPtr funcPtr = getPkgFunction(0);
+            IntPtr funcPtr = getPkgFunction((int)FuncList.initPkgSystem);
             initPkgSystem = (FuncInitPkgSystem) Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(FuncInitPkgSystem));
             // 1
-            funcPtr = getPkgFunction(1);
+            funcPtr = getPkgFunction((int)FuncList.openPkg);
             openPkg = (FuncOpenPkg) Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(FuncOpenPkg));
             // 2
-            funcPtr = getPkgFunction(2);
+            funcPtr = getPkgFunction((int)FuncList.openPkgInAssets);
             openPkgInAssets = (FuncOpenPkg) Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(FuncOpenPkg));
             // 3
-            funcPtr = getPkgFunction(3);
+            funcPtr = getPkgFunction((int)FuncList.closePkg);
             closePkg = (FuncClosePkg) Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(FuncClosePkg));
             // 4
-            funcPtr = getPkgFunction(4);
+            funcPtr = getPkgFunction((int)FuncList.listFile);
             listPkgFile = (FuncListFile) Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(FuncListFile));
             // 5
-            funcPtr = getPkgFunction(5);
+            funcPtr = getPkgFunction((int)FuncList.getAllFileInfo);
             getAllFileInfo = (FuncGetAllFileInfo) Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(FuncGetAllFileInfo));
             // 6
-            funcPtr = getPkgFunction(6);
+            funcPtr = getPkgFunction((int)FuncList.getFileContent);
             getFileContent = (FuncGetFileContent) Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(FuncGetFileContent));
             // 9
-            funcPtr = getPkgFunction(9);
+            funcPtr = getPkgFunction((int)FuncList.getFileIntoBuffer);
             getFileIntoBuffer = (FuncGetFileIntoBuffer) Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(FuncGetFileIntoBuffer));
             // 7
-            funcPtr = getPkgFunction(7);
+            funcPtr = getPkgFunction((int)FuncList.getFileSize);
             getFileSize = (FuncGetFileSize) Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(FuncGetFileSize));
             // 8
-            funcPtr = getPkgFunction(8);
+            funcPtr = getPkgFunction((int)FuncList.readBuffer);
             readBuffer = (FuncReadBuffer) Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(FuncReadBuffer));
             // 10
-            funcPtr = getPkgFunction(10);
+            funcPtr = getPkgFunction((int)FuncList.getRawFileInfo);
             getRawFileInfo = (FuncGetRawFileInfo) Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(FuncGetRawFileInfo));
             // 11
-            funcPtr = getPkgFunction(11);
+            funcPtr = getPkgFunction((int)FuncList.destroyBuffer);
             destroyBuffer = (FuncDestroyBuffer) Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(FuncDestroyBuffer));
             // 12
-            funcPtr = getPkgFunction(12);
+            funcPtr = getPkgFunction((int)FuncList.releaseAllPkg);
             releaseAllPkg = (FuncVoidEmpty) Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(FuncVoidEmpty));
             // 13
-            funcPtr = getPkgFunction(13);
+            funcPtr = getPkgFunction((int)FuncList.countOfFileOpened);
             countOfFileOpened = (FuncCountOfFileOpened) Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(FuncCountOfFileOpened));
 
             // update functions
-            funcPtr = getPkgFunction(100);
+            funcPtr = getPkgFunction((int)FuncList.openPkg4Update);
             openPackage = (FuncOpenPackage) Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(FuncOpenPackage));
-            funcPtr = getPkgFunction(101);
+            funcPtr = getPkgFunction((int)FuncList.applyPatch);
             applyPatch = (FuncApplyPatch) Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(FuncApplyPatch));
-            funcPtr = getPkgFunction(102);
+            funcPtr = getPkgFunction((int)FuncList.closePkg4Update);
             closePackage = (FuncClosePackage) Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(FuncClosePackage));
         }
 
